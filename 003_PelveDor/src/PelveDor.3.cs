@@ -21,7 +21,7 @@ using SurveySystem.Model;
 //维度值调取
 namespace PelveDor
 {
-    public class PelveDor : System.Web.UI.Page
+    public partial class PelveDor : System.Web.UI.Page
     {
         #region 按父节点找直接所有子节点
         //2014-07-15 继承LP-MIS接口

@@ -12,7 +12,7 @@ using System.Data.SqlClient;
 using System.Text;
 namespace PelveDor
 {
-    public class PelveDor : System.Web.UI.Page
+    public partial class PelveDor : System.Web.UI.Page
     {
         private string writenodeonelevel(string RoleID, string FatherID, string SearchValue, string getType, string sqlcolumnname, string partname, string FilterType, string FilterColumn, string fromAttri, string FilterStr, string Pre, string ConstrLeaf)//写普通维度条件树结构
         {

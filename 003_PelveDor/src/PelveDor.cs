@@ -16,7 +16,7 @@ using System.Web.Script.Serialization;
 
 namespace PelveDor
 {
-    public class PelveDor : System.Web.UI.Page
+    public partial class PelveDor : System.Web.UI.Page
     {
         /// <summary>
         /// 得到组织结构的json树

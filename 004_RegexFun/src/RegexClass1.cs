@@ -35,7 +35,7 @@ namespace RegexFun {
             var condition = match.Groups["Condition"].Value.Trim(); //捕捉到条件，移除前后空格
 
             //这里是手动解析
-            var ifRightIndex = condition.Length;
+            var ifRightIndex = match.Groups["Condition"].Index + match.Groups["Condition"].Length;
 
             var trueStatement = getStatement(input, ref ifRightIndex); //取一个支表达式
             // Step past the closing '}' of the true block so the next scan finds the else block's

@@ -1,0 +1,153 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text;
+
+namespace DLLforSatisfyWeb
+{
+    /// <summary>
+    /// SatisfyWeb 的公共帮助类：连接、字符串、通用数据库读写、缓存、KPI 引擎（分在几个 partial 文件中）
+    /// </summary>
+    public partial class DLLforSatisfyWeb
+    {
+        /// <summary>调用方设置并打开的连接，本类中没有连接参数的方法都用它</summary>
+        public SqlConnection cnOKcon;
+
+        /// <summary>GetKPIValue / GetKPIGoal 的结果表（每个时间段一行，列 Value）</summary>
+        public DataTable FactResultDt;
+        public DataTable GoalResultDt;
+
+        public DLLforSatisfyWeb()
+        {
+        }
+
+        #region 释放
+        /// <summary>释放本对象自己的结果表，不碰连接</summary>
+        public void DisposeAll()
+        {
+            DisposeAll("");
+        }
+
+        public void DisposeAll(string flag)
+        {
+            if (FactResultDt != null) { FactResultDt.Dispose(); FactResultDt = null; }
+            if (GoalResultDt != null) { GoalResultDt.Dispose(); GoalResultDt = null; }
+        }
+        #endregion
+
+        #region 字符串
+        /// <summary>取 source 按 separator 分开的第 position 段（从 1 开始），没有则返回 ""</summary>
+        public string GetSubString(string source, string separator, int position)
+        {
+            if (string.IsNullOrEmpty(source) || position < 1) return "";
+            string[] parts = source.Split(new string[] { separator }, StringSplitOptions.None);
+            return position <= parts.Length ? parts[position - 1] : "";
+        }
+
+        /// <summary>把 source 的第 position 段换成 newValue</summary>
+        public string SetSubString(string source, string separator, int position, string newValue)
+        {
+            string[] parts = (source ?? "").Split(new string[] { separator }, StringSplitOptions.None);
+            if (position < 1 || position > parts.Length) return source;
+            parts[position - 1] = newValue;
+            return string.Join(separator, parts);
+        }
+
+        /// <summary>source 中 separator 出现的次数</summary>
+        public int CountSubString(string source, string separator)
+        {
+            if (string.IsNullOrEmpty(source) || string.IsNullOrEmpty(separator)) return 0;
+            return (source.Length - source.Replace(separator, "").Length) / separator.Length;
+        }
+
+        /// <summary>list 按 separator 分开后是否含有 item</summary>
+        public bool splitContain(string list, string separator, string item)
+        {
+            return Array.IndexOf((list ?? "").Split(new string[] { separator }, StringSplitOptions.None), item) >= 0;
+        }
+        #endregion
+
+        #region 通用数据库读写
+        static string WhereOf(string keyColumn, string extraWhere)
+        {
+            string where = " where " + keyColumn + "=@KeyValue";
+            if (!string.IsNullOrEmpty(extraWhere))
+                where += " and " + extraWhere;
+            return where;
+        }
+
+        /// <summary>取 table 中 keyColumn=keyValue 的第一行的 valueColumn，没有则 ""</summary>
+        public string GetValueFromDB(string keyColumn, string keyValue, SqlConnection cn, string table, string valueColumn, string extraWhere)
+        {
+            using (SqlCommand cmd = new SqlCommand("select " + valueColumn + " from " + table + WhereOf(keyColumn, extraWhere), cn))
+            {
+                cmd.Parameters.AddWithValue("@KeyValue", keyValue ?? "");
+                object o = cmd.ExecuteScalar();
+                return o == null || o == DBNull.Value ? "" : o.ToString();
+            }
+        }
+
+        public void UpdateValueFromDB(string keyColumn, string keyValue, SqlConnection cn, string table, string targetColumn, string targetValue, string extraWhere)
+        {
+            using (SqlCommand cmd = new SqlCommand("update " + table + " set " + targetColumn + "=@TargetValue" + WhereOf(keyColumn, extraWhere), cn))
+            {
+                cmd.Parameters.AddWithValue("@KeyValue", keyValue ?? "");
+                cmd.Parameters.AddWithValue("@TargetValue", (object)targetValue ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public ArrayList GetValuesFromDB(string keyColumn, string keyValue, SqlConnection cn, string table, string columns, string extraWhere)
+        {
+            return GetValuesFromDB("", keyColumn, keyValue, cn, table, columns, extraWhere, "|");
+        }
+
+        public ArrayList GetValuesFromDB(string prefix, string keyColumn, string keyValue, SqlConnection cn, string table, string columns, string extraWhere)
+        {
+            return GetValuesFromDB(prefix, keyColumn, keyValue, cn, table, columns, extraWhere, "|");
+        }
+
+        /// <summary>取 table 中 keyColumn=keyValue 的各行，每行的 columns 以 separator 连成一个字符串</summary>
+        public ArrayList GetValuesFromDB(string prefix, string keyColumn, string keyValue, SqlConnection cn, string table, string columns, string extraWhere, string separator)
+        {
+            ArrayList rows = new ArrayList();
+            using (SqlCommand cmd = new SqlCommand("select " + columns + " from " + table + WhereOf(keyColumn, extraWhere), cn))
+            {
+                cmd.Parameters.AddWithValue("@KeyValue", keyValue ?? "");
+                using (SqlDataReader dr = cmd.ExecuteReader())
+                {
+                    while (dr.Read())
+                    {
+                        StringBuilder row = new StringBuilder(prefix);
+                        for (int i = 0; i < dr.FieldCount; i++)
+                        {
+                            if (i > 0) row.Append(separator);
+                            row.Append(FieldText(dr, i));
+                        }
+                        rows.Add(row.ToString());
+                    }
+                }
+            }
+            return rows;
+        }
+
+        static string FieldText(SqlDataReader dr, int i)
+        {
+            if (dr.IsDBNull(i)) return "";
+            object o = dr.GetValue(i);
+            return o is DateTime ? ((DateTime)o).ToString("yyyy-MM-dd HH:mm:ss") : o.ToString();
+        }
+
+        /// <summary>在 cnOKcon 上执行 SELECT，结果作为 DataTable 返回</summary>
+        public DataTable GetValueRunSQL(string sql)
+        {
+            DataTable dt = new DataTable();
+            using (SqlDataAdapter da = new SqlDataAdapter(sql, cnOKcon))
+                da.Fill(dt);
+            return dt;
+        }
+        #endregion
+    }
+}
