@@ -133,6 +133,19 @@ namespace DLLforSatisfyWeb
             return rows;
         }
 
+        /// <summary>
+        /// 同 8 个参数的形式，再加界面的查询条件：searchConditionStr 经 getSearchConditionStr 变成条件，
+        /// 与 keyColumn、extraWhere 一起作 where。表取别名 a，条件中的 a.列 指的就是它
+        /// </summary>
+        public ArrayList GetValuesFromDB(string prefix, string keyColumn, string keyValue, SqlConnection cn, string table, string columns, string extraWhere, string separator, string fromWhere, string dimType, string nameKey, string searchConditionStr, string specialCube)
+        {
+            string where = "", searchColumns = "", subWhere = "", contrastWhere = "";
+            getSearchConditionStr(fromWhere, dimType, nameKey, null, null, searchConditionStr, specialCube, "", ref where, ref searchColumns, ref subWhere, ref contrastWhere);
+            if (where != "")
+                extraWhere = string.IsNullOrEmpty(extraWhere) ? where : where + " and " + extraWhere;
+            return GetValuesFromDB(prefix, keyColumn, keyValue, cn, table + " a", columns, extraWhere, separator);
+        }
+
         static string FieldText(SqlDataReader dr, int i)
         {
             if (dr.IsDBNull(i)) return "";
@@ -147,6 +160,61 @@ namespace DLLforSatisfyWeb
             using (SqlDataAdapter da = new SqlDataAdapter(sql, cnOKcon))
                 da.Fill(dt);
             return dt;
+        }
+
+        /// <summary>
+        /// 预警：取角色 roleID 下满足条件 sqlCondition 的员工（OLAPAgentDim a，最新属性行 b），
+        /// 条件中可用 @StartTime、@EndTime 两个参数
+        /// </summary>
+        public DataTable GetValuefromSQL2(string roleID, string sqlCondition, SqlConnection cn, string startTime, string endTime)
+        {
+            string sql = "select a.OLAPKey,a.MainDemoName from OLAPAgentDim a left join OLAPAgentAttriDim b on b.OLAPAttriKey=(select max(OLAPAttriKey) from OLAPAgentAttriDim where OLAPKey=a.OLAPKey)" +
+                         " where a.RoleID=@RoleID and a.ifLeaf=1 and a.IfDel=0";
+            if (!string.IsNullOrEmpty(sqlCondition) && sqlCondition.Trim() != "")
+                sql += " and (" + sqlCondition + ")";
+            DataTable dt = new DataTable();
+            using (SqlCommand cmd = new SqlCommand(sql, cn))
+            {
+                cmd.Parameters.AddWithValue("@RoleID", roleID ?? "");
+                cmd.Parameters.AddWithValue("@StartTime", startTime ?? "");
+                cmd.Parameters.AddWithValue("@EndTime", endTime ?? "");
+                using (SqlDataAdapter da = new SqlDataAdapter(cmd))
+                    da.Fill(dt);
+            }
+            return dt;
+        }
+
+        /// <summary>订单表 OAOrderFactBill</summary>
+        public DataTable LoadOrderBill(SqlConnection cn)
+        {
+            DataTable dt = new DataTable();
+            using (SqlDataAdapter da = new SqlDataAdapter("select * from OAOrderFactBill", cn))
+                da.Fill(dt);
+            return dt;
+        }
+
+        /// <summary>
+        /// 下一个单据号：prefix + 流水号（补零到 numLength 位），流水号 = 表中同前缀、同长度的最大号 + 1
+        /// </summary>
+        public string getNextRecorderNum(string prefix, string tableName, string column, int numLength)
+        {
+            prefix = prefix ?? "";
+            long max = 0;
+            using (SqlCommand cmd = new SqlCommand("select " + column + " from " + tableName + " where " + column + " is not null", cnOKcon))
+            {
+                using (SqlDataReader dr = cmd.ExecuteReader())
+                {
+                    while (dr.Read())
+                    {
+                        if (dr.IsDBNull(0)) continue;
+                        string num = dr.GetValue(0).ToString();
+                        if (num.Length != prefix.Length + numLength || !num.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) continue;
+                        long n;
+                        if (long.TryParse(num.Substring(prefix.Length), out n) && n > max) max = n;
+                    }
+                }
+            }
+            return prefix + (max + 1).ToString().PadLeft(numLength, '0');
         }
         #endregion
     }

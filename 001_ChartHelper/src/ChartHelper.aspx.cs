@@ -417,7 +417,7 @@ public class ChartHelper : System.Web.UI.Page
         {
             if (DtXLabel.Count > 0)
             {
-                for (int t = DtXLabel.Count - 1; t > 0; t--)
+                for (int t = DtXLabel.Count - 1; t >= 0; t--)
                 {
                     OpenFlashChart.Pie pie = new OpenFlashChart.Pie();
                     string dwString = "";
@@ -806,7 +806,7 @@ public class ChartHelper : System.Web.UI.Page
             emptychart.X_Axis.Set3D(5);
         }
 
-        int Ystep = (int)(Ymax - Ymin) / 5;
+        int Ystep = Math.Max(1, (int)(Ymax - Ymin) / 5);
 
         emptychart.Y_Axis.SetRange(Ymin, Ymax, Ystep);
         emptychart.X_Axis.Labels.Color = "#6c6c6c";//横坐标文字颜色 

@@ -10,7 +10,6 @@ using System.Collections;
 using System.Web.Services.Protocols;
 using System.Configuration;
 using System.Data;
-using DotNetNuke;
 using System.Web.Script.Serialization;
 using System.Collections.Generic;
 using System.IO.Compression;

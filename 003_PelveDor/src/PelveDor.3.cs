@@ -9,14 +9,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using DotNetNuke.Entities.Users;
 using System.Web.Caching;
 using System.Web.Configuration;
-using DotNetNuke;
-using DotNetNuke.Security;
-using DotNetNuke.Services.Localization;
 using System.Web.Script.Serialization;
-using SurveySystem.Model;
 
 //维度值调取
 namespace PelveDor

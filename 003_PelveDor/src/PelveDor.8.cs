@@ -1,10 +1,6 @@
-using DotNetNuke.Framework;
-using DotNetNuke.Common.Utilities;
-using DotNetNuke.Services.Personalization;
 using System;
 using System.Configuration;
 using System.Web.UI.WebControls;
-using DotNetNuke.Services.FileSystem;
 using System.Web.Script.Serialization;
 using System.Web.UI.HtmlControls;
 using System.Data;

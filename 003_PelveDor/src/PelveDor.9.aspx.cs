@@ -12,12 +12,9 @@ using System.Security.Principal;
 
 
 using System.Data.SqlClient;
-using DotNetNuke.Entities.Users;
-using DotNetNuke.Security;
 using System.Security.Cryptography;
 using Microsoft.Win32;
  
-using DotNetNuke.Services.Log.EventLog;
 using System.Web.UI.WebControls;
 
 namespace PelveDor

@@ -6,12 +6,8 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
 using System.Configuration;
-using DotNetNuke.Entities.Portals;
 using System.Web.Security;
-using DotNetNuke.Entities.Users;
-using DotNetNuke.Entities.Tabs;
 using System.Web;
-using DotNetNuke.Security.Roles;
 
 namespace SurveyModel
 {
