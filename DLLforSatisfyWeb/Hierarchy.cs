@@ -150,7 +150,7 @@ namespace DLLforSatisfyWeb
         public string ifCheckDimDunplicate(string dimOrTable, string excludeKey, string column, string roleID, string value, string titleOrTable)
         {
             string table = titleOrTable ?? "";
-            if (!Regex.IsMatch(table, @"^\w+$") || !Regex.IsMatch(column ?? "", @"^\w+$")) return "0";
+            if (!Regex.IsMatch(table, @"^[A-Za-z_]\w*$") || !Regex.IsMatch(column ?? "", @"^[A-Za-z_]\w*$")) return "0";
             bool isDim = table.StartsWith("OLAP", StringComparison.OrdinalIgnoreCase) && table.EndsWith("Dim", StringComparison.OrdinalIgnoreCase);
             string keyColumn = isDim ? "OLAPKey" : "TableID";
             string sql = "select count(*) from " + table + " where " + column + "=@Value and RoleID=@RoleID";

@@ -291,7 +291,7 @@ namespace DLLforSatisfyWeb
         /// <summary>
         /// 基础指标 kpi 在每个时间段、人员范围 users（逗号分隔的键，可带引号；"2" = 全部；空则用 user）的值，
         /// 每段一行写进 FactResultDt；值为文本，或 ERROR / TimeOutBound / UserOutBound，没有数据为 ""。
-        /// paras：公式条件里的 @参数值。
+        /// paras：公式条件里的 @参数值。level、flag 不用：人员范围已由调用方按层级算好放在 users 里。
         /// </summary>
         public void GetKPIValue(baseKPIClass kpi, string timeType, ArrayList timeRanges, string user, string level, bool flag, ref string sqlOut, string users, string aggregate, Dictionary<string, string> paras)
         {
@@ -334,7 +334,7 @@ namespace DLLforSatisfyWeb
             return (p >= 0 ? f.Substring(0, p) : f).Trim();
         }
 
-        /// <summary>公式：逐个算出 [引用] 再算整个式子。引用写法 [指标名.参数=值...]，POINTDEPARTKEY 用 paras 的 AgentFatherKey 作人员范围</summary>
+        /// <summary>公式：逐个算出 [引用] 再算整个式子。引用写法 [指标名.参数=值...]（如 [销售额.POINTDEPARTKEY=1:FatherKey]），POINTDEPARTKEY 用 paras 的 AgentFatherKey（部门）及其下级作人员范围</summary>
         string EvalFormula(string formula, object range, string scope, string aggregate, Dictionary<string, string> paras, int depth, ref string sqlOut)
         {
             ArrayList names = new ArrayList();
@@ -348,11 +348,11 @@ namespace DLLforSatisfyWeb
                 string refScope = scope;
                 for (int i = 1; i < items.Length; i++)
                 {
-                    string key = GetSubString(items[i], "=", 1).Trim();
+                    string key = GetSubString(GetSubString(items[i], "=", 1), ":", 1).Trim();
                     string val = GetSubString(items[i], "=", 2).Trim();
                     if (key.ToUpper() == "POINTDEPARTKEY")
                     {
-                        if (paras.ContainsKey("AgentFatherKey") && paras["AgentFatherKey"] != "") refScope = paras["AgentFatherKey"];
+                        if (paras.ContainsKey("AgentFatherKey") && paras["AgentFatherKey"] != "") refScope = DepartScope(paras["AgentFatherKey"]);
                     }
                     else if (key != "") p[key] = val;
                 }
@@ -365,6 +365,15 @@ namespace DLLforSatisfyWeb
             if (IsSingleRef(formula, names)) return expr;
             sqlOut = expr;
             return FomulaCaculate(expr, "1");
+        }
+
+        /// <summary>部门键（逗号分隔）及其全部下级</summary>
+        string DepartScope(string departs)
+        {
+            List<string> keys = new List<string>();
+            foreach (string d in departs.Split(','))
+                if (d.Trim() != "") keys.Add(GetChildsbyFatherID("Agent", d.Trim()) ?? "");
+            return string.Join(",", keys.ToArray());
         }
 
         static bool IsSingleRef(string formula, ArrayList names)

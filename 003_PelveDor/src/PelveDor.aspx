@@ -1,1 +1,1 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="PelveDor.PelveDor" %>
+<%@ Page Language="C#" AutoEventWireup="true" ValidateRequest="false" Inherits="PelveDor.PelveDor" %>

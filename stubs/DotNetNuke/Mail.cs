@@ -3,8 +3,10 @@
 // is sent with System.Net.Mail; where it goes is set by Web.config's system.net/mailSettings (a
 // pickup folder here), the SMTP server argument is used only for network delivery.
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Text;
 
@@ -32,7 +34,9 @@ namespace DotNetNuke.Services.Mail
             {
                 using (MailMessage message = new MailMessage())
                 {
+                    SmtpSection smtp = ConfigurationManager.GetSection("system.net/mailSettings/smtp") as SmtpSection;
                     string from = !string.IsNullOrEmpty(MailFrom) ? MailFrom : Entities.Host.HostSettings.GetHostSetting("HostEmail");
+                    if (from == "" && smtp != null && !string.IsNullOrEmpty(smtp.From)) from = smtp.From;
                     if (from != "") message.From = new MailAddress(from);
                     AddAddresses(message.To, MailTo);
                     AddAddresses(message.CC, Cc);
@@ -49,6 +53,18 @@ namespace DotNetNuke.Services.Mail
 
                     using (SmtpClient client = new SmtpClient())
                     {
+                        // Mono's SmtpClient does not read system.net/mailSettings itself
+                        if (smtp != null)
+                        {
+                            client.DeliveryMethod = smtp.DeliveryMethod;
+                            if (smtp.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                                client.PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                            else if (!string.IsNullOrEmpty(smtp.Network.Host))
+                            {
+                                client.Host = smtp.Network.Host;
+                                client.Port = smtp.Network.Port;
+                            }
+                        }
                         if (client.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
                         {
                             Directory.CreateDirectory(client.PickupDirectoryLocation);

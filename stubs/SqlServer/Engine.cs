@@ -20,7 +20,7 @@ namespace SqlServerStandIn
         long rowCount;
         Dictionary<string, Var> vars;
         TdsWriter w;
-        bool rpc, inTran, pending, wroteDone;
+        bool rpc, inTran, pending;
         ushort pStatus, pCmd; long pCount;
 
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -29,7 +29,7 @@ namespace SqlServerStandIn
         {
             lock (Database.Lock)
             {
-                w = writer; rpc = isRpc; pending = false; wroteDone = false; inTran = false;
+                w = writer; rpc = isRpc; pending = false; inTran = false;
                 vars = new Dictionary<string, Var>(StringComparer.OrdinalIgnoreCase);
                 if (ps != null) foreach (var p in ps.Values) vars[p.Name.StartsWith("@") ? p.Name : "@" + p.Name] = new Var { Value = p.Value, Type = p.Type };
                 Translate.VarType = n => { Var v; return vars.TryGetValue(n, out v) ? (v.Type ?? TypeOfValue(v.Value)) : null; };
@@ -100,7 +100,7 @@ namespace SqlServerStandIn
         {
             if (!pending) return;
             w.Done(rpc ? Tok.DoneInProc : Tok.Done, (ushort)(pStatus | (more ? Tok.DoneMore : 0)), pCmd, pCount);
-            pending = false; wroteDone = true;
+            pending = false;
         }
 
         // ------------------------------------------------------------------ statements

@@ -200,7 +200,7 @@ namespace SqlServerStandIn
         {
             var res = new List<List<Token>>();
             var cur = new List<Token>();
-            int depth = 0; string kind = null; bool sawSet = false, sawValues = false, sawCaseDepth = false;
+            int depth = 0; string kind = null; bool sawSet = false, sawValues = false;
             int caseDepth = 0; bool withBody = false;
             Action flush = () =>
             {

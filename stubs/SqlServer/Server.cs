@@ -183,7 +183,6 @@ namespace SqlServerStandIn
 
         void Login(byte[] msg)
         {
-            var r = new TdsReader(msg);
             int requested = BitConverter.ToInt32(msg, 8);
             string db = "HROK";
             try

@@ -131,7 +131,16 @@ namespace SqlServerStandIn
                     if (k >= 1 && t[k].T == TT.LP && t[k - 1].Is("in")) col = ColName(t, k - 2 >= 0 && t[k - 2].Is("not") ? k - 3 : k - 2);
                     if (col != null && Database.ColumnType(col) != null && Database.ColumnType(col).K != Kind.DateTime) col = null;
                 }
-                if (col != null) t[i] = CoerceFor(Database.ColumnType(col), t[i]);
+                if (col != null)
+                {
+                    var ct = Database.ColumnType(col);
+                    t[i] = CoerceFor(ct, t[i]);
+                    // SQL Server ignores trailing blanks when comparing strings
+                    if (ct != null && ct.K == Kind.Text && t[i].T == TT.Str && t[i].V.EndsWith(" ") &&
+                        ((i >= 1 && (t[i - 1].IsOp("=") || t[i - 1].IsOp("<>") || t[i - 1].IsOp("!="))) || (i + 1 < t.Count && (t[i + 1].IsOp("=") || t[i + 1].IsOp("<>") || t[i + 1].IsOp("!=")))) &&
+                        !(i >= 3 && t[i - 1].IsOp("=") && t[i - 3].Is("set")) && !IsSetList(t, i))
+                        t[i] = Token.Str(t[i].V.TrimEnd(' '));
+                }
             }
             CoerceInsert(t);
         }
@@ -168,6 +177,20 @@ namespace SqlServerStandIn
                 o.Add(new Token(TT.LP, "(")); o.AddRange(rows[r]); o.Add(new Token(TT.RP, ")"));
             }
             return o;
+        }
+
+        // true when the literal at i is assigned in an UPDATE ... SET list (there trailing blanks are kept)
+        static bool IsSetList(List<Token> t, int i)
+        {
+            if (t.Count == 0 || !t[0].Is("update")) return false;
+            int d = 0;
+            for (int k = i - 1; k >= 0; k--)
+            {
+                if (t[k].T == TT.RP) d++; else if (t[k].T == TT.LP) d--;
+                if (d == 0 && t[k].Is("where")) return false;
+                if (d == 0 && t[k].Is("set")) return true;
+            }
+            return false;
         }
 
         static bool IsNumber(string s)
@@ -601,7 +624,13 @@ namespace SqlServerStandIn
                     if (concat) return SqlType.Text;
                     SqlType r = null; bool text = false;
                     foreach (var p in parts) { var pt = InferImpl(p); if (pt != null && pt.K == Kind.Text) text = true; else r = SqlType.Higher(r, pt); }
-                    if (text && ops[0] == "+") return r != null && e.Any(x => x.T == TT.Num) && !e.Any(x => x.T == TT.Str) ? r : SqlType.Text;
+                    if (text && ops[0] == "+")
+                    {
+                        // same rule as Concat: a string meeting a number becomes the number
+                        bool strong = parts.Any(p => (p.Count == 1 && p[0].T == TT.Str && !IsNumber(p[0].V)) ||
+                            (!(p.Count == 1 && p[0].T == TT.Str) && !p.All(x => x.IsName || x.T == TT.Dot) && InferImpl(p) != null && InferImpl(p).K == Kind.Text));
+                        return strong || r == null ? SqlType.Text : r;
+                    }
                     if (r != null && r.K == Kind.Bit) r = SqlType.Int;
                     return r;
                 }

@@ -40,7 +40,7 @@ namespace SatisfyWeb.Tests
         {
             string basic = Db.Unique("基本工资"), sales = Db.Unique("销售额");
             Kpi.Add(basic, "cast(Amount2 as decimal(18,2))"); Kpi.Add(sales, "cast(Amount1 as decimal(18,2))");
-            long p = Kpi.Agent(Db.Unique("赵"), 2, true), q = Kpi.Agent(Db.Unique("钱"), 2, true);
+            long d = Kpi.Agent(Db.Unique("门店"), 2, false), p = Kpi.Agent(Db.Unique("赵"), d, true), q = Kpi.Agent(Db.Unique("钱"), d, true);
             DateTime m = new DateTime(2022, 8, 5);
             Kpi.Fact(p, m, 500, 1000); Kpi.Fact(q, m, 200, 900);
             string sol = (p + 500000).ToString();
@@ -54,6 +54,8 @@ namespace SatisfyWeb.Tests
                 f.inputArray.Add("Salary3|[Salary1]+[Salary2]|Salary3|应发|0");
                 CubeItemSingling c = new CubeItemSingling();
                 Assert.Equal(500m, decimal.Parse(c.CaculKPI("Salary2", 0, 0, new DLLforSatisfyWeb.baseKPIClass(), web, ref f, "[" + sales + "]", new Dictionary<string, string>(), "")));
+                Assert.Equal(700m, decimal.Parse(c.CaculKPI("Salary2", 0, 0, new DLLforSatisfyWeb.baseKPIClass(), web, ref f, "[" + sales + ".POINTDEPARTKEY=1:FatherKey]", new Dictionary<string, string>(), "")));
+                Assert.Equal(d.ToString(), web.GetSalesDepart(p.ToString(), "2022-8-1", "2022-9-1"));
                 c.SaveSingle(web, cn, ref f);
                 Assert.Equal(new[] { 1000m, 50m, 1050m }, Pay(sol, p));
 

@@ -20,8 +20,10 @@ namespace SatisfyWeb.Tests
             return Db.Page(q);
         }
 
+        /// <summary>A member of OLAP&lt;dim&gt;Dim; key 1 (the unspecified member every list leaves out) is made first.</summary>
         static long AddDim(string dim, string name, long father, int leaf, string sourceKey, string tag, string rate)
         {
+            Db.Exec("insert into OLAP" + dim + "Dim(OLAPKey,RoleID,MainDemoName,FatherKey,ifLeaf,IfDel) select 1,'1','未指定',2,0,0 where not exists (select OLAPKey from OLAP" + dim + "Dim where OLAPKey=1)");
             return Convert.ToInt64(Db.Scalar("insert into OLAP" + dim + "Dim(RoleID,MainDemoName,FatherKey,ifLeaf,IfDel,SourceKey,TagValue,Rate,ShowOrder) values ('1',@n,@f,@l,0,@s,@t,@r,0);select SCOPE_IDENTITY()",
                 "@n", name, "@f", father, "@l", leaf, "@s", sourceKey, "@t", tag, "@r", rate));
         }
@@ -56,7 +58,7 @@ namespace SatisfyWeb.Tests
             ArrayList rows = (ArrayList)grid["rows"];
             Assert.Single(rows);
             Dictionary<string, object> row = (Dictionary<string, object>)rows[0];
-            Assert.Equal(c.ToString(), row["id"].ToString());
+            Assert.Equal("1", row["id"].ToString());   // row number on the page
             Assert.Equal(new[] { c.ToString(), "丙", "5" }, ((ArrayList)row["cell"]).Cast<object>().Select(x => x.ToString()).ToArray());
             Assert.Equal("12", ((Dictionary<string, object>)grid["userdata"])["TagValue"].ToString());
 
@@ -92,6 +94,7 @@ namespace SatisfyWeb.Tests
         [Fact]
         public void ABadDimensionNameIsRefused()
         {
+            object paras = Db.Scalar("select count(*) from SysPara");
             using (HttpClient http = new HttpClient())
             {
                 string url = (Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/');
@@ -99,7 +102,7 @@ namespace SatisfyWeb.Tests
                 Assert.Equal(HttpStatusCode.InternalServerError, r.StatusCode);
                 Assert.Contains("Invalid name", r.Content.ReadAsStringAsync().Result);
             }
-            Assert.Equal(8, Convert.ToInt32(Db.Scalar("select count(*) from SysPara")));
+            Assert.Equal(paras, Db.Scalar("select count(*) from SysPara"));
             Assert.Equal(HttpStatusCode.NotFound, new HttpClient().GetAsync((Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/') + "/003_PelveDor/src/PelveDor.aspx?SearchInput=getpointstr").Result.StatusCode);
         }
     }
