@@ -608,14 +608,14 @@ namespace SqlServerStandIn
             // binary + - (lowest), then * / %
             foreach (var ops in new[] { new[] { "+", "-", "||" }, new[] { "*", "/", "%" } })
             {
-                var parts = new List<List<Token>>(); var cur = new List<Token>(); int d = 0; bool concat = false, cs = false;
+                var parts = new List<List<Token>>(); var cur = new List<Token>(); var opl = new List<string>(); int d = 0; bool concat = false, cs = false;
                 for (int i = 0; i < e.Count; i++)
                 {
                     var k = e[i];
                     if (k.T == TT.LP) d++; else if (k.T == TT.RP) d--;
                     if (k.Is("case")) cs = true; // don't split inside CASE
                     if (d == 0 && !cs && k.T == TT.Op && ops.Contains(k.V) && cur.Count > 0 && !(cur[cur.Count - 1].T == TT.Op))
-                    { if (k.V == "||") concat = true; parts.Add(cur); cur = new List<Token>(); continue; }
+                    { if (k.V == "||") concat = true; parts.Add(cur); opl.Add(k.V); cur = new List<Token>(); continue; }
                     cur.Add(k);
                 }
                 parts.Add(cur);
@@ -623,7 +623,7 @@ namespace SqlServerStandIn
                 {
                     if (concat) return SqlType.Text;
                     SqlType r = null; bool text = false;
-                    foreach (var p in parts) { var pt = InferImpl(p); if (pt != null && pt.K == Kind.Text) text = true; else r = SqlType.Higher(r, pt); }
+                    for (int pi = 0; pi < parts.Count; pi++) { var pt = InferImpl(parts[pi]); if (pt != null && pt.K == Kind.Text) text = true; else r = pi == 0 ? pt : SqlType.Arith(r, opl[pi - 1], pt); }
                     if (text && ops[0] == "+")
                     {
                         // same rule as Concat: a string meeting a number becomes the number
@@ -666,9 +666,9 @@ namespace SqlServerStandIn
                 {
                     case TT.Num:
                         if (f.V.Contains("e") || f.V.Contains("E")) return SqlType.Float;
-                        if (f.V.Contains(".")) { int sc = f.V.Length - f.V.IndexOf('.') - 1; return new SqlType(Kind.Decimal) { P = 38, S = (byte)Math.Min(38, sc), Name = "numeric" }; }
+                        if (f.V.Contains(".")) { int sc = f.V.Length - f.V.IndexOf('.') - 1; return new SqlType(Kind.Decimal) { P = (byte)Math.Min(38, Math.Max(1, f.V.Substring(0, f.V.IndexOf('.')).TrimStart('0').Length + sc)), S = (byte)Math.Min(38, sc), Name = "numeric" }; }
                         long l; if (long.TryParse(f.V, out l) && l >= int.MinValue && l <= int.MaxValue) return SqlType.Int;
-                        return new SqlType(Kind.Decimal) { P = 38, S = 0, Name = "numeric" };
+                        return new SqlType(Kind.Decimal) { P = (byte)Math.Min(38, f.V.Length), S = 0, Name = "numeric" };
                     case TT.Str: return SqlType.Text;
                     case TT.Var: return VarType(f.V);
                     case TT.Ident: if (f.Is("null")) return null; return Database.ColumnType(f.V);

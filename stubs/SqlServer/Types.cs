@@ -48,6 +48,34 @@ namespace SqlServerStandIn
             return b.Rank > a.Rank ? b : a;
         }
 
+        /// <summary>Type of a op b: decimal (with integers as decimal(10,0) etc.) takes SQL Server's precision and
+        /// scale rules, so division keeps at least 6 decimals (50.0/200.0 = 0.250000); else the higher type.</summary>
+        public static SqlType Arith(SqlType a, string op, SqlType b)
+        {
+            var h = Higher(a, b);
+            if (a == null || b == null || h.K != Kind.Decimal) return h;
+            int p1 = DecP(a), s1 = a.K == Kind.Decimal ? a.S : 0, p2 = DecP(b), s2 = b.K == Kind.Decimal ? b.S : 0, p, s;
+            switch (op)
+            {
+                case "+": case "-": s = Math.Max(s1, s2); p = s + Math.Max(p1 - s1, p2 - s2) + 1; if (p > 38) s = Math.Max(0, 38 - Math.Max(p1 - s1, p2 - s2)); break;
+                case "*": s = s1 + s2; p = p1 + p2 + 1; break;
+                case "/": s = Math.Max(6, s1 + p2 + 1); p = p1 - s1 + s2 + s; break;
+                default: s = Math.Max(s1, s2); p = Math.Min(p1 - s1, p2 - s2) + s; break;
+            }
+            if (p > 38 && (op == "*" || op == "/")) s = p - s < 32 ? Math.Min(s, 38 - (p - s)) : Math.Min(s, 6);
+            s = Math.Min(s, 28); // a .NET decimal holds no more
+            return new SqlType(Kind.Decimal) { P = (byte)Math.Min(38, p), S = (byte)s, Name = "numeric(" + Math.Min(38, p) + "," + s + ")" };
+        }
+
+        static int DecP(SqlType t)
+        {
+            switch (t.K)
+            {
+                case Kind.Decimal: return t.P == 0 ? 18 : t.P; case Kind.BigInt: return 19; case Kind.Int: return 10;
+                case Kind.SmallInt: return 5; case Kind.TinyInt: return 3; default: return 1;
+            }
+        }
+
         /// <summary>Parses a SQL Server type: base name and its arguments ("max" or numbers).</summary>
         public static SqlType Parse(string baseName, IList<string> args)
         {
