@@ -292,8 +292,7 @@ namespace SurveyModel
         /// <summary>
         /// Sets SalaryStatus for one payroll period, and also stores CheckID when one is given. An
         /// empty CheckID leaves the stored CheckID as it was. Rows are matched by TypeID,
-        /// TypeTimeType, RoleID and period only; FromID does not appear in any of the four
-        /// statements.
+        /// TypeTimeType, RoleID and period, and by FromID when one is given.
         /// </summary>
         private void UpdateStatusSingleFromSalary(string NomiRole, SqlConnection cn, string Status, string TypeID, string FromID, string CheckID, string TypeTimeType, string SalaryTime)
         {
@@ -313,11 +312,11 @@ namespace SurveyModel
             {
                 if (CheckID == "")
                 {
-                    str = "Update SalaryStatus set SalaryStatus=@SalaryStatus where TypeID=@TypeID and TypeTimeType=@TypeTimeType   and RoleID=@RoleID  and datediff({0}, @SalaryTime,SalaryTime){1}";
+                    str = "Update SalaryStatus set SalaryStatus=@SalaryStatus where TypeID=@TypeID and FromID=@FromID and TypeTimeType=@TypeTimeType   and RoleID=@RoleID  and datediff({0}, @SalaryTime,SalaryTime){1}";
                 }
                 else
                 {
-                    str = "Update SalaryStatus set SalaryStatus=@SalaryStatus,CheckID=@CheckID where TypeID=@TypeID and TypeTimeType=@TypeTimeType  and RoleID=@RoleID  and datediff({0}, @SalaryTime,SalaryTime){1}";
+                    str = "Update SalaryStatus set SalaryStatus=@SalaryStatus,CheckID=@CheckID where TypeID=@TypeID and FromID=@FromID and TypeTimeType=@TypeTimeType  and RoleID=@RoleID  and datediff({0}, @SalaryTime,SalaryTime){1}";
                 }
             }
 
@@ -1550,8 +1549,8 @@ namespace SurveyModel
 
 
         /// <summary>
-        /// Upsert of a payroll-period status. The existence test ignores FromID when it is empty,
-        /// while the update never filters on FromID.
+        /// Upsert of a payroll-period status. The existence test and the update ignore FromID when
+        /// it is empty.
         /// </summary>
         public void SaveStatusSingleFromSalary(string NomiRole, string Status, string TypeID, string FromID, string CheckID, string TypeTimeType, string SalaryTime)
         {
