@@ -131,11 +131,11 @@ namespace PelveDor
            if (WhereCondition == "")
            {
 
-               cmLP.CommandText = "select " + chosedimname + ",count(*) from  " + TableName + " where " + DimName + "Key in (" + jsonstr + ")"+" group by "+chosedimname;
+               cmLP.CommandText = "select " + chosedimname + ",count(*) from  " + TableName + " where " + (jsonstr == "2" ? "1=1" : DimName + "Key in (" + jsonstr + ")")+" group by "+chosedimname;
            }
            else 
            {
-               cmLP.CommandText = "select " + chosedimname + ",count(*) from  " + TableName + " "+WhereCondition+ " and " + DimName + "Key in (" + jsonstr + ")" + " group by " + chosedimname; 
+               cmLP.CommandText = "select " + chosedimname + ",count(*) from  " + TableName + " "+WhereCondition+ " and " + (jsonstr == "2" ? "1=1" : DimName + "Key in (" + jsonstr + ")") + " group by " + chosedimname; 
            }
                cmLP.CommandTimeout = 0;
            drLP = cmLP.ExecuteReader();
@@ -697,7 +697,7 @@ namespace PelveDor
                a.ChoseTime(QuitType, DateTime.Now, ref SearchFromTime);
            }
 
-           a.GetKPIValue(myKPIInfo, QuitType, SearchFromTime, FatherKey, AimLevel, true, ref mainstr, DirectlyChildren, "SUM", SpecialDict);
+           a.GetKPIValue(myKPIInfo, QuitType, SearchFromTime, FatherKey, AimLevel, true, ref DirectlyChildren, mainstr, "SUM", SpecialDict);
 
            string strValue = "";
            if (a.FactResultDt.Rows.Count > 0)
