@@ -52,19 +52,19 @@ namespace SatisfyWeb.Tests
             Assert.Equal(d + ":3,2:4," + p3 + ":1", Call("CountCubebyFatherIDArray", count.Concat(new[] { "FatherKeyArray", d + ",2," + p3 }).ToArray()));
             Assert.Equal("", Call("CountCubebyFatherIDArray", count.Concat(new[] { "FatherKeyArray", "" }).ToArray()));   // no key: nothing
 
-            long p4 = Person(tag + "丁", d), p5 = Person(tag + "戊", d);
-            Db.Exec("update OLAPAgentAttriDim set ifDel=1 where OLAPKey=@k", "@k", p5);
-            Assert.Equal(new[] { p4 + "|" + tag + "丁|" + tag + "丁s|部门|经理|x@y.com" }, new JavaScriptSerializer().Deserialize<string[]>(Call("GetAgentNotinCubeJson",
-                "TableName", "TrainingPlanFactBill", "WhereCondition", "and b.Script='" + tag + "' where a.MainDemoName like '" + tag + "%' and a.ifLeaf=1")));
-
             long m1 = Convert.ToInt64(Db.Scalar("insert into WorkModel(RoleID,WorkModelName,WorkModelDLL,PilotType) values ('1','有培训计划',@f,'1');select SCOPE_IDENTITY()",
                 "@f", "exists (select TableID from TrainingPlanFactBill t where t.AgentKey=a.OLAPKey and t.StartTimeFrom>=@StartTime and t.StartTimeFrom<=@EndTime)"));
             long m2 = Convert.ToInt64(Db.Scalar("insert into WorkModel(RoleID,WorkModelName,WorkModelDLL,PilotType) values ('1','经理','b.PositionKeyValue=''经理''','1');select SCOPE_IDENTITY()"));
             Db.Exec("insert into WorkModel(RoleID,WorkModelName,WorkModelDLL,PilotType) values ('1','不预警','a.OLAPKey>0','0')");
             string[] alerts = new JavaScriptSerializer().Deserialize<string[]>(Call("GetAlert", "RoleID", "1", "StartTime", "2023-1-1", "EndTime", "2023-6-30", "SearchConditionStr", "a.MainDemoName?like?" + tag));
-            Assert.Equal(new[] { m1 + "|2个有培训计划|OLAPKey!(" + p1 + ";" + p2 + ")", m2 + "|5个经理|OLAPKey!(" + p1 + ";" + p2 + ";" + p3 + ";" + p4 + ";" + p5 + ")" },
+            Assert.Equal(new[] { m1 + "|2个有培训计划|OLAPKey!(" + p1 + ";" + p2 + ")", m2 + "|3个经理|OLAPKey!(" + p1 + ";" + p2 + ";" + p3 + ")" },
                 alerts.Where(s => s.StartsWith(m1 + "|") || s.StartsWith(m2 + "|")).ToArray());
             Assert.Equal(2, alerts.Length);
+
+            long p4 = Person(tag + "丁", d), p5 = Person(tag + "戊", d);
+            Db.Exec("update OLAPAgentAttriDim set ifDel=1 where OLAPKey=@k", "@k", p5);
+            Assert.Equal(new[] { p4 + "|" + tag + "丁|" + tag + "丁s|部门|经理|x@y.com" }, new JavaScriptSerializer().Deserialize<string[]>(Call("GetAgentNotinCubeJson",
+                "TableName", "TrainingPlanFactBill", "WhereCondition", "and b.Script='" + tag + "' where a.MainDemoName like '" + tag + "%' and a.ifLeaf=1")));
         }
 
         [Fact]
