@@ -283,7 +283,7 @@ namespace DLLforSatisfyWeb
                     list.Add(key);
                 }
             }
-            if (!leaf.ContainsKey(root)) return "";
+            if (!leaf.ContainsKey(root)) return "'" + root + "'";   // 不存在的节点：只有它自己，查询得到空结果
             List<string> keys = new List<string>();
             Dictionary<long, bool> visited = new Dictionary<long, bool>();
             Queue<long> queue = new Queue<long>();
