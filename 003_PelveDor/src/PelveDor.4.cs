@@ -333,8 +333,7 @@ namespace PelveDor
                     for (int i = 0; i < values.Count; i++)
                     {
                         // In the complex case, fromAttri 0 columns come from the main table a and
-                        // 1 from the attribute table b. An a-column only sets KeyStr and valueStr
-                        // and is never added to cmStr.
+                        // 1 from the attribute table b; both are added to cmStr with their prefix.
                         if (MyDllForWeb.GetSubString(values[i].ToString(), "|", 3) == "0")
                         {
                             KeyStr = MyDllForWeb.GetSubString(values[i].ToString(), "|", 2);
@@ -344,6 +343,9 @@ namespace PelveDor
                         {
                             KeyStr = MyDllForWeb.GetSubString(values[i].ToString(), "|", 2);
                             valueStr = "b." + MyDllForWeb.GetSubString(values[i].ToString(), "|", 1);
+                        }
+                        if (MyDllForWeb.GetSubString(values[i].ToString(), "|", 3) == "0" || MyDllForWeb.GetSubString(values[i].ToString(), "|", 3) == "1")
+                        {
                             if (KeyStr == "6" || KeyStr == "66" || KeyStr == "2" || KeyStr == "12" )
                             {
                                 if (cmStr == "")
