@@ -331,7 +331,7 @@ namespace PelveDor
             string PrivilegeStr = " ((a.ifdel=0 and b.ifdel=0) or (a.ifdel=1 and a.LeaveResonKey<>61 and a.ifclosekey =1 and b.ifLeaveKey=2)) ";
 
             string SQLStr = "SELECT a.OLAPKey,a.MainDemoName,a.SexKey,a.XMLIcon,a.Birthday,a.Race,a.EarlyStartTime,a.PartyMemberKey,a.IDCard,a.RegionKey,a.IDSecu,a.MarrageKey,b.EducationKey,a.Address,a.HomeTel,a.Email,a.Mobile,a.ContactPerson,a.ContactPersonTel,b.PositionKey,b.ifBackBoneKey,b.ExeLevelKey,b.ExployTypeKey,a.SourceKey,a.PassKey,a.script,a.Others1,a.LeaveResonKey FROM OLAPAgentDim AS a LEFT OUTER JOIN OLAPAgentAttriDim AS b ON a.OLAPKey = b.OLAPKey";
-            SQLStr = SQLStr + " WHERE (a.OLAPKey =@OLAPKey) AND " + PrivilegeStr + " AND (a.IfLeaf = 1) and RoleID=@RoleID";
+            SQLStr = SQLStr + " WHERE (a.OLAPKey =@OLAPKey) AND " + PrivilegeStr + " AND (a.IfLeaf = 1) and a.RoleID=@RoleID";
 
             List<string> retunarray = new List<string>();
             DateTime NowTime = DateTime.Now;
