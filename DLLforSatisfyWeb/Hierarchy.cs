@@ -212,27 +212,19 @@ namespace DLLforSatisfyWeb
                     DataRow n = result.NewRow();
                     foreach (DataColumn c in toRows.Columns)
                         if (result.Columns.Contains(c.ColumnName)) n[c.ColumnName] = row[c];
-                    HierSet(n, "ToID", p[0]);
-                    HierSet(n, "MainDemoName", p[1]);
-                    HierSet(n, "FatherKeyValue", p[2]);
-                    HierSet(n, "PositionKeyValue", p[3]);
-                    HierSet(n, "SourceKey", p[4]);
-                    HierSet(n, "FatherKey", p[5]);
-                    HierSet(n, "XMLIcon", p[6]);
-                    HierSet(n, "PersonSiSolutionKey", p[7]);
-                    HierSet(n, "tousertype", "1");
+                    SetCell(n, "ToID", p[0]);
+                    SetCell(n, "MainDemoName", p[1]);
+                    SetCell(n, "FatherKeyValue", p[2]);
+                    SetCell(n, "PositionKeyValue", p[3]);
+                    SetCell(n, "SourceKey", p[4]);
+                    SetCell(n, "FatherKey", p[5]);
+                    SetCell(n, "XMLIcon", p[6]);
+                    SetCell(n, "PersonSiSolutionKey", p[7]);
+                    SetCell(n, "tousertype", "1");
                     result.Rows.Add(n);
                 }
             }
             return result;
-        }
-
-        static void HierSet(DataRow row, string column, string value)
-        {
-            if (!row.Table.Columns.Contains(column)) return;
-            DataColumn c = row.Table.Columns[column];
-            if (value == "") { row[c] = DBNull.Value; return; }
-            row[c] = c.DataType == typeof(string) ? (object)value : Convert.ChangeType(value, c.DataType, CultureInfo.InvariantCulture);
         }
         #endregion
 
