@@ -43,12 +43,26 @@ namespace SatisfyWeb.Tests
             }
         }
 
-        /// <summary>GET of a page of the started web program (SATISFYWEB_URL), e.g. Page("/002_CubeHelper/src/CubeHelper.aspx?SearchInput=…"); the body as text.</summary>
+        /// <summary>The address of pathAndQuery on the started web program (SATISFYWEB_URL).</summary>
+        public static string Url(string pathAndQuery)
+        {
+            return (Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/') + pathAndQuery;
+        }
+
+        /// <summary>GET of a page of the started web program, e.g. Page("/002_CubeHelper/src/CubeHelper.aspx?SearchInput=…"); the body as text.</summary>
         public static string Page(string pathAndQuery)
         {
-            string url = (Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/');
             using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-                return http.GetStringAsync(url + pathAndQuery).Result;
+                return http.GetStringAsync(Url(pathAndQuery)).Result;
+        }
+
+        /// <summary>PelveDor.aspx with SearchInput=handler and the request fields given as name, value, name, value …</summary>
+        public static string PelveDor(string handler, params object[] nameValues)
+        {
+            string q = "/003_PelveDor/src/PelveDor.aspx?SearchInput=" + handler;
+            for (int i = 0; i + 1 < nameValues.Length; i += 2)
+                q += "&" + nameValues[i] + "=" + Uri.EscapeDataString(nameValues[i + 1].ToString());
+            return Page(q);
         }
 
         /// <summary>A name no other test uses.</summary>

@@ -8,14 +8,6 @@ namespace SatisfyWeb.Tests
     /// <summary>PelveDor.aspx over HTTP: J5 counts and alerts, J6 save / numbering / checks, J7 KPI value and dashboard.</summary>
     public class PelveDorCountSaveKpiTests
     {
-        static string Call(string handler, params string[] nameValues)
-        {
-            string q = "/003_PelveDor/src/PelveDor.aspx?SearchInput=" + handler;
-            for (int i = 0; i + 1 < nameValues.Length; i += 2)
-                q += "&" + nameValues[i] + "=" + Uri.EscapeDataString(nameValues[i + 1]);
-            return Db.Page(q);
-        }
-
         static string[] Sorted(string json)
         {
             return new JavaScriptSerializer().Deserialize<string[]>(json).OrderBy(s => s).ToArray();
@@ -44,26 +36,26 @@ namespace SatisfyWeb.Tests
             DateTime day = new DateTime(2023, 5, 2);
             Plan(p1, tag, "A", day, 1); Plan(p1, tag, "B", day, 2); Plan(p2, tag, "A", day, 3); Plan(p3, tag, "A", day.AddMonths(3), 4);
             string where = "where Script='" + tag + "'";
-            Assert.Equal(new[] { "A|3", "B|1" }, Sorted(Call("GetCubebyDimCountJson", "DimName", "support4", "TableName", "TrainingPlanFactBill", "WhereCondition", where)));
+            Assert.Equal(new[] { "A|3", "B|1" }, Sorted(Db.PelveDor("GetCubebyDimCountJson", "DimName", "support4", "TableName", "TrainingPlanFactBill", "WhereCondition", where)));
             string[] part = { "chosedimname", "support4", "DimName", "Agent", "TableName", "TrainingPlanFactBill", "WhereCondition", where };
-            Assert.Equal(new[] { "A|2", "B|1" }, Sorted(Call("GetCubebyDimPartCountJson", part.Concat(new[] { "FatherKey", d.ToString() }).ToArray())));
-            Assert.Equal(new[] { "A|3", "B|1" }, Sorted(Call("GetCubebyDimPartCountJson", part.Concat(new[] { "FatherKey", "" }).ToArray())));   // no father: everybody
+            Assert.Equal(new[] { "A|2", "B|1" }, Sorted(Db.PelveDor("GetCubebyDimPartCountJson", part.Concat(new[] { "FatherKey", d.ToString() }).ToArray())));
+            Assert.Equal(new[] { "A|3", "B|1" }, Sorted(Db.PelveDor("GetCubebyDimPartCountJson", part.Concat(new[] { "FatherKey", "" }).ToArray())));   // no father: everybody
             string[] count = { "DimName", "Agent", "CubeTable", "TrainingPlanFactBill", "SelectColumn", "Script", "SelectValue", tag };
-            Assert.Equal(d + ":3,2:4," + p3 + ":1", Call("CountCubebyFatherIDArray", count.Concat(new[] { "FatherKeyArray", d + ",2," + p3 }).ToArray()));
-            Assert.Equal("", Call("CountCubebyFatherIDArray", count.Concat(new[] { "FatherKeyArray", "" }).ToArray()));   // no key: nothing
+            Assert.Equal(d + ":3,2:4," + p3 + ":1", Db.PelveDor("CountCubebyFatherIDArray", count.Concat(new[] { "FatherKeyArray", d + ",2," + p3 }).ToArray()));
+            Assert.Equal("", Db.PelveDor("CountCubebyFatherIDArray", count.Concat(new[] { "FatherKeyArray", "" }).ToArray()));   // no key: nothing
 
             long m1 = Convert.ToInt64(Db.Scalar("insert into WorkModel(RoleID,WorkModelName,WorkModelDLL,PilotType) values ('1','有培训计划',@f,'1');select SCOPE_IDENTITY()",
                 "@f", "exists (select TableID from TrainingPlanFactBill t where t.AgentKey=a.OLAPKey and t.StartTimeFrom>=@StartTime and t.StartTimeFrom<=@EndTime)"));
             long m2 = Convert.ToInt64(Db.Scalar("insert into WorkModel(RoleID,WorkModelName,WorkModelDLL,PilotType) values ('1','经理','b.PositionKeyValue=''经理''','1');select SCOPE_IDENTITY()"));
             Db.Exec("insert into WorkModel(RoleID,WorkModelName,WorkModelDLL,PilotType) values ('1','不预警','a.OLAPKey>0','0')");
-            string[] alerts = new JavaScriptSerializer().Deserialize<string[]>(Call("GetAlert", "RoleID", "1", "StartTime", "2023-1-1", "EndTime", "2023-6-30", "SearchConditionStr", "a.MainDemoName?like?" + tag));
+            string[] alerts = new JavaScriptSerializer().Deserialize<string[]>(Db.PelveDor("GetAlert", "RoleID", "1", "StartTime", "2023-1-1", "EndTime", "2023-6-30", "SearchConditionStr", "a.MainDemoName?like?" + tag));
             Assert.Equal(new[] { m1 + "|2个有培训计划|OLAPKey!(" + p1 + ";" + p2 + ")", m2 + "|3个经理|OLAPKey!(" + p1 + ";" + p2 + ";" + p3 + ")" },
                 alerts.Where(s => s.StartsWith(m1 + "|") || s.StartsWith(m2 + "|")).ToArray());
             Assert.Equal(2, alerts.Length);
 
             long p4 = Person(tag + "丁", d), p5 = Person(tag + "戊", d);
             Db.Exec("update OLAPAgentAttriDim set ifDel=1 where OLAPKey=@k", "@k", p5);
-            Assert.Equal(new[] { p4 + "|" + tag + "丁|" + tag + "丁s|部门|经理|x@y.com" }, new JavaScriptSerializer().Deserialize<string[]>(Call("GetAgentNotinCubeJson",
+            Assert.Equal(new[] { p4 + "|" + tag + "丁|" + tag + "丁s|部门|经理|x@y.com" }, new JavaScriptSerializer().Deserialize<string[]>(Db.PelveDor("GetAgentNotinCubeJson",
                 "TableName", "TrainingPlanFactBill", "WhereCondition", "and b.Script='" + tag + "' where a.MainDemoName like '" + tag + "%' and a.ifLeaf=1")));
         }
 
@@ -74,9 +66,9 @@ namespace SatisfyWeb.Tests
             long p1 = Person(tag + "甲", 2), p2 = Person(tag + "乙", 2), p3 = Person(tag + "丙", 2);
             Func<long, string, object> col = (k, c) => Db.Scalar("select " + c + " from OLAPAgentDim where OLAPKey=@k", "@k", k);
             string[] save = { "TableName", "OLAPAgentDim", "InputName", "OLAPKey", "InputValue", p1.ToString(), "TargetName", "Email", "TargetValue", "new@x.com", "WhereCondition", "", "UpdateCach", "Agent" };
-            Assert.Equal("", Call("SaveNameValuesJson", save));
+            Assert.Equal("", Db.PelveDor("SaveNameValuesJson", save));
             Assert.Equal(new object[] { "new@x.com", "x@y.com" }, new[] { col(p1, "Email"), col(p2, "Email") });
-            Call("SaveNameValuesJson", "TableName", "OLAPAgentDim", "InputName", "FatherKey", "InputValue", "2", "TargetName", "Script", "TargetValue", tag,
+            Db.PelveDor("SaveNameValuesJson", "TableName", "OLAPAgentDim", "InputName", "FatherKey", "InputValue", "2", "TargetName", "Script", "TargetValue", tag,
                 "WhereCondition", "MainDemoName like '" + tag + "%' and OLAPKey<>" + p3, "UpdateCach", "AssessTo");
             Assert.Equal(new object[] { tag, tag, null }, new[] { col(p1, "Script"), col(p2, "Script"), col(p3, "Script") });
 
@@ -84,23 +76,23 @@ namespace SatisfyWeb.Tests
             Db.Exec("update OLAPAgentDim set Script=@t,StartTime=@d,ShowOrder=@o where OLAPKey=@k", "@t", tag, "@d", new DateTime(2023, 11, 30), "@o", 6, "@k", p2);
             Db.Exec("update OLAPAgentDim set Script=@t,StartTime=@d,ShowOrder=@o where OLAPKey=@k", "@t", tag, "@d", new DateTime(2024, 1, 1), "@o", 99, "@k", p3);
             string[] year = { "SelectColumn", "Script", "SearchValue", tag, "ParaValue", "2023-7-1" };
-            Assert.Equal("7", Call("GetYearMaxValueJson", year.Concat(new[] { "FromWhere", "Dim", "NameKey", "Agent", "Para", "StartTime", "TargetColumn", "ShowOrder" }).ToArray()));
+            Assert.Equal("7", Db.PelveDor("GetYearMaxValueJson", year.Concat(new[] { "FromWhere", "Dim", "NameKey", "Agent", "Para", "StartTime", "TargetColumn", "ShowOrder" }).ToArray()));
             Plan(p1, tag, "A", new DateTime(2023, 1, 1), 3); Plan(p2, tag, "A", new DateTime(2023, 12, 31), 11); Plan(p2, tag, "A", new DateTime(2022, 12, 31), 50);
             string[] cube = { "FromWhere", "Cube", "NameKey", "CubeTrainingPlanFact", "Para", "StartTimeFrom", "TargetColumn", "OAOrderNum" };
-            Assert.Equal("12", Call("GetYearMaxValueJson", year.Concat(cube).ToArray()));
-            Assert.Equal("", Call("GetYearMaxValueJson", year.Take(3).Concat(new[] { "x", "ParaValue", "2023-7-1" }).Concat(cube).ToArray()));   // nothing in that year
+            Assert.Equal("12", Db.PelveDor("GetYearMaxValueJson", year.Concat(cube).ToArray()));
+            Assert.Equal("", Db.PelveDor("GetYearMaxValueJson", year.Take(3).Concat(new[] { "x", "ParaValue", "2023-7-1" }).Concat(cube).ToArray()));   // nothing in that year
 
             foreach (string num in new[] { tag + "0003", tag + "0011", tag + "123", "X" + tag + "0500" })
                 Db.Exec("insert into OAOrderFactBill(RoleID,FullOrderNum) values ('1',@n)", "@n", num);
-            Assert.Equal(tag + "0012", Call("GetNextOrderNum", "Prefix", tag, "TableName", "OAOrderFactBill", "SelectColumn", "FullOrderNum", "numlengh", "4"));
-            Assert.Equal(tag + "124", Call("GetNextOrderNum", "Prefix", tag, "TableName", "OAOrderFactBill", "SelectColumn", "FullOrderNum", "numlengh", "3"));
+            Assert.Equal(tag + "0012", Db.PelveDor("GetNextOrderNum", "Prefix", tag, "TableName", "OAOrderFactBill", "SelectColumn", "FullOrderNum", "numlengh", "4"));
+            Assert.Equal(tag + "124", Db.PelveDor("GetNextOrderNum", "Prefix", tag, "TableName", "OAOrderFactBill", "SelectColumn", "FullOrderNum", "numlengh", "3"));
 
             Db.Exec("update OLAPAgentDim set SourceKey=@s where OLAPKey=@k", "@s", tag + "乙s", "@k", p3);
-            Func<string, string, string> dup = (exclude, value) => Call("ifCheckDimDunplicate", "ExcludeKey", exclude, "SelectColumn", "SourceKey", "RoleID", "1", "SearchValue", value, "NameKey", "Agent");
+            Func<string, string, string> dup = (exclude, value) => Db.PelveDor("ifCheckDimDunplicate", "ExcludeKey", exclude, "SelectColumn", "SourceKey", "RoleID", "1", "SearchValue", value, "NameKey", "Agent");
             Assert.Equal("1", dup(p2.ToString(), tag + "乙s"));   // a duplicate
             Assert.Equal("0", dup(p1.ToString(), tag + "甲s"));
             Assert.Equal("1", dup("", tag + "甲s"));
-            Assert.Equal("", Call("ClearDemicCach", "key", tag));
+            Assert.Equal("", Db.PelveDor("ClearDemicCach", "key", tag));
         }
 
         [Fact]
@@ -111,7 +103,7 @@ namespace SatisfyWeb.Tests
             long d = Kpi.Agent(Db.Unique("部"), 2, false), p1 = Kpi.Agent(Db.Unique("甲"), d, true), p2 = Kpi.Agent(Db.Unique("乙"), d, true), other = Kpi.Agent(Db.Unique("外"), 2, true);
             Kpi.Fact(p1, new DateTime(2023, 3, 5), 100, 0.125m); Kpi.Fact(p2, new DateTime(2023, 3, 31), 50, 0.25m);
             Kpi.Fact(p1, new DateTime(2023, 4, 1), 7); Kpi.Fact(other, new DateTime(2023, 3, 9), 1000);
-            Func<long, string, string> kpi = (id, str) => Call("GetKPIJson", "SearchValue", id.ToString(), "GetKPIStr", str);
+            Func<long, string, string> kpi = (id, str) => Db.PelveDor("GetKPIJson", "SearchValue", id.ToString(), "GetKPIStr", str);
             Assert.Equal("150", kpi(k, "TIMETYPE?x?YM~SEARCHTIME?x?2023-3-9~USER?x?" + d + "~LEVEL?x?1"));
             Assert.Equal("157", kpi(k, "TIMETYPE?x?Y~SEARCHTIME?x?2023-3-9~LEVEL?x?1~USER?x?" + d));
             Assert.Equal("107", kpi(k, "TIMETYPE?x?Y~SEARCHTIME?x?2023-3-9~USER?x?" + p1 + "~LEVEL?x?-1"));
@@ -131,8 +123,8 @@ namespace SatisfyWeb.Tests
             board("外部", b3, 1, 4, "1", "", "Agent" + other + ":外");
             string[] args = { "FatherKey", b2.ToString(), "TimeStart", "2023-3-1", "TimeEnd", "2023-3-31" };
             Assert.Equal(b2 + ".总览." + b3 + "~流程~1|" + sol + "|审批|Amount|金额|2|2|100:150:?2|||||||达成:0.125:%",
-                Call("GetDashBoard", args.Concat(new[] { "UserID", p1.ToString() }).ToArray()));
-            Assert.Equal(b2 + ".总览." + b3 + "~流程~", Call("GetDashBoard", args.Concat(new[] { "UserID", "99999999" }).ToArray()));   // an unknown user sees no item
+                Db.PelveDor("GetDashBoard", args.Concat(new[] { "UserID", p1.ToString() }).ToArray()));
+            Assert.Equal(b2 + ".总览." + b3 + "~流程~", Db.PelveDor("GetDashBoard", args.Concat(new[] { "UserID", "99999999" }).ToArray()));   // an unknown user sees no item
         }
     }
 }

@@ -13,14 +13,6 @@ namespace SatisfyWeb.Tests
     {
         static readonly DLLforSatisfyWeb.DLLforSatisfyWeb dll = new DLLforSatisfyWeb.DLLforSatisfyWeb();
 
-        static string Call(string handler, params string[] nameValues)
-        {
-            string q = "/003_PelveDor/src/PelveDor.aspx?SearchInput=" + handler;
-            for (int i = 0; i + 1 < nameValues.Length; i += 2)
-                q += "&" + nameValues[i] + "=" + Uri.EscapeDataString(nameValues[i + 1]);
-            return Db.Page(q);
-        }
-
         /// <summary>The mail file in Web.config's pickup folder that is addressed to "to" (other runs share the folder).</summary>
         static string MailTo(string to)
         {
@@ -39,7 +31,7 @@ namespace SatisfyWeb.Tests
             Func<long, long> row = k => Convert.ToInt64(Db.Scalar("insert into TrainingPlanFactBill(RoleID,AgentKey,support4) values ('1',@k,@p);select SCOPE_IDENTITY()", "@k", k, "@p", plan));
             long ra = row(a), rb = row(b), ro = row(outside);
 
-            string result = Call("SendTrainingNeedMail", "sendtype", "1", "emails", "", "emailcc", "", "backemail", "", "subject", subject, "body", "<b>请报名</b>", "planid", plan, "FatherKey", dept.ToString());
+            string result = Db.PelveDor("SendTrainingNeedMail", "sendtype", "1", "emails", "", "emailcc", "", "backemail", "", "subject", subject, "body", "<b>请报名</b>", "planid", plan, "FatherKey", dept.ToString());
             Assert.Equal(new[] { n1 + "|" + good + "|", n2 + "|not-an-address|无效email地址" }, result.Split(',').OrderBy(s => s.StartsWith(n1) ? 0 : 1));
             Func<long, object> script5 = t => Db.Scalar("select Script5 from TrainingPlanFactBill where TableID=@t", "@t", t);
             Assert.Equal("发送成功", script5(ra));
@@ -54,7 +46,7 @@ namespace SatisfyWeb.Tests
             Assert.Contains("Content-Type: text/html; charset=utf-8", mail);
             Assert.Equal("<b>请报名</b>", Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n") + 4).Trim())));
 
-            Assert.Equal("||当前没有选中任何email地址。", Call("SendTrainingNeedMail", "sendtype", "0", "emails", "", "subject", subject, "planid", plan));
+            Assert.Equal("||当前没有选中任何email地址。", Db.PelveDor("SendTrainingNeedMail", "sendtype", "0", "emails", "", "subject", subject, "planid", plan));
         }
 
         [Fact]
@@ -67,16 +59,16 @@ namespace SatisfyWeb.Tests
             Db.AddAgent(twin, t1, stored, md5, null);
             Db.AddAgent(twin, t2, stored, md5, null);
 
-            string[] user = Call("GetEnterSys", "username", name, "password", "pw1", "sourcekey", "").Split('^');
+            string[] user = Db.PelveDor("GetEnterSys", "username", name, "password", "pw1", "sourcekey", "").Split('^');
             Assert.Equal(5, user.Length);
             Assert.Equal(new[] { name, "1", id.ToString() }, new[] { user[0], user[1], user[4] });
             Assert.StartsWith("管理员#" + name + "~经理~全部~2~" + sk + "~~x@y.com~#", user[2]);
-            Assert.Equal(id.ToString(), Call("GetEnterSys", "username", "whoever", "password", "pw1", "sourcekey", sk).Split('^')[4]);
-            Assert.Equal("error", Call("GetEnterSys", "username", name, "password", "pw2", "sourcekey", ""));
-            Assert.Equal("error", Call("GetEnterSys", "username", Db.Unique("无"), "password", "pw1", "sourcekey", ""));
-            Assert.Equal(new[] { t1, t2 }.OrderBy(k => k), Call("GetEnterSys", "username", twin, "password", "pw1", "sourcekey", "").Replace("dunplicate:", "").Split(',').OrderBy(k => k));
+            Assert.Equal(id.ToString(), Db.PelveDor("GetEnterSys", "username", "whoever", "password", "pw1", "sourcekey", sk).Split('^')[4]);
+            Assert.Equal("error", Db.PelveDor("GetEnterSys", "username", name, "password", "pw2", "sourcekey", ""));
+            Assert.Equal("error", Db.PelveDor("GetEnterSys", "username", Db.Unique("无"), "password", "pw1", "sourcekey", ""));
+            Assert.Equal(new[] { t1, t2 }.OrderBy(k => k), Db.PelveDor("GetEnterSys", "username", twin, "password", "pw1", "sourcekey", "").Replace("dunplicate:", "").Split(',').OrderBy(k => k));
 
-            Assert.Equal("127.0.0.1", Call("GetLocalAddr"));
+            Assert.Equal("127.0.0.1", Db.PelveDor("GetLocalAddr"));
         }
 
         [Fact]
@@ -89,10 +81,10 @@ namespace SatisfyWeb.Tests
                 Db.SetSysPara(44, "企业");
                 Db.SetSysPara(45, "3.1");
                 Db.SetSysPara(23, dll.SetPassword("etl#Pw1"));
-                Assert.Equal("3.1企业版 ", Call("GetLience", "vnum", "3.1"));
-                Assert.Equal("etl#Pw1", Call("GetETLPassword"));
+                Assert.Equal("3.1企业版 ", Db.PelveDor("GetLience", "vnum", "3.1"));
+                Assert.Equal("etl#Pw1", Db.PelveDor("GetETLPassword"));
                 Db.SetSysPara(23, "");
-                Assert.Equal("", Call("GetETLPassword"));
+                Assert.Equal("", Db.PelveDor("GetETLPassword"));
             }
             finally
             {
@@ -101,8 +93,8 @@ namespace SatisfyWeb.Tests
                 Db.SetSysPara(23, v23);
             }
             // no key exists: every edition is answered "not licensed"
-            Assert.Equal("0", Call("GetCP", "vnum", "3.1"));
-            Assert.Equal("0", Call("GetCP", "vnum", ""));
+            Assert.Equal("0", Db.PelveDor("GetCP", "vnum", "3.1"));
+            Assert.Equal("0", Db.PelveDor("GetCP", "vnum", ""));
         }
     }
 }

@@ -12,14 +12,6 @@ namespace SatisfyWeb.Tests
     /// <summary>PelveDor.aspx over HTTP (dispatcher SearchInput=&lt;handler&gt;): J1 definition strings, J2 grids, J3 trees.</summary>
     public class PelveDorPageTests
     {
-        static string Call(string handler, params string[] nameValues)
-        {
-            string q = "/003_PelveDor/src/PelveDor.aspx?SearchInput=" + handler;
-            for (int i = 0; i + 1 < nameValues.Length; i += 2)
-                q += "&" + nameValues[i] + "=" + Uri.EscapeDataString(nameValues[i + 1]);
-            return Db.Page(q);
-        }
-
         /// <summary>A member of OLAP&lt;dim&gt;Dim; key 1 (the unspecified member every list leaves out) is made first.</summary>
         static long AddDim(string dim, string name, long father, int leaf, string sourceKey, string tag, string rate)
         {
@@ -36,7 +28,7 @@ namespace SatisfyWeb.Tests
             foreach (object[] f in new[] { new object[] { "Amount", 1, 1, 2 }, new object[] { "Remark", 1, 0, 1 }, new object[] { "Hidden", 0, 1, 3 } })
                 Db.Exec("insert into CubeDefination(RoleID,CubeID,OASolutionKey,SQLColumnName,DimDemoName,ifShow,ifHide,ifPrint,showorder,DimSolutionID,isTemplate,SolutionRoleKey) values ('1','CubeOA',@s,@c,@c,@show,0,@p,@o,0,0,'r1')",
                     "@s", sol, "@c", f[0], "@show", f[1], "@p", f[2], "@o", f[3]);
-            string[] rows = Call("GetCubeOAFactPrintTree", "solutionid", sol, "ifUseOAMainTable", "0").Split('#');
+            string[] rows = Db.PelveDor("GetCubeOAFactPrintTree", "solutionid", sol, "ifUseOAMainTable", "0").Split('#');
             Assert.Equal(new[] { "Remark", "Amount" }, rows.Select(r => r.Split('|')[0]).ToArray());
             Assert.All(rows, r => Assert.Equal(33, r.Split('|').Length));
             Assert.Equal(new[] { "1", "0" }, rows.Select(r => r.Split('|')[8]).ToArray());   // field 9: 1 = not printed
@@ -51,7 +43,7 @@ namespace SatisfyWeb.Tests
             Db.Exec("insert into DimDefination(RoleID,NameKey,SQLColumnName,DimDemoName,ControlNameStr,fromAttri,ifShow,ifSumary,showorder,DimSolutionID) values ('1','Position','TagValue','人数','4','0',1,1,2,@d)", "@d", sol);
             long a = AddDim("Position", "甲", 2, 1, "", "3", tag), b = AddDim("Position", "乙", 2, 1, "", "4", tag), c = AddDim("Position", "丙", 2, 1, "", "5", tag);
             AddDim("Position", "丁", 2, 1, "", "100", Db.Unique("other"));
-            string json = Call("GetChildFromDimJsonforEdit", "RoleID", "1", "PagerIndex", "2", "PagerNum", "2", "OrderName", "OLAPKey", "sord", "asc",
+            string json = Db.PelveDor("GetChildFromDimJsonforEdit", "RoleID", "1", "PagerIndex", "2", "PagerNum", "2", "OrderName", "OLAPKey", "sord", "asc",
                 "FromWhere", "Dim", "NameKey", "Position", "DimType", "Simple", "SearchConditionStr", "Rate?=?" + tag, "IfDel", "0", "DimsolutionID", sol);
             Dictionary<string, object> grid = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json);
             Assert.Equal(3, Convert.ToInt32(grid["records"]));
@@ -65,7 +57,7 @@ namespace SatisfyWeb.Tests
 
             long top = AddDim("Region", "华东", 2, 0, "", "", ""), s1 = AddDim("Region", "上海", top, 0, "", "t", "r"), s2 = AddDim("Region", "杭州", top, 0, "", "", "");
             AddDim("Region", "门店", top, 1, "", "", "");
-            string xml = Call("GetdimStruc", "RoleID", "1", "DimName", "Region", "nodeid", top.ToString(), "n_level", "1");
+            string xml = Db.PelveDor("GetdimStruc", "RoleID", "1", "DimName", "Region", "nodeid", top.ToString(), "n_level", "1");
             Assert.StartsWith("<?xml version='1.0' encoding='utf-8'?>\n<rows><page>1</page><total>1</total><records>1</records><row><cell>" + s1 + "</cell><cell><![CDATA[上海]]></cell>", xml);
             Assert.Contains("<row><cell>" + s2 + "</cell><cell><![CDATA[杭州]]></cell>", xml);
             Assert.Equal(2, xml.Split(new[] { "<row>" }, StringSplitOptions.None).Length - 1);
@@ -80,11 +72,11 @@ namespace SatisfyWeb.Tests
             Func<long, string, string, string, string> item = (k, n, fc, fs) => string.Format(li, k, n, fc, fs, k == sub ? "ClickshowNoleaf" : "ClickshowDim", k == sub ? "folder" : "file");
             string[] args = { "RoleID", "1", "SearchValue", "Region", "getType", "Leaf", "FatherKey", top.ToString(), "sqlcolumnname", "RegionKey", "FilterType", "0", "fromAttri", "0", "Pre", "p", "ConstrLeaf", "" };
             Assert.Equal(item(shop, "A店", "", "") + item(shop2, "B店", "", "") + item(sub, "广州", "", ""),
-                Call("GetNormalDimJsonTree", args.Concat(new[] { "FilterColumn", "", "FilterStr", "" }).ToArray()));
+                Db.PelveDor("GetNormalDimJsonTree", args.Concat(new[] { "FilterColumn", "", "FilterStr", "" }).ToArray()));
             Assert.Equal(item(shop, "A店", "SourceKey", "!x2") + item(sub, "广州", "SourceKey", "!x2"),
-                Call("GetNormalDimJsonTree", args.Concat(new[] { "FilterColumn", "SourceKey", "FilterStr", "!x2" }).ToArray()));
+                Db.PelveDor("GetNormalDimJsonTree", args.Concat(new[] { "FilterColumn", "SourceKey", "FilterStr", "!x2" }).ToArray()));
 
-            string union = Call("GetNormalDimUnionJsonTree", "RoleID", "1", "SearchValue", "Region", "getType", "NoLeaf", "DataType", "CurrentKey",
+            string union = Db.PelveDor("GetNormalDimUnionJsonTree", "RoleID", "1", "SearchValue", "Region", "getType", "NoLeaf", "DataType", "CurrentKey",
                 "CurrentOrFatherKey", top + ":华南," + shop + ":A店," + sub + ":广州", "ColumnName", "RegionKey", "sendID", "7", "sendPara", "", "encodedContextFilterStr", "", "Constr", "", "ConstrLeaf", "");
             Assert.Equal(2, union.Split(new[] { "<li>" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("id ='OLAPKeyRegion_7_" + top + "'", union);
@@ -98,13 +90,12 @@ namespace SatisfyWeb.Tests
             object paras = Db.Scalar("select count(*) from SysPara");
             using (HttpClient http = new HttpClient())
             {
-                string url = (Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/');
-                HttpResponseMessage r = http.GetAsync(url + "/003_PelveDor/src/PelveDor.aspx?SearchInput=GetSimpleDimJson&RoleID=1&SearchValue=" + Uri.EscapeDataString("Agent;delete from SysPara;--")).Result;
+                HttpResponseMessage r = http.GetAsync(Db.Url("/003_PelveDor/src/PelveDor.aspx?SearchInput=GetSimpleDimJson&RoleID=1&SearchValue=" + Uri.EscapeDataString("Agent;delete from SysPara;--"))).Result;
                 Assert.Equal(HttpStatusCode.InternalServerError, r.StatusCode);
                 Assert.Contains("Invalid name", r.Content.ReadAsStringAsync().Result);
+                Assert.Equal(paras, Db.Scalar("select count(*) from SysPara"));
+                Assert.Equal(HttpStatusCode.NotFound, http.GetAsync(Db.Url("/003_PelveDor/src/PelveDor.aspx?SearchInput=getpointstr")).Result.StatusCode);
             }
-            Assert.Equal(paras, Db.Scalar("select count(*) from SysPara"));
-            Assert.Equal(HttpStatusCode.NotFound, new HttpClient().GetAsync((Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/') + "/003_PelveDor/src/PelveDor.aspx?SearchInput=getpointstr").Result.StatusCode);
         }
     }
 }
