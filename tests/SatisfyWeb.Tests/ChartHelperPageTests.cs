@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Web.Script.Serialization;
 using Xunit;
 
@@ -13,12 +12,7 @@ namespace SatisfyWeb.Tests
     {
         static Dictionary<string, object> Chart(string query)
         {
-            string url = (Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/');
-            using (HttpClient http = new HttpClient())
-            {
-                string body = http.GetStringAsync(url + "/001_ChartHelper/src/ChartHelper.aspx?" + query).Result;
-                return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(body);
-            }
+            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Db.Page("/001_ChartHelper/src/ChartHelper.aspx?" + query));
         }
 
         static List<Dictionary<string, object>> Elements(Dictionary<string, object> chart)
@@ -43,13 +37,14 @@ namespace SatisfyWeb.Tests
             long k = Kpi.Add(Db.Unique("回款"), "cast(Amount1 as decimal(18,2))");
             long d = Kpi.Agent(Db.Unique("二部"), 2, false), p1 = Kpi.Agent(Db.Unique("周"), d, true), p2 = Kpi.Agent(Db.Unique("吴"), d, true);
             Kpi.Fact(p1, Kpi.Month(2), 10); Kpi.Fact(p2, Kpi.Month(2), 5); Kpi.Fact(p2, Kpi.Month(0), 7); Kpi.Fact(p1, Kpi.Month(5), 99);
-            for (int i = 0; i < 3; i++) Kpi.Target(k, d, Kpi.Month(i), 8);
+            Kpi.Fact(Kpi.Agent(Db.Unique("外"), 2, true), Kpi.Month(0), 1000);   // outside the scope
+            for (int i = 0; i < 3; i++) Kpi.Target(k, d, Kpi.Month(i), 8 + i);
             Dictionary<string, object> c = Chart("SearchType=KPI&LogicalKPIID=" + k + "-0-0-0&TimeType=YM&KPIUser=x;" + d + ";1&SearchN=3&ifGoal=true");
             List<Dictionary<string, object>> e = Elements(c);
             Assert.Equal("bar_3d", e[0]["type"]);
             Assert.Equal(new[] { 15m, 0m, 7m }, Values(e[0]));
             Assert.Equal("line", e[1]["type"]);
-            Assert.Equal(new[] { 8m, 8m, 8m }, Values(e[1]));
+            Assert.Equal(new[] { 10m, 9m, 8m }, Values(e[1]));
             Assert.EndsWith("3月趋势图", (string)((Dictionary<string, object>)c["title"])["text"]);
             Assert.Equal(3, ((ArrayList)((Dictionary<string, object>)((Dictionary<string, object>)c["x_axis"])["labels"])["labels"]).Count);
         }

@@ -50,13 +50,6 @@ namespace SatisfyWeb.Tests
             DateTime now = DateTime.Now;
             return new DateTime(now.Year, now.Month, 10).AddMonths(-back);
         }
-
-        public static List<decimal> Values(System.Data.DataTable dt)
-        {
-            List<decimal> l = new List<decimal>();
-            foreach (System.Data.DataRow r in dt.Rows) l.Add(r["Value"].ToString() == "" ? 0 : decimal.Parse(r["Value"].ToString()));
-            return l;
-        }
     }
 
     public class KPIEngineTests
@@ -101,32 +94,6 @@ namespace SatisfyWeb.Tests
                 Assert.Equal("Good", web.GetKPIStatus("1", "0.25", "0.25"));
                 Assert.Equal("Bad", web.GetKPIStatus("1", "1", "2"));
                 Assert.Equal("", web.GetKPIStatus("1", "NULL", "2"));
-            }
-        }
-
-        [Fact]
-        public void KPITrendOfTheLastThreeMonthsWithGoals()
-        {
-            string name = Db.Unique("销售额");
-            long k = Kpi.Add(name, "cast(Amount1 as decimal(18,2))");
-            long d = Kpi.Agent(Db.Unique("销售部"), 2, false), p1 = Kpi.Agent(Db.Unique("张"), d, true), p2 = Kpi.Agent(Db.Unique("李"), d, true);
-            long other = Kpi.Agent(Db.Unique("外"), 2, true);
-            Kpi.Fact(p1, Kpi.Month(2), 100); Kpi.Fact(p2, Kpi.Month(2), 50);
-            Kpi.Fact(p1, Kpi.Month(1), 70);
-            Kpi.Fact(p2, Kpi.Month(0), 30); Kpi.Fact(other, Kpi.Month(0), 1000); Kpi.Fact(p1, Kpi.Month(3), 1000);
-            for (int i = 0; i < 3; i++) Kpi.Target(k, d, Kpi.Month(i), 100 + i);
-            using (SqlConnection cn = Db.Open())
-            {
-                DLLforSatisfyWeb.DLLforSatisfyWeb web = Kpi.Web(cn);
-                ArrayList first = new ArrayList(), periods = new ArrayList();
-                web.ChoseTime("YM", DateTime.Now, ref first);
-                web.GetOldTimeTargetN(3, "YM", first[0].ToString(), ref periods);
-                DLLforSatisfyWeb.LogicalKPIClass l = web.GetLogicalKPI(cn, k.ToString(), "", "", "");
-                string sql = "";
-                web.GetKPIValue(l, "YM", periods, d.ToString(), "1", true, ref sql, "'" + p1 + "','" + p2 + "'", "Sum");
-                Assert.Equal(new List<decimal> { 150, 70, 30 }, Kpi.Values(web.FactResultDt));
-                web.GetKPIGoal(l, "YM", periods, d.ToString(), "1", true, ref sql);
-                Assert.Equal(new List<decimal> { 102, 101, 100 }, Kpi.Values(web.GoalResultDt));
             }
         }
     }
