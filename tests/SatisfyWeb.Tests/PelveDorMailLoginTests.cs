@@ -64,6 +64,7 @@ namespace SatisfyWeb.Tests
             Assert.Equal(new[] { name, "1", id.ToString() }, new[] { user[0], user[1], user[4] });
             Assert.StartsWith("管理员#" + name + "~经理~全部~2~" + sk + "~~x@y.com~#", user[2]);
             Assert.Equal(id.ToString(), Db.PelveDor("GetEnterSys", "username", "whoever", "password", "pw1", "sourcekey", sk).Split('^')[4]);
+            Assert.Equal("error", Db.PelveDor("GetEnterSys", "username", "whoever", "password", "pw2", "sourcekey", sk));
             Assert.Equal("error", Db.PelveDor("GetEnterSys", "username", name, "password", "pw2", "sourcekey", ""));
             Assert.Equal("error", Db.PelveDor("GetEnterSys", "username", Db.Unique("无"), "password", "pw1", "sourcekey", ""));
             Assert.Equal(new[] { t1, t2 }.OrderBy(k => k), Db.PelveDor("GetEnterSys", "username", twin, "password", "pw1", "sourcekey", "").Replace("dunplicate:", "").Split(',').OrderBy(k => k));

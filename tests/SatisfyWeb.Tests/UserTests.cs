@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
@@ -56,35 +55,6 @@ namespace SatisfyWeb.Tests
             {
                 SetSysPara(22, "0");
             }
-        }
-
-        [Fact]
-        public void LoginBySourceKeyFindsThePersonByThatKey()
-        {
-            string sk = Db.Unique("S");
-            long id = Db.AddAgent(Db.Unique("王"), sk, dll.SetPassword("pw1"), null, null);
-            Db.ReloadAgents();
-            User u = new User("1", "whatever", "pw1", sk);
-            Assert.True(u.IsValid);
-            Assert.Equal(id, u.ID);
-            Assert.Equal(sk, u.SourceKey);
-            Assert.False(new User("1", "whatever", "pw2", sk).IsValid);
-        }
-
-        [Fact]
-        public void ADuplicateNameIsRefusedWithItsSourceKeysAndAnUnknownNameIsNoexist()
-        {
-            string name = Db.Unique("赵"), s1 = Db.Unique("S"), s2 = Db.Unique("S");
-            Db.AddAgent(name, s1, dll.SetPassword("pw1"), null, null);
-            Db.AddAgent(name, s2, dll.SetPassword("pw1"), null, null);
-            Db.ReloadAgents();
-            User u = new User("1", name, "pw1", "");
-            Assert.False(u.IsValid);
-            Assert.True(u.Dunplicated);
-            Assert.Equal(new[] { s1, s2 }.OrderBy(k => k), u.sourcekeystr.Split(',').OrderBy(k => k));
-            User nobody = new User("1", Db.Unique("无"), "pw1", "");
-            Assert.False(nobody.IsValid);
-            Assert.True(nobody.Noexist);
         }
 
         [Fact]
