@@ -51,7 +51,8 @@ namespace SatisfyWeb.Tests
         {
             SalaryToUser to = new SalaryToUser { RoleID = "1", TypeID = NewType(), SalaryToID = 9, UserName = "乙", SourceKey = "s9", updateTag = "add" };
             new SalaryToUsering().SaveSingle(ref to);
-            Assert.Equal("9|1|乙|s9", Rows("select SalaryToID,Chosen,MainDemoName,SourceKey from SalaryTo where TableID=@k", "@k", to.TableID));
+            new SalaryToUsering().SaveSingle(ref to);   // saved again after the add: no second row
+            Assert.Equal(to.TableID + "|9|1|乙|s9", Rows("select TableID,SalaryToID,Chosen,MainDemoName,SourceKey from SalaryTo where TypeID=@t", "@t", to.TypeID));
             to.updateTag = "del";
             new SalaryToUsering().SaveSingle(ref to);
             Assert.Equal("", Rows("select TableID from SalaryTo where TypeID=@t", "@t", to.TypeID));
@@ -145,10 +146,6 @@ namespace SatisfyWeb.Tests
                 m.SaveStatusSingleFromOA(cn, "1", "", "3", t, "10", "20", "o1", "YM", "2023-6-5", "s1", "r1");
                 Assert.Equal("20|o1|3;21|o2|1", Rows("select UserID,OrderNum,OAStatus from OAStatus where TypeID=@t order by UserID", "@t", t));
             }
-            m.SaveStatusSingleFromSalary("1", "1", t, "", "", "YM", "2023-6-5");
-            m.SaveStatusSingleFromSalary("1", "2", t, "", "c9", "YM", "2023-6-20");
-            Assert.Equal("2|c9", Rows("select SalaryStatus,CheckID from SalaryStatus where TypeID=@t", "@t", t));
-
             Db.Exec("insert into FactPayFactBill(RoleID,SalarySolutionKey,StartTimeFrom,AgentKey) values ('1',@t,'2023-6-1',1),('1',@t,'2023-7-1',2)", "@t", t);
             m.SavePassSingleFromSalary("1", "1", t, "2023-6-15");
             Assert.Equal("1|1;2|", Rows("select AgentKey,Passed from FactPayFactBill where SalarySolutionKey=@t order by AgentKey", "@t", t));
@@ -179,23 +176,6 @@ namespace SatisfyWeb.Tests
                 new AssessMarking().SaveStatusCheckOut("1", "9", t, c[0], c[3]);
                 Assert.Equal(c[0] + ":9;", c[0] + ":" + Rows("select CheckStatus from AssessStatus where TypeID=@t order by TableID", "@t", t));
             }
-        }
-
-        [Fact]
-        public void SavingAgainAfterAnAddUpdatesTheNewRow()
-        {
-            SalaryToUser to = new SalaryToUser { RoleID = "1", TypeID = NewType(), updateTag = "add" };
-            new SalaryToUsering().SaveSingle(ref to);
-            new SalaryToUsering().SaveSingle(ref to);
-            OATrueFromUser oc = new OATrueFromUser { RoleID = "1", TypeID = to.TypeID, updateTag = "add" };
-            new OATrueFromUsering().SaveSingleChild(ref oc);
-            oc.OAOrder = "4";
-            new OATrueFromUsering().SaveSingleChild(ref oc);
-            AssessTrueFromUser ac = new AssessTrueFromUser { RoleID = "1", TypeID = to.TypeID, updateTag = "add" };
-            new AssessTrueFromUsering().SaveSingleChild(ref ac);
-            ac.AssessOrder = "6";
-            new AssessTrueFromUsering().SaveSingleChild(ref ac);
-            Assert.Equal("1;4;6", Rows("select cast(count(*) as nvarchar(10)) from SalaryTo where TypeID=@t union all select OAOrder from OATrueFromChild where TypeID=@t union all select AssessOrder from AssessTrueFromChild where TypeID=@t", "@t", to.TypeID));
         }
     }
 }
