@@ -15,23 +15,17 @@ namespace SatisfyWeb.Tests
             return new Dictionary<string, Dictionary<string, string>> { { key, cells } };
         }
 
+        /// <summary>Adding, editing and deleting through the cache patch are in SeriesTests.</summary>
         [Fact]
-        public void CachePatchesAddEditDeleteByKeyAndClear()
+        public void ACachePatchSkipsColumnsTheCacheHasNotAndClearEmptiesIt()
         {
             DataTable dt = new DataTable();
             dt.Columns.Add("TableID", typeof(long));
-            dt.Columns.Add("ReportID", typeof(long));
             dt.Columns.Add("ChartName", typeof(string));
-            dt.Rows.Add(1L, 10L, "a");
             Dll.ChartCach = dt;
             Dll dll = new Dll();
-            dll.UpdateChartCach(Rows("2", "TableID", "2", "ReportID", "10", "ChartName", "b", "NotACol", "x"), "TableID", "add");
-            dll.UpdateChartCach(Rows("3", "TableID", "3", "ReportID", "11", "ChartName", "c"), "TableID", "add");
-            dll.UpdateChartCach(Rows("2", "ChartName", "b2"), "TableID", "edit");
-            Assert.Equal("b2", dt.Select("TableID=2")[0]["ChartName"]);
-            dll.UpdateChartCach(Rows("10", "ReportID", "10"), "ReportID", "del");
-            Assert.Equal(3L, dt.Rows[0]["TableID"]);
-            Assert.Equal(1, dt.Rows.Count);
+            dll.UpdateChartCach(Rows("2", "TableID", "2", "ChartName", "b", "NotACol", "x"), "TableID", "add");
+            Assert.Equal("b", dt.Select("TableID=2")[0]["ChartName"]);
             dll.UpdateChartCach(null, "TableID", "clear");
             Assert.Equal(0, dt.Rows.Count);
         }

@@ -4,24 +4,17 @@ using Xunit;
 
 namespace SatisfyWeb.Tests
 {
-    /// <summary>DLLforSatisfyWeb hierarchy helpers on the agent tree: descendants, departments, ancestor test, search condition.</summary>
+    /// <summary>DLLforSatisfyWeb hierarchy helpers on the agent tree: leaves only, the root, ancestor test read from the table, search condition (the pages' descendant lists are in PelveDorLookupTests).</summary>
     public class HierarchyTests
     {
-        static long Agent(string name, long father, bool leaf)
-        {
-            return Convert.ToInt64(Db.Scalar("insert into OLAPAgentDim(RoleID,MainDemoName,FatherKey,ifLeaf,IfDel) values ('1',@n,@f,@l,0);select SCOPE_IDENTITY()", "@n", name, "@f", father, "@l", leaf ? 1 : 0));
-        }
-
         [Fact]
-        public void DescendantsDepartmentsAndAncestors()
+        public void LeafDescendantsTheRootAncestorsAndSearchCondition()
         {
-            long d = Agent(Db.Unique("部"), 2, false), s = Agent(Db.Unique("组"), d, false), p1 = Agent(Db.Unique("甲"), d, true), p2 = Agent(Db.Unique("乙"), s, true);
+            long d = Kpi.Agent(Db.Unique("部"), 2, false), s = Kpi.Agent(Db.Unique("组"), d, false), p1 = Kpi.Agent(Db.Unique("甲"), d, true), p2 = Kpi.Agent(Db.Unique("乙"), s, true);
             DLLforSatisfyWeb.DLLforSatisfyWeb web = new DLLforSatisfyWeb.DLLforSatisfyWeb();
             using (web.cnOKcon = Db.Open())
             {
-                Assert.Equal(string.Format("'{0}','{1}','{2}','{3}'", d, s, p1, p2), web.GetChildsbyFatherID("Agent", d.ToString()));
                 Assert.Equal(string.Format("'{0}','{1}'", p1, p2), web.GetChildsbyFatherID("Agent", d.ToString(), "1"));
-                Assert.Equal(string.Format("'{0}','{1}'", d, s), web.GetChildsbyFatherIDNoLeaf("Agent", d.ToString(), ""));
                 Assert.Equal("2", web.GetChildsbyFatherID("Agent", "2", ""));
                 Assert.Equal("1", web.isAnce("Agent", web.cnOKcon, d.ToString(), p2.ToString(), null));
                 Assert.Equal("0", web.isAnce("Agent", web.cnOKcon, s.ToString(), p1.ToString(), null));

@@ -18,11 +18,6 @@ namespace SatisfyWeb.Tests
             return dt;
         }
 
-        static DataRow[] Cached(DataTable cach, string filter)
-        {
-            return cach.Select(filter);
-        }
-
         [Fact]
         public void WorkFormIsAddedEditedAndDeleted()
         {
@@ -54,23 +49,23 @@ namespace SatisfyWeb.Tests
             Dll.ChartCach = Load("select * from ChartSeries");
             ChartSerieItem second = new ChartSerieItem { RoleID = "1", ReportID = report.TypeID, ChartName = Db.Unique("图"), ChartKPI = "1-1-1-1-1-line?", updateTag = "add" };
             new ChartSerieIteming().SaveSingle(ref second);
-            Assert.Single(Cached(Dll.ChartCach, "TableID=" + second.TableID + " and ChartKPI='1-1-1-1-1-line?'"));
+            Assert.Single(Dll.ChartCach.Select("TableID=" + second.TableID + " and ChartKPI='1-1-1-1-1-line?'"));
 
             second.ChartName += "2";
             new ChartSerieIteming().SaveSingle(ref second);
             Assert.Equal(second.ChartName, Db.Scalar("select ChartName from ChartSeries where TableID=@k", "@k", second.TableID));
-            Assert.Equal(second.ChartName, Cached(Dll.ChartCach, "TableID=" + second.TableID)[0]["ChartName"]);
+            Assert.Equal(second.ChartName, Dll.ChartCach.Select("TableID=" + second.TableID)[0]["ChartName"]);
 
             report.ReportName += "2";
             new ReportSerieIteming().SaveSingle(ref report);
-            Assert.Equal(report.ReportName, Cached(Dll.ReportCach, "TypeID=" + report.TypeID)[0]["ReportName"]);
+            Assert.Equal(report.ReportName, Dll.ReportCach.Select("TypeID=" + report.TypeID)[0]["ReportName"]);
 
             report.updateTag = "del";
             new ReportSerieIteming().SaveSingle(ref report);
             Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from ChartSeries where ReportID=@k", "@k", report.TypeID)));
             Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from ReportSeries where TypeID=@k", "@k", report.TypeID)));
-            Assert.Empty(Cached(Dll.ChartCach, "ReportID=" + report.TypeID));
-            Assert.Empty(Cached(Dll.ReportCach, "TypeID=" + report.TypeID));
+            Assert.Empty(Dll.ChartCach.Select("ReportID=" + report.TypeID));
+            Assert.Empty(Dll.ReportCach.Select("TypeID=" + report.TypeID));
         }
     }
 }
