@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data.SqlClient;
+using System.Linq;
 
 namespace SatisfyWeb.Tests
 {
@@ -69,6 +70,22 @@ namespace SatisfyWeb.Tests
         public static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        /// <summary>A member of OLAP&lt;dim&gt;Dim (role 1) with further columns given as name, value, name, value …; returns its OLAPKey.
+        /// The root 2 and the unspecified member 1, which every list leaves out, are made first, as in OLAPAgentDim.</summary>
+        public static long AddDim(string dim, string name, long father, int leaf, params object[] columnValues)
+        {
+            string table = "OLAP" + dim + "Dim", columns = "", values = "";
+            foreach (string root in new[] { "2,'1','全部',0", "1,'1','未指定',2" })
+                Exec("insert into " + table + "(OLAPKey,RoleID,MainDemoName,FatherKey,ifLeaf,IfDel) select " + root + ",0,0 where not exists (select OLAPKey from " + table + " where OLAPKey=" + root.Split(',')[0] + ")");
+            for (int i = 0; i + 1 < columnValues.Length; i += 2)
+            {
+                columns += "," + columnValues[i];
+                values += ",@" + columnValues[i];
+            }
+            return Convert.ToInt64(Scalar("insert into " + table + "(RoleID,MainDemoName,FatherKey,ifLeaf" + columns + ") values ('1',@MainDemoName,@FatherKey,@ifLeaf" + values + ");select SCOPE_IDENTITY()",
+                columnValues.Select((v, i) => i % 2 == 0 ? "@" + v : v).Concat(new object[] { "@MainDemoName", name, "@FatherKey", father, "@ifLeaf", leaf }).ToArray()));
         }
 
         /// <summary>Seeds a person (leaf of the agent tree under key 2) with its attribute row; returns its OLAPKey.</summary>

@@ -123,7 +123,7 @@ namespace SatisfyWeb.Tests
         [Fact]
         public void DimItemCellingEditsOneCell()
         {
-            long key = Convert.ToInt64(Db.Scalar("insert into OLAPRegionDim(RoleID,MainDemoName,FatherKey,ifLeaf,IfDel,Script) values ('1',@n,2,1,0,'old');select SCOPE_IDENTITY()", "@n", Db.Unique("区")));
+            long key = Db.AddDim("Region", Db.Unique("区"), 2, 1, "IfDel", 0, "Script", "old");
             DimItemCell cell = new DimItemCell { RoleID = "1", NameKey = "Region", DimType = "Simple", FromWhere = "Dim", updateTag = "edit", OLAPKey = key,
                 fromDimPropertyValue = new Dictionary<string, string> { { "Script", "new" } } };
             new DimItemCelling().SaveSingle(ref cell);

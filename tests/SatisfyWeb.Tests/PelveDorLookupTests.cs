@@ -29,15 +29,6 @@ namespace SatisfyWeb.Tests
             return k;
         }
 
-        /// <summary>A member of OLAP&lt;dim&gt;Dim; the root 2 and the unspecified member 1 are made first.</summary>
-        static long Member(string dim, string name, long father, int leaf, int level, int del, string tag)
-        {
-            foreach (string root in new[] { "2,'1','全部',0", "1,'1','未指定',2" })
-                Db.Exec("insert into OLAP" + dim + "Dim(OLAPKey,RoleID,MainDemoName,FatherKey,ifLeaf,IfDel) select " + root + ",0,0 where not exists (select OLAPKey from OLAP" + dim + "Dim where OLAPKey=" + root.Split(',')[0] + ")");
-            return Convert.ToInt64(Db.Scalar("insert into OLAP" + dim + "Dim(RoleID,MainDemoName,FatherKey,ifLeaf,Level,IfDel,SourceKey,TagValue,FastCode) values ('1',@n,@f,@l,@v,@d,@s,@t,'fc');select SCOPE_IDENTITY()",
-                "@n", name, "@f", father, "@l", leaf, "@v", level, "@d", del, "@s", "S" + name, "@t", tag));
-        }
-
         [Fact]
         public void J4PeopleLookupsFollowTheAgentTree()
         {
@@ -108,8 +99,8 @@ namespace SatisfyWeb.Tests
         public void J4DimensionListsAndDefinitionEnumerations()
         {
             string tag = Db.Unique("T");
-            long top = Member("Position", "总部" + tag, 2, 0, 2, 0, tag), a = Member("Position", "甲" + tag, top, 1, 3, 0, tag), b = Member("Position", "乙" + tag, top, 1, 3, 0, tag);
-            long gone = Member("Position", "丙" + tag, top, 1, 3, 1, tag), sub = Member("Position", "分部" + tag, top, 0, 3, 0, tag);
+            Func<string, long, int, int, int, long> member = (n, father, leaf, level, del) => Db.AddDim("Position", n + tag, father, leaf, "Level", level, "IfDel", del, "SourceKey", "S" + n + tag, "TagValue", tag, "FastCode", "fc");
+            long top = member("总部", 2, 0, 2, 0), a = member("甲", top, 1, 3, 0), b = member("乙", top, 1, 3, 0), gone = member("丙", top, 1, 3, 1), sub = member("分部", top, 0, 3, 0);
             string[] simple = Json(Db.PelveDor("GetSimpleDimJson", "RoleID", "1", "SearchValue", "Position"));
             Assert.Empty(new[] { top + "|总部" + tag, a + "|甲" + tag, b + "|乙" + tag, sub + "|分部" + tag }.Except(simple));
             Assert.DoesNotContain(gone + "|丙" + tag, simple);

@@ -12,13 +12,9 @@ namespace SatisfyWeb.Tests
     /// <summary>PelveDor.aspx over HTTP (dispatcher SearchInput=&lt;handler&gt;): J1 definition strings, J2 grids, J3 trees.</summary>
     public class PelveDorPageTests
     {
-        /// <summary>A member of OLAP&lt;dim&gt;Dim; key 1 (the unspecified member every list leaves out) is made first.</summary>
         static long AddDim(string dim, string name, long father, int leaf, string sourceKey, string tag, string rate)
         {
-            foreach (string root in new[] { "2,'1','全部',0", "1,'1','未指定',2" })   // the root 2 and 未指定 1, as in OLAPAgentDim
-                Db.Exec("insert into OLAP" + dim + "Dim(OLAPKey,RoleID,MainDemoName,FatherKey,ifLeaf,IfDel) select " + root + ",0,0 where not exists (select OLAPKey from OLAP" + dim + "Dim where OLAPKey=" + root.Split(',')[0] + ")");
-            return Convert.ToInt64(Db.Scalar("insert into OLAP" + dim + "Dim(RoleID,MainDemoName,FatherKey,ifLeaf,IfDel,SourceKey,TagValue,Rate,ShowOrder) values ('1',@n,@f,@l,0,@s,@t,@r,0);select SCOPE_IDENTITY()",
-                "@n", name, "@f", father, "@l", leaf, "@s", sourceKey, "@t", tag, "@r", rate));
+            return Db.AddDim(dim, name, father, leaf, "IfDel", 0, "SourceKey", sourceKey, "TagValue", tag, "Rate", rate, "ShowOrder", 0);
         }
 
         [Fact]
