@@ -31,19 +31,15 @@ namespace SatisfyWeb.Tests
         public void LoginByNameChecksThePasswordTheWaySysPara22Selects()
         {
             string name = Db.Unique("张"), noMd5 = Db.Unique("李"), sk = Db.Unique("S");
-            long id = Db.AddAgent(name, sk, dll.SetPassword("pw1"), Md5(dll.SetPassword("pw1")), null);
+            Db.AddAgent(name, sk, dll.SetPassword("pw1"), Md5(dll.SetPassword("pw1")), null);
             Db.AddAgent(noMd5, Db.Unique("S"), dll.SetPassword("pw1"), null, null);
             Db.ReloadAgents();
             try
             {
                 SetSysPara(22, "0");
-                User u = new User("1", name, "pw1", "");
+                User u = new User("1", name, "pw1", "");   // its fields and a wrong password: J9 over GetEnterSys
                 Assert.True(u.IsValid);
-                Assert.Equal(id, u.ID);
-                Assert.Equal(name, u.Name);
-                Assert.Equal("1", u.RoleStr);
                 Assert.Equal("管理员#" + name + "~经理~全部~2~" + sk + "~~x@y.com~#HR##1#", u.ManyValue);
-                Assert.False(new User("1", name, "pw2", "").IsValid);
                 Assert.True(new User("1", noMd5, "pw1", "").IsValid);
 
                 SetSysPara(22, "1");
