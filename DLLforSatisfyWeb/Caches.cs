@@ -140,7 +140,7 @@ namespace DLLforSatisfyWeb
             foreach (DataColumn c in attri.Columns)
                 if (!dim.Columns.Contains(c.ColumnName))
                     sql += ",b.[" + c.ColumnName + "]";
-            return sql + " from OLAPAgentDim a left join OLAPAgentAttriDim b on b.OLAPAttriKey=(select max(OLAPAttriKey) from OLAPAgentAttriDim where OLAPKey=a.OLAPKey)";
+            return sql + " from " + LatestAttriJoin;
         }
 
         public string LoadAgentUserCach()

@@ -70,6 +70,9 @@ namespace DLLforSatisfyWeb
         #endregion
 
         #region 通用数据库读写
+        /// <summary>代理人 a 及其最新一条属性行 b</summary>
+        const string LatestAttriJoin = "OLAPAgentDim a left join OLAPAgentAttriDim b on b.OLAPAttriKey=(select max(OLAPAttriKey) from OLAPAgentAttriDim where OLAPKey=a.OLAPKey)";
+
         static string WhereOf(string keyColumn, string extraWhere)
         {
             string where = " where " + keyColumn + "=@KeyValue";
@@ -168,8 +171,7 @@ namespace DLLforSatisfyWeb
         /// </summary>
         public DataTable GetValuefromSQL2(string roleID, string sqlCondition, SqlConnection cn, string startTime, string endTime)
         {
-            string sql = "select a.OLAPKey,a.MainDemoName from OLAPAgentDim a left join OLAPAgentAttriDim b on b.OLAPAttriKey=(select max(OLAPAttriKey) from OLAPAgentAttriDim where OLAPKey=a.OLAPKey)" +
-                         " where a.RoleID=@RoleID and a.ifLeaf=1 and a.IfDel=0";
+            string sql = "select a.OLAPKey,a.MainDemoName from " + LatestAttriJoin + " where a.RoleID=@RoleID and a.ifLeaf=1 and a.IfDel=0";
             if (!string.IsNullOrEmpty(sqlCondition) && sqlCondition.Trim() != "")
                 sql += " and (" + sqlCondition + ")";
             DataTable dt = new DataTable();

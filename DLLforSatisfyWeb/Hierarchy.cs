@@ -185,16 +185,14 @@ namespace DLLforSatisfyWeb
             {
                 string toID = row["ToID"].ToString();
                 if (toID == "") continue;
-                List<string[]> people = new List<string[]>();
                 string rowCondition = toRows.Columns.Contains("SearchConditionSQLStr") ? row["SearchConditionSQLStr"].ToString() : "";
                 if (toID != "2" && HierIsLeaf("Agent", toID) && rowCondition.Trim() == "" && (searchConditionSQLStr ?? "").Trim() == "")
                 {
                     if (!seen.ContainsKey(toID)) { seen[toID] = true; result.ImportRow(row); }
                     continue;
                 }
-                string sql = "select a.OLAPKey,a.MainDemoName,a.FatherKeyValue,b.PositionKeyValue,a.SourceKey,a.FatherKey,a.XMLIcon,convert(varchar(50),b.PersonSiSolutionKey) as PersonSiSolutionKey" +
-                             " from OLAPAgentDim a left join OLAPAgentAttriDim b on b.OLAPAttriKey=(select max(OLAPAttriKey) from OLAPAgentAttriDim where OLAPKey=a.OLAPKey)" +
-                             " where a.ifLeaf=1 and a.IfDel=0 and a.OLAPKey<>1";
+                string sql = "select a.OLAPKey as ToID,a.MainDemoName,a.FatherKeyValue,b.PositionKeyValue,a.SourceKey,a.FatherKey,a.XMLIcon,convert(varchar(50),b.PersonSiSolutionKey) as PersonSiSolutionKey" +
+                             " from " + LatestAttriJoin + " where a.ifLeaf=1 and a.IfDel=0 and a.OLAPKey<>1";
                 string keys = toID == "2" ? "2" : GetChildsbyFatherID("Agent", toID, "1");
                 if (keys != "2") sql += " and a.OLAPKey in (" + (keys == "" ? "-1" : keys.Replace("'", "")) + ")";
                 if (rowCondition.Trim() != "") sql += " and (" + rowCondition + ")";
@@ -203,25 +201,17 @@ namespace DLLforSatisfyWeb
                 using (SqlDataReader dr = cmd.ExecuteReader())
                 {
                     while (dr.Read())
-                        people.Add(new string[] { dr[0].ToString(), dr[1].ToString(), dr[2].ToString(), dr[3].ToString(), dr[4].ToString(), dr[5].ToString(), dr[6].ToString(), dr[7].ToString() });
-                }
-                foreach (string[] p in people)
-                {
-                    if (seen.ContainsKey(p[0])) continue;
-                    seen[p[0]] = true;
-                    DataRow n = result.NewRow();
-                    foreach (DataColumn c in toRows.Columns)
-                        if (result.Columns.Contains(c.ColumnName)) n[c.ColumnName] = row[c];
-                    SetCell(n, "ToID", p[0]);
-                    SetCell(n, "MainDemoName", p[1]);
-                    SetCell(n, "FatherKeyValue", p[2]);
-                    SetCell(n, "PositionKeyValue", p[3]);
-                    SetCell(n, "SourceKey", p[4]);
-                    SetCell(n, "FatherKey", p[5]);
-                    SetCell(n, "XMLIcon", p[6]);
-                    SetCell(n, "PersonSiSolutionKey", p[7]);
-                    SetCell(n, "tousertype", "1");
-                    result.Rows.Add(n);
+                    {
+                        if (seen.ContainsKey(dr[0].ToString())) continue;
+                        seen[dr[0].ToString()] = true;
+                        DataRow n = result.NewRow();
+                        foreach (DataColumn c in toRows.Columns)
+                            if (result.Columns.Contains(c.ColumnName)) n[c.ColumnName] = row[c];
+                        for (int i = 0; i < dr.FieldCount; i++)
+                            SetCell(n, dr.GetName(i), dr[i].ToString());
+                        SetCell(n, "tousertype", "1");
+                        result.Rows.Add(n);
+                    }
                 }
             }
             return result;
@@ -285,8 +275,7 @@ namespace DLLforSatisfyWeb
                 long k = queue.Dequeue();
                 if (visited.ContainsKey(k)) continue;
                 visited[k] = true;
-                bool isLeaf = leaf.ContainsKey(k) && leaf[k];
-                if (k != 1 && (kind == "all" || (kind == "leaf") == isLeaf))
+                if (k != 1 && (kind == "all" || (kind == "leaf") == leaf[k]))
                     keys.Add("'" + k.ToString() + "'");
                 List<long> list;
                 if (children.TryGetValue(k, out list))
@@ -377,8 +366,8 @@ namespace DLLforSatisfyWeb
                 {
                     if (dr.Read())
                     {
-                        item.RoleID = dr.IsDBNull(0) ? "" : dr.GetValue(0).ToString();
-                        item.Name = dr.IsDBNull(1) ? "" : dr.GetValue(1).ToString();
+                        item.RoleID = Text(dr, 0);
+                        item.Name = Text(dr, 1);
                     }
                 }
             }
@@ -391,7 +380,7 @@ namespace DLLforSatisfyWeb
                     {
                         KPIItem k = new KPIItem();
                         k.ID = Convert.ToInt64(dr.GetValue(0));
-                        k.Name = dr.IsDBNull(1) ? "" : dr.GetValue(1).ToString();
+                        k.Name = Text(dr, 1);
                         item.KPIItems.Add(k);
                     }
                 }
@@ -418,8 +407,8 @@ namespace DLLforSatisfyWeb
                     {
                         SurveyModel.CubeType t = new SurveyModel.CubeType();
                         long key = Convert.ToInt64(dr.GetValue(0));
-                        t.CubeID = dr.IsDBNull(1) || dr.GetValue(1).ToString() == "" ? key.ToString() : dr.GetValue(1).ToString();
-                        t.Name = dr.IsDBNull(2) ? "" : dr.GetValue(2).ToString();
+                        t.CubeID = Text(dr, 1) == "" ? key.ToString() : Text(dr, 1);
+                        t.Name = Text(dr, 2);
                         types.Add(t);
                         byKey[key] = t;
                     }
@@ -437,9 +426,9 @@ namespace DLLforSatisfyWeb
                         SurveyModel.CubeType t;
                         if (!byKey.TryGetValue(Convert.ToInt64(dr.GetValue(0)), out t)) continue;
                         CubeItem c = new CubeItem();
-                        c.CubeID = dr.IsDBNull(1) ? "" : dr.GetValue(1).ToString();
-                        c.RoleID = dr.IsDBNull(2) ? "" : dr.GetValue(2).ToString();
-                        c.Name = dr.IsDBNull(3) ? "" : dr.GetValue(3).ToString();
+                        c.CubeID = Text(dr, 1);
+                        c.RoleID = Text(dr, 2);
+                        c.Name = Text(dr, 3);
                         t.CubeItems.Add(c);
                     }
                 }
