@@ -104,31 +104,27 @@ namespace DLLforSatisfyWeb
             }
         }
 
-        /// <summary>把新表装进空闲的那一份，返回当前份的标记并给它的计数器加一</summary>
-        static string Publish(DataTable dt, ref DataTable cach0, ref DataTable cach1, int used0, ref string current)
+        /// <summary>
+        /// 双缓冲缓存的读者入口：reload 或当前份没有行时读库（fill），新表装进没人读的那一份并切换过去；
+        /// 给当前份的计数器加一，返回它的标记
+        /// </summary>
+        static string LoadDouble(Func<DataTable> fill, bool reload, ref DataTable cach0, ref DataTable cach1, ref int used0, ref int used1, ref string current)
         {
-            if (used0 <= 0)
+            lock (cachLock)
             {
-                cach0 = dt;
-                current = "0";
+                if (reload || current == "" || (current == "0" ? cach0 : cach1).Rows.Count == 0)
+                {
+                    if (used0 <= 0) { cach0 = fill(); current = "0"; }
+                    else { cach1 = fill(); current = "1"; }
+                }
+                if (current == "0") used0++; else used1++;
+                return current;
             }
-            else
-            {
-                cach1 = dt;
-                current = "1";
-            }
-            return current;
         }
 
         public string LoadSysParaCach()
         {
-            lock (cachLock)
-            {
-                if (sysparaCurrent == "" || (sysparaCurrent == "0" ? SysParaCach : SysParaTempCach).Rows.Count == 0)
-                    Publish(FillCach("select ParaID,ParaValue from SysPara", null), ref SysParaCach, ref SysParaTempCach, sysparaUsedInt, ref sysparaCurrent);
-                if (sysparaCurrent == "0") sysparaUsedInt++; else sysparaTempUsedInt++;
-                return sysparaCurrent;
-            }
+            return LoadDouble(() => FillCach("select ParaID,ParaValue from SysPara", null), false, ref SysParaCach, ref SysParaTempCach, ref sysparaUsedInt, ref sysparaTempUsedInt, ref sysparaCurrent);
         }
 
         /// <summary>代理人的查询：OLAPAgentDim 全部列，加上最新属性行里主表没有的列</summary>
@@ -145,13 +141,7 @@ namespace DLLforSatisfyWeb
 
         public string LoadAgentUserCach()
         {
-            lock (cachLock)
-            {
-                if (agentuserCurrent == "" || (agentuserCurrent == "0" ? AgentUserCach : AgentUserTempCach).Rows.Count == 0)
-                    Publish(FillCach(AgentUserSQL(), null), ref AgentUserCach, ref AgentUserTempCach, agentuserUsedInt, ref agentuserCurrent);
-                if (agentuserCurrent == "0") agentuserUsedInt++; else agentuserTempUsedInt++;
-                return agentuserCurrent;
-            }
+            return LoadDouble(() => FillCach(AgentUserSQL(), null), false, ref AgentUserCach, ref AgentUserTempCach, ref agentuserUsedInt, ref agentuserTempUsedInt, ref agentuserCurrent);
         }
 
         /// <summary>代理人表（不经缓存），供页面按 olapkey 查找</summary>
@@ -169,26 +159,24 @@ namespace DLLforSatisfyWeb
         /// </summary>
         public string LoadAssessUserToResultCach(string TypeID)
         {
-            lock (cachLock)
+            Func<DataTable> fill = () =>
             {
-                if (assessusertoresultCurrent == "" || assessusertoresultFilter != TypeID || dtassessUserToResultCach.Rows.Count == 0)
+                string sql = "select t.AssessToID as ToID,t.TypeID,t.RoleID,u.MainDemoName,u.SourceKey,u.FatherKey,u.FatherKeyValue,u.PositionKey,u.PositionKeyValue from AssessTo t inner join (" +
+                             AgentUserSQL() + ") u on u.OLAPKey=t.AssessToID";
+                Dictionary<string, object> paras = null;
+                if (TypeID != "")
                 {
-                    string sql = "select t.AssessToID as ToID,t.TypeID,t.RoleID,u.MainDemoName,u.SourceKey,u.FatherKey,u.FatherKeyValue,u.PositionKey,u.PositionKeyValue from AssessTo t inner join (" +
-                                 AgentUserSQL() + ") u on u.OLAPKey=t.AssessToID";
-                    Dictionary<string, object> paras = null;
-                    if (TypeID != "")
-                    {
-                        sql += " where t.TypeID=@TypeID";
-                        paras = new Dictionary<string, object>();
-                        paras.Add("@TypeID", TypeID);
-                    }
-                    dtassessUserToResultCach = FillCach(sql, paras);
-                    assessusertoresultFilter = TypeID;
-                    Publish(dtassessUserToResultCach.Copy(), ref assessUserToResultCach, ref assessUserToResultTempCach, assessusertoresultUsedInt, ref assessusertoresultCurrent);
+                    sql += " where t.TypeID=@TypeID";
+                    paras = new Dictionary<string, object>();
+                    paras.Add("@TypeID", TypeID);
                 }
-                if (assessusertoresultCurrent == "0") assessusertoresultUsedInt++; else assessusertoresultTempUsedInt++;
-                return assessusertoresultCurrent;
-            }
+                dtassessUserToResultCach = FillCach(sql, paras);
+                assessusertoresultFilter = TypeID;
+                return dtassessUserToResultCach.Copy();
+            };
+            lock (cachLock)
+                return LoadDouble(fill, assessusertoresultFilter != TypeID || dtassessUserToResultCach.Rows.Count == 0, ref assessUserToResultCach, ref assessUserToResultTempCach,
+                    ref assessusertoresultUsedInt, ref assessusertoresultTempUsedInt, ref assessusertoresultCurrent);
         }
         #endregion
 
