@@ -53,10 +53,6 @@ namespace DLLforSatisfyWeb
         public static DataTable SaaSClientCach = new DataTable();
         public static DataTable assessTypeCach = new DataTable();
         public static DataTable oaTypeCach = new DataTable();
-        static DataTable WorkFormCach = new DataTable();
-        static DataTable CubeDefinationCach = new DataTable();
-        static DataTable OAMainCubeDefinationCach = new DataTable();
-        static DataTable DimDefinationCach = new DataTable();
 
         /// <summary>考核/OA 流程的缓存：考核对象、步骤处理人、子处理人（AssessTo/OATo 改了就清空）</summary>
         public static DataTable dtassessUserToResultCach = new DataTable();
@@ -374,24 +370,21 @@ namespace DLLforSatisfyWeb
             PatchSingle(ReportCach, rows, keyColumn, action);
         }
 
+        // 表单、立方定义、OA 主立方定义、维度定义：本库不缓存这些表，保存后没有要改的
         public void UpdateWorkFormCach(Dictionary<string, Dictionary<string, string>> rows, string keyColumn, string action)
         {
-            PatchSingle(WorkFormCach, rows, keyColumn, action);
         }
 
         public void UpdateCubeDefinationCach(Dictionary<string, Dictionary<string, string>> rows, string keyColumn, string action)
         {
-            PatchSingle(CubeDefinationCach, rows, keyColumn, action);
         }
 
         public void UpdateOAMainCubeDefinationCach(Dictionary<string, Dictionary<string, string>> rows, string keyColumn, string action)
         {
-            PatchSingle(OAMainCubeDefinationCach, rows, keyColumn, action);
         }
 
         public void UpdateDimDefinationCach(Dictionary<string, Dictionary<string, string>> rows, string keyColumn, string action)
         {
-            PatchSingle(DimDefinationCach, rows, keyColumn, action);
         }
         #endregion
     }
