@@ -18,13 +18,9 @@ namespace Discuz.TestConsole
         static readonly object storeLock = new object();
         const string XmlHead = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
 
-        string apiKey, secret, url;
-
+        /// <summary>论坛地址和密钥：本地用户库用不到</summary>
         public DiscuzSession(string api_key, string secret, string url)
         {
-            this.apiKey = api_key;
-            this.secret = secret;
-            this.url = url;
         }
 
         /// <summary>用户库文件</summary>
