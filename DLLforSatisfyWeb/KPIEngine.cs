@@ -606,7 +606,7 @@ namespace DLLforSatisfyWeb
                 cmd.Parameters.AddWithValue("@EndDate", DateTime.Parse(endDate, CultureInfo.InvariantCulture));
                 using (SqlDataReader dr = cmd.ExecuteReader())
                     while (dr.Read())
-                        if (!departs.Contains(Text(dr, 0))) departs.Add(Text(dr, 0));
+                        departs.Add(Text(dr, 0));
             }
             if (departs.Count == 0)
             {
