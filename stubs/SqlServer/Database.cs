@@ -80,7 +80,7 @@ namespace SqlServerStandIn
             var names = new List<string>();
             using (var c = Conn.CreateCommand())
             {
-                c.CommandText = "select name from sqlite_master where type in ('table','view') and name not like 'sqlite_%' and name <> '" + IdentityTable + "'";
+                c.CommandText = "select name from sqlite_master where type = 'table' and name not like 'sqlite_%' and name <> '" + IdentityTable + "'";
                 using (var r = c.ExecuteReader()) while (r.Read()) names.Add(r.GetString(0));
             }
             var ident = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server, used because SQL Server can't be had on this machine.
 // Runs a T-SQL batch: splits it into statements, keeps @variables, runs each statement on SQLite
-// (or natively: DECLARE/SET, EXEC of the three stored procedures, transactions, DDL) and writes
+// (or natively: DECLARE/SET, EXEC of the three stored procedures, transactions, CREATE TABLE) and writes
 // the TDS result tokens.
 using System;
 using System.Collections.Generic;
@@ -16,8 +16,7 @@ namespace SqlServerStandIn
 
     partial class Engine
     {
-        public object LastIdentity;   // per client connection, like @@IDENTITY
-        long rowCount;
+        object LastIdentity;   // per client connection, for SCOPE_IDENTITY()
         Dictionary<string, Var> vars;
         TdsWriter w;
         bool rpc, inTran, pending;
@@ -112,29 +111,19 @@ namespace SqlServerStandIn
             {
                 case "declare": Declare(st); return;
                 case "set":
-                    if (st.Count > 2 && st[1].T == TT.Var && !st[1].V.StartsWith("@@")) SetVar(st);
+                    if (st.Count > 2 && st[1].T == TT.Var) SetVar(st);
                     return; // SET NOCOUNT / FMTONLY / NO_BROWSETABLE / ANSI_* / DATEFORMAT ...: accepted
-                case "exec": case "execute": ExecProc(st); return;
+                case "exec": ExecProc(st); return;
                 case "begin":
-                    if (st.Count > 1 && (st[1].Is("tran") || st[1].Is("transaction") || st[1].Is("distributed")))
+                    if (st.Count > 1 && st[1].Is("tran"))
                     {
                         if (!inTran) { Database.Exec("BEGIN"); inTran = true; }
                         return;
                     }
                     throw new SqlError("BEGIN ... END blocks are not supported by the stand-in");
                 case "commit": if (inTran) { Database.Exec("COMMIT"); inTran = false; } return;
-                case "rollback": if (inTran) { Database.Exec("ROLLBACK"); inTran = false; } return;
-                case "save": case "print": case "use": case "go": return;
                 case "create": Create(st); return;
-                case "alter": Alter(st); return;
-                case "drop": Drop(st); return;
-                case "if": case "while": case "return": case "merge":
-                    throw new SqlError("T-SQL " + w0.ToUpperInvariant() + " is not supported by the stand-in");
-                case "select":
-                    if (st.Count > 2 && st[1].T == TT.Var && !st[1].V.StartsWith("@@") && st[2].T == TT.Op && st[2].V.EndsWith("="))
-                    { SelectAssign(st); return; }
-                    Query(st); return;
-                case "with": Query(st); return;
+                case "select": Query(st); return;
                 default: NonQuery(st, w0); return;
             }
         }
@@ -177,39 +166,16 @@ namespace SqlServerStandIn
             return v;
         }
 
-        /// <summary>Replaces @variables, @@IDENTITY and SCOPE_IDENTITY() by literal values.</summary>
+        /// <summary>Replaces @variables and SCOPE_IDENTITY() by literal values.</summary>
         List<Token> Subst(List<Token> st)
         {
             var o = new List<Token>(st.Count);
             for (int i = 0; i < st.Count; i++)
             {
                 var t = st[i];
-                if (t.T == TT.Var)
-                {
-                    string n = t.V.ToLowerInvariant();
-                    if (n == "@@identity") o.Add(Literal(LastIdentity));
-                    else if (n == "@@rowcount") o.Add(Token.Num(rowCount.ToString(Inv)));
-                    else if (n == "@@error") o.Add(Token.Num("0"));
-                    else if (n == "@@trancount") o.Add(Token.Num(inTran ? "1" : "0"));
-                    else if (n == "@@version") o.Add(Token.Str("Microsoft SQL Server (SQLite stand-in)"));
-                    else if (n == "@@spid") o.Add(Token.Num("51"));
-                    else if (n.StartsWith("@@")) o.Add(Token.Id("NULL"));
-                    else o.Add(Literal(GetVar(t.V).Value));
-                    continue;
-                }
-                if ((t.Is("scope_identity") || t.Is("ident_current")) && i + 1 < st.Count && st[i + 1].T == TT.LP)
-                {
-                    int m = Lexer.Match(st, i + 1);
-                    if (t.Is("ident_current"))
-                    {
-                        var arg = st.GetRange(i + 2, m - i - 2);
-                        string tbl = arg.Count > 0 ? arg[arg.Count - 1].V : "";
-                        o.Add(Literal(Database.Scalar("select seq from sqlite_sequence where name = '" + tbl.Replace("'", "''") + "'")));
-                    }
-                    else o.Add(Literal(LastIdentity));
-                    i = m; continue;
-                }
-                o.Add(t);
+                if (t.T == TT.Var) o.Add(Literal(GetVar(t.V).Value));
+                else if (t.Is("scope_identity") && i + 1 < st.Count && st[i + 1].T == TT.LP) { o.Add(Literal(LastIdentity)); i = Lexer.Match(st, i + 1); }
+                else o.Add(t);
             }
             return o;
         }
@@ -282,51 +248,8 @@ namespace SqlServerStandIn
         void SetVar(List<Token> st)
         {
             var v = GetVar(st[1].V);
-            string op = st[2].V;
-            var e = st.GetRange(3, st.Count - 3);
-            if (op != "=")
-            {
-                // @v += x  ->  @v + (x)
-                var ne = new List<Token> { st[1], new Token(TT.Op, op.Substring(0, 1)), new Token(TT.LP, "(") };
-                ne.AddRange(e); ne.Add(new Token(TT.RP, ")"));
-                e = ne;
-            }
-            v.Value = ToVarType(Eval(e), v.Type);
-        }
-
-        void SelectAssign(List<Token> st)
-        {
-            var items = Translate.Items(st, 0);
-            int s, e; Translate.ListRange(st, 0, out s, out e);
-            var targets = new List<Var>();
-            var q = new List<Token> { st[0] };
-            for (int i = 0; i < items.Count; i++)
-            {
-                var it = Lexer.SplitCommas(st, s, e)[i];
-                if (it.Count < 3 || it[0].T != TT.Var) throw new SqlError("A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.", 141);
-                targets.Add(GetVar(it[0].V));
-                if (i > 0) q.Add(new Token(TT.Comma, ","));
-                if (it[1].V != "=")
-                {
-                    q.Add(it[0]); q.Add(new Token(TT.Op, it[1].V.Substring(0, 1))); q.Add(new Token(TT.LP, "("));
-                    q.AddRange(it.Skip(2)); q.Add(new Token(TT.RP, ")"));
-                }
-                else q.AddRange(it.Skip(2));
-            }
-            q.AddRange(st.Skip(e));
-            using (var cmd = Database.Conn.CreateCommand())
-            {
-                cmd.CommandText = Translate.ToSqlite(Subst(q));
-                using (var r = cmd.ExecuteReader())
-                {
-                    object[] last = null; long n = 0;
-                    while (r.Read()) { last = new object[r.FieldCount]; r.GetValues(last); n++; }
-                    if (last != null)
-                        for (int i = 0; i < targets.Count && i < last.Length; i++)
-                            targets[i].Value = ToVarType(last[i] is DBNull ? null : last[i], targets[i].Type);
-                    rowCount = n;
-                }
-            }
+            if (st[2].V != "=") throw new SqlError("Incorrect syntax near '" + st[2].V + "'.");
+            v.Value = ToVarType(Eval(st.GetRange(3, st.Count - 3)), v.Type);
         }
 
         // ------------------------------------------------------------------ queries
@@ -401,7 +324,6 @@ namespace SqlServerStandIn
                     Flush(true);
                     w.ColMetadata(names, types);
                     foreach (var row in outRows) w.Row(row, types);
-                    rowCount = rows.Count;
                     Done(Tok.DoneCount, Tok.CmdSelect, rows.Count);
                 }
             }
@@ -413,11 +335,10 @@ namespace SqlServerStandIn
             int n;
             using (var cmd = Database.Conn.CreateCommand()) { cmd.CommandText = sql; n = cmd.ExecuteNonQuery(); }
             if (n < 0) n = 0;
-            rowCount = n;
             ushort c = 0;
             if (w0 == "insert") { c = Tok.CmdInsert; if (n > 0) LastIdentity = Database.Scalar("select last_insert_rowid()"); }
             else if (w0 == "update") c = Tok.CmdUpdate;
-            else if (w0 == "delete" || w0 == "truncate") c = Tok.CmdDelete;
+            else if (w0 == "delete") c = Tok.CmdDelete;
             Done(Tok.DoneCount, c, n);
         }
     }

@@ -193,7 +193,7 @@ namespace SqlServerStandIn
         }
 
         static readonly HashSet<string> Starters = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "insert", "update", "delete", "declare", "exec", "execute", "begin", "commit", "rollback", "create", "alter", "drop", "truncate", "print", "use", "set", "select", "if", "while", "return", "merge", "save" };
+        { "insert", "update", "delete", "declare", "exec", "begin", "commit", "create", "set", "select" };
 
         /// <summary>Splits a T-SQL batch into statements: at ';' and where a new statement keyword starts.</summary>
         public static List<List<Token>> Split(List<Token> toks)
@@ -201,54 +201,29 @@ namespace SqlServerStandIn
             var res = new List<List<Token>>();
             var cur = new List<Token>();
             int depth = 0; string kind = null; bool sawSet = false, sawValues = false;
-            int caseDepth = 0; bool withBody = false;
             Action flush = () =>
             {
                 if (cur.Count > 0) res.Add(cur);
-                cur = new List<Token>(); kind = null; sawSet = false; sawValues = false; caseDepth = 0; withBody = false;
+                cur = new List<Token>(); kind = null; sawSet = false; sawValues = false;
             };
             for (int i = 0; i < toks.Count; i++)
             {
                 var t = toks[i];
                 if (t.T == TT.Semi && depth == 0) { flush(); continue; }
-                if (t.T == TT.Ident && depth == 0 && cur.Count > 0 && caseDepth == 0 && Starters.Contains(t.V))
+                if (t.T == TT.Ident && depth == 0 && cur.Count > 0 && Starters.Contains(t.V))
                 {
                     string w = t.Lower;
-                    var prev = cur[cur.Count - 1];
                     bool start = true;
-                    if (w == "set") { if (kind == "update" && !sawSet) { start = false; sawSet = true; } }
+                    if (w == "set") start = kind != "update" || sawSet;
                     else if (w == "select")
-                    {
-                        if (prev.Is("union") || prev.Is("all") || prev.Is("except") || prev.Is("intersect") || prev.T == TT.LP) start = false;
-                        else if (kind == "insert" && !sawValues) start = false;
-                        else if (kind == "create" || kind == "with" || kind == "alter") start = false;
-                        else if (kind == "declare" && cur.Exists(x => x.Is("cursor"))) start = false;
-                    }
-                    else if (w == "begin" || w == "commit" || w == "rollback" || w == "save")
-                    {
-                        if (kind == "begin" && (prev.Is("begin"))) start = false;
-                    }
-                    else if (w == "delete" || w == "update" || w == "insert")
-                    {
-                        if (prev.Is("on") || prev.Is("for") || prev.Is("instead") || prev.Is("after") || prev.Is("of") || prev.T == TT.Comma) start = false;
-                    }
-                    else if (w == "if" || w == "while")
-                    {
-                        if (prev.Is("exists") || kind == "drop" || (kind == "create" && prev.IsName)) start = w == "while";
-                        if (prev.Is("table") || prev.Is("index") || prev.Is("view")) start = false;
-                        if (kind == "drop" || kind == "create") start = false;
-                    }
-                    if (kind == "with" && (w == "select" || w == "insert" || w == "update" || w == "delete") && !withBody) { start = false; withBody = true; }
+                        start = !(cur[cur.Count - 1].Is("all") || (kind == "insert" && !sawValues));   // UNION ALL SELECT, INSERT ... SELECT
                     if (start) flush();
                 }
                 if (t.T == TT.LP) depth++;
                 else if (t.T == TT.RP) depth = Math.Max(0, depth - 1);
-                if (t.Is("case")) caseDepth++;
-                else if (t.Is("end") && caseDepth > 0) caseDepth--;
                 if (cur.Count == 0 && t.T == TT.Ident) kind = t.Lower;
                 if (kind == "update" && t.Is("set") && cur.Count > 0) sawSet = true;
-                if (kind == "insert" && t.Is("values")) sawValues = true;
-                if (kind == "insert" && t.Is("select") && depth == 0) sawValues = true;
+                if (kind == "insert" && (t.Is("values") || (t.Is("select") && depth == 0))) sawValues = true;
                 cur.Add(t);
             }
             flush();

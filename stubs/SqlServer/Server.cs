@@ -147,10 +147,6 @@ namespace SqlServerStandIn
                     {
                         var w = new TdsWriter(); w.Done(Tok.Done, Tok.DoneAttn, 0, 0); Send(4, w.Ms.ToArray()); break;
                     }
-                case 0x0E: // transaction manager request: nothing to do
-                    {
-                        var w = new TdsWriter(); w.Done(Tok.Done, 0, 0, 0); Send(4, w.Ms.ToArray()); break;
-                    }
                 default:
                     {
                         var w = new TdsWriter(); w.Error(50000, "The stand-in does not support TDS message type " + type);
@@ -251,10 +247,10 @@ namespace SqlServerStandIn
                         byte b = r.PeekByte();
                         if (b == 0x80 || b == 0xFF || b == 0xFE) break;
                         string pname = r.BVarChar();
-                        byte status = r.Byte();
+                        r.Byte(); // status flags
                         SqlType pt;
                         object v = TdsParams.ReadValue(r, out pt);
-                        ps.Add(new Param { Name = pname, Value = v, Type = pt, Output = (status & 1) != 0 });
+                        ps.Add(new Param { Name = pname, Value = v, Type = pt });
                     }
                     RunRpc(proc, ps, w);
                     if (r.More) r.Byte(); // batch separator
@@ -270,27 +266,11 @@ namespace SqlServerStandIn
 
         void RunRpc(string proc, List<Param> ps, TdsWriter w)
         {
-            string p = proc.ToLowerInvariant();
-            if (p.StartsWith("dbo.")) p = p.Substring(4);
-            if (p.StartsWith("sys.")) p = p.Substring(4);
-            if (p == "sp_executesql")
-            {
-                string stmt = ps.Count > 0 ? Convert.ToString(ps[0].Value) : "";
-                var named = new Dictionary<string, Param>(StringComparer.OrdinalIgnoreCase);
-                for (int i = 2; i < ps.Count; i++) if (!string.IsNullOrEmpty(ps[i].Name)) named[ps[i].Name] = ps[i];
-                engine.Run(stmt ?? "", named, w, true);
-                return;
-            }
-            // a stored procedure called by name (CommandType.StoredProcedure): run it as "exec proc args"
-            var sb = new StringBuilder("exec [" + proc.Replace("]", "]]") + "] ");
-            var named2 = new Dictionary<string, Param>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < ps.Count; i++)
-            {
-                string n = string.IsNullOrEmpty(ps[i].Name) ? "@__p" + i : ps[i].Name;
-                named2[n] = ps[i];
-                sb.Append(i > 0 ? ", " : "").Append(n);
-            }
-            engine.Run(sb.ToString(), named2, w, true);
+            if (proc != "sp_executesql") throw new NotSupportedException("RPC " + proc + " (the stand-in runs sp_executesql only)");
+            string stmt = ps.Count > 0 ? Convert.ToString(ps[0].Value) : "";
+            var named = new Dictionary<string, Param>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 2; i < ps.Count; i++) named[ps[i].Name] = ps[i];
+            engine.Run(stmt ?? "", named, w, true);
         }
     }
 
@@ -299,6 +279,5 @@ namespace SqlServerStandIn
         public string Name;
         public object Value;
         public SqlType Type;
-        public bool Output;
     }
 }

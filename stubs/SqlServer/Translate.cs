@@ -577,11 +577,10 @@ namespace SqlServerStandIn
             }
         }
 
-        // delete T where -> delete from T where; truncate table T -> delete from T
+        // delete T where -> delete from T where
         static List<Token> Misc(List<Token> t)
         {
             if (t.Count >= 2 && t[0].Is("delete") && !t[1].Is("from")) t.Insert(1, Token.Id("FROM"));
-            if (t.Count >= 3 && t[0].Is("truncate") && t[1].Is("table")) { t[0] = Token.Id("DELETE"); t[1] = Token.Id("FROM"); }
             return t;
         }
 
@@ -693,7 +692,7 @@ namespace SqlServerStandIn
                     case "isnumeric": case "patindex": case "datalength": case "ascii": case "unicode": case "sign":
                         return SqlType.Int;
                     case "count_big": return SqlType.BigInt;
-                    case "scope_identity": case "ident_current": return SqlType.Identity;
+                    case "scope_identity": return SqlType.Identity;
                     case "sum": case "avg":
                         {
                             var at = args.Count > 0 ? InferImpl(StripDistinct(args[0])) : null;
