@@ -2,36 +2,21 @@
 // T-SQL built-in functions that SQLite lacks or evaluates differently, registered as SQLite functions.
 using System;
 using System.Globalization;
-using System.Text;
 using Mono.Data.Sqlite;
 
 namespace SqlServerStandIn
 {
     static class Functions
     {
-        static bool done;
         public static void Register()
         {
-            if (done) return; done = true;
             foreach (var t in typeof(Functions).Assembly.GetTypes())
                 if (t.IsSubclassOf(typeof(SqliteFunction)) && t.GetCustomAttributes(typeof(SqliteFunctionAttribute), false).Length > 0)
                     SqliteFunction.RegisterFunction(t);
         }
 
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        public static bool Null(object v) { return v == null || v is DBNull; }
-        public static string S(object v) { return Values.ToText(v); }
-        public static long L(object v)
-        {
-            if (v is long) return (long)v;
-            if (v is double) return (long)Math.Floor((double)v);
-            double d; double.TryParse(S(v), NumberStyles.Float, Inv, out d); return (long)d;
-        }
-        public static double D(object v)
-        {
-            if (v is long) return (long)v; if (v is double) return (double)v;
-            double d; double.TryParse(S(v), NumberStyles.Float, Inv, out d); return d;
-        }
+        static string S(object v) { return Values.ToText(v); }
 
         public static string Unit(object u)
         {
@@ -51,8 +36,6 @@ namespace SqlServerStandIn
                 default: throw new ArgumentException("'" + S(u) + "' is not a recognized datepart option.");
             }
         }
-
-        public static bool Date(object v, out DateTime d) { return Dates.TryValue(v, out d); }
 
         public static long DateDiff(string unit, DateTime a, DateTime b)
         {
@@ -89,26 +72,10 @@ namespace SqlServerStandIn
             }
         }
 
-        public static DateTime DateAdd(string unit, long n, DateTime d)
-        {
-            switch (unit)
-            {
-                case "year": return d.AddYears((int)n);
-                case "quarter": return d.AddMonths((int)n * 3);
-                case "month": return d.AddMonths((int)n);
-                case "week": return d.AddDays(n * 7);
-                case "hour": return d.AddHours(n);
-                case "minute": return d.AddMinutes(n);
-                case "second": return d.AddSeconds(n);
-                case "millisecond": return d.AddMilliseconds(n);
-                default: return d.AddDays(n);
-            }
-        }
-
         /// <summary>T-SQL ISNUMERIC: 1 for anything convertible to some numeric type ('$', '+', '-', ',', '1e5' included).</summary>
         public static int IsNumeric(object v)
         {
-            if (Null(v)) return 0;
+            if (Values.IsNull(v)) return 0;
             if (v is long || v is double) return 1;
             var s = S(v).Trim(' ', '\t', '\r', '\n');
             if (s.Length == 0) return 0;
@@ -123,7 +90,7 @@ namespace SqlServerStandIn
 
         public static string ToStr(object v, long len)
         {
-            if (Null(v)) return null;
+            if (Values.IsNull(v)) return null;
             string s = S(v);
             if (len > 0 && s.Length > len) s = s.Substring(0, (int)len);
             return s;
@@ -133,79 +100,8 @@ namespace SqlServerStandIn
     [SqliteFunction(Name = "ISNUMERIC", Arguments = 1, FuncType = FunctionType.Scalar)]
     class FnIsNumeric : SqliteFunction { public override object Invoke(object[] a) { return (long)Functions.IsNumeric(a[0]); } }
 
-    [SqliteFunction(Name = "tsql_len", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnLen : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0])) return null; return (long)Functions.S(a[0]).TrimEnd(' ').Length; } }
-
-    [SqliteFunction(Name = "tsql_charindex", Arguments = -1, FuncType = FunctionType.Scalar)]
-    class FnCharIndex : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (a.Length < 2 || Functions.Null(a[0]) || Functions.Null(a[1])) return null;
-            string f = Functions.S(a[0]), s = Functions.S(a[1]);
-            int start = a.Length > 2 && !Functions.Null(a[2]) ? (int)Math.Max(1, Functions.L(a[2])) : 1;
-            if (start > s.Length) return 0L;
-            if (f.Length == 0) return 0L;
-            return (long)(s.IndexOf(f, start - 1, StringComparison.OrdinalIgnoreCase) + 1);
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_left", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnLeft : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0]) || Functions.Null(a[1])) return null;
-            var s = Functions.S(a[0]); long n = Functions.L(a[1]);
-            if (n < 0) throw new ArgumentException("Invalid length parameter passed to the left function.");
-            return n >= s.Length ? s : s.Substring(0, (int)n);
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_right", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnRight : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0]) || Functions.Null(a[1])) return null;
-            var s = Functions.S(a[0]); long n = Functions.L(a[1]);
-            if (n < 0) throw new ArgumentException("Invalid length parameter passed to the right function.");
-            return n >= s.Length ? s : s.Substring(s.Length - (int)n);
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_substring", Arguments = 3, FuncType = FunctionType.Scalar)]
-    class FnSubstring : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0]) || Functions.Null(a[1]) || Functions.Null(a[2])) return null;
-            var s = Functions.S(a[0]); long st = Functions.L(a[1]), n = Functions.L(a[2]);
-            if (n < 0) throw new ArgumentException("Invalid length parameter passed to the substring function.");
-            long from = st - 1, to = st - 1 + n;           // [from, to) in 0-based
-            if (from < 0) from = 0; if (to > s.Length) to = s.Length;
-            if (to <= from) return "";
-            return s.Substring((int)from, (int)(to - from));
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_getdate", Arguments = 0, FuncType = FunctionType.Scalar)]
-    class FnGetDate : SqliteFunction { public override object Invoke(object[] a) { return Dates.Format(DateTime.Now); } }
-
-    [SqliteFunction(Name = "tsql_getutcdate", Arguments = 0, FuncType = FunctionType.Scalar)]
-    class FnGetUtcDate : SqliteFunction { public override object Invoke(object[] a) { return Dates.Format(DateTime.UtcNow); } }
-
     [SqliteFunction(Name = "tsql_newid", Arguments = 0, FuncType = FunctionType.Scalar)]
     class FnNewId : SqliteFunction { public override object Invoke(object[] a) { return Guid.NewGuid().ToString().ToUpperInvariant(); } }
-
-    [SqliteFunction(Name = "tsql_year", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnYear : SqliteFunction { public override object Invoke(object[] a) { DateTime d; if (!Functions.Date(a[0], out d)) return null; return (long)d.Year; } }
-
-    [SqliteFunction(Name = "tsql_month", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnMonth : SqliteFunction { public override object Invoke(object[] a) { DateTime d; if (!Functions.Date(a[0], out d)) return null; return (long)d.Month; } }
-
-    [SqliteFunction(Name = "tsql_day", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnDay : SqliteFunction { public override object Invoke(object[] a) { DateTime d; if (!Functions.Date(a[0], out d)) return null; return (long)d.Day; } }
 
     [SqliteFunction(Name = "tsql_datediff", Arguments = 3, FuncType = FunctionType.Scalar)]
     class FnDateDiff : SqliteFunction
@@ -213,7 +109,7 @@ namespace SqlServerStandIn
         public override object Invoke(object[] a)
         {
             string u = Functions.Unit(a[0]); DateTime x, y;
-            if (!Functions.Date(a[1], out x) || !Functions.Date(a[2], out y)) return null;
+            if (!Dates.TryValue(a[1], out x) || !Dates.TryValue(a[2], out y)) return null;
             return Functions.DateDiff(u, x, y);
         }
     }
@@ -224,66 +120,13 @@ namespace SqlServerStandIn
         public override object Invoke(object[] a)
         {
             string u = Functions.Unit(a[0]); DateTime x;
-            if (!Functions.Date(a[1], out x)) return null;
+            if (!Dates.TryValue(a[1], out x)) return null;
             return Functions.DatePart(u, x);
         }
     }
 
-    [SqliteFunction(Name = "tsql_datename", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnDateName : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            string u = Functions.Unit(a[0]); DateTime x;
-            if (!Functions.Date(a[1], out x)) return null;
-            if (u == "month") return x.ToString("MMMM", CultureInfo.InvariantCulture);
-            if (u == "weekday") return x.DayOfWeek.ToString();
-            return Functions.DatePart(u, x).ToString(CultureInfo.InvariantCulture);
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_dateadd", Arguments = 3, FuncType = FunctionType.Scalar)]
-    class FnDateAdd : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            string u = Functions.Unit(a[0]); DateTime x;
-            if (Functions.Null(a[1]) || !Functions.Date(a[2], out x)) return null;
-            return Dates.Format(Functions.DateAdd(u, Functions.L(a[1]), x));
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_todate", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnToDate : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0])) return null;
-            DateTime d;
-            if (!Functions.Date(a[0], out d)) throw new FormatException("Conversion failed when converting date and/or time from character string.");
-            return Dates.Format(d);
-        }
-    }
-
     [SqliteFunction(Name = "tsql_tostr", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnToStr : SqliteFunction { public override object Invoke(object[] a) { return Functions.ToStr(a[0], Functions.L(a[1])); } }
-
-    [SqliteFunction(Name = "tsql_toint", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnToInt : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            var v = a[0];
-            if (Functions.Null(v)) return null;
-            if (v is long) return v;
-            if (v is double) return (long)Math.Truncate((double)v);
-            var s = Functions.S(v).Trim();
-            if (s == "") return 0L;
-            long l; if (long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out l)) return l;
-            decimal m; if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out m)) return (long)decimal.Truncate(m);
-            throw new FormatException("Conversion failed when converting the varchar value '" + s + "' to data type int.");
-        }
-    }
+    class FnToStr : SqliteFunction { public override object Invoke(object[] a) { return Functions.ToStr(a[0], Convert.ToInt64(a[1])); } }
 
     [SqliteFunction(Name = "tsql_tofloat", Arguments = 1, FuncType = FunctionType.Scalar)]
     class FnToFloat : SqliteFunction
@@ -291,10 +134,10 @@ namespace SqlServerStandIn
         public override object Invoke(object[] a)
         {
             var v = a[0];
-            if (Functions.Null(v)) return null;
+            if (Values.IsNull(v)) return null;
             if (v is long) return (double)(long)v;
             if (v is double) return v;
-            var s = Functions.S(v).Trim();
+            var s = Values.ToText(v).Trim();
             if (s == "") return 0.0;
             double d; if (double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) return d;
             decimal m; if (decimal.TryParse(s, NumberStyles.Currency, CultureInfo.InvariantCulture, out m)) return (double)m;
@@ -302,64 +145,4 @@ namespace SqlServerStandIn
         }
     }
 
-    [SqliteFunction(Name = "tsql_ceiling", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnCeiling : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0])) return null; if (a[0] is long) return a[0]; return Math.Ceiling(Functions.D(a[0])); } }
-
-    [SqliteFunction(Name = "tsql_floor", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnFloor : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0])) return null; if (a[0] is long) return a[0]; return Math.Floor(Functions.D(a[0])); } }
-
-    [SqliteFunction(Name = "tsql_power", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnPower : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0]) || Functions.Null(a[1])) return null; return Math.Pow(Functions.D(a[0]), Functions.D(a[1])); } }
-
-    [SqliteFunction(Name = "tsql_sqrt", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnSqrt : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0])) return null; return Math.Sqrt(Functions.D(a[0])); } }
-
-    [SqliteFunction(Name = "tsql_replicate", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnReplicate : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0]) || Functions.Null(a[1])) return null;
-            var sb = new StringBuilder(); var s = Functions.S(a[0]);
-            for (long i = 0; i < Functions.L(a[1]); i++) sb.Append(s);
-            return sb.ToString();
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_space", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnSpace : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0])) return null; return new string(' ', (int)Math.Max(0, Functions.L(a[0]))); } }
-
-    [SqliteFunction(Name = "tsql_reverse", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FnReverse : SqliteFunction { public override object Invoke(object[] a) { if (Functions.Null(a[0])) return null; var c = Functions.S(a[0]).ToCharArray(); Array.Reverse(c); return new string(c); } }
-
-    [SqliteFunction(Name = "tsql_concat", Arguments = -1, FuncType = FunctionType.Scalar)]
-    class FnConcat : SqliteFunction { public override object Invoke(object[] a) { var sb = new StringBuilder(); foreach (var x in a) if (!Functions.Null(x)) sb.Append(Functions.S(x)); return sb.ToString(); } }
-
-    [SqliteFunction(Name = "tsql_stuff", Arguments = 4, FuncType = FunctionType.Scalar)]
-    class FnStuff : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0]) || Functions.Null(a[1]) || Functions.Null(a[2])) return null;
-            var s = Functions.S(a[0]); int st = (int)Functions.L(a[1]), n = (int)Functions.L(a[2]);
-            if (st < 1 || st > s.Length || n < 0) return null;
-            n = Math.Min(n, s.Length - st + 1);
-            return s.Substring(0, st - 1) + (Functions.S(a[3]) ?? "") + s.Substring(st - 1 + n);
-        }
-    }
-
-    [SqliteFunction(Name = "tsql_patindex", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FnPatIndex : SqliteFunction
-    {
-        public override object Invoke(object[] a)
-        {
-            if (Functions.Null(a[0]) || Functions.Null(a[1])) return null;
-            var p = Functions.S(a[0]);
-            var rx = "^" + System.Text.RegularExpressions.Regex.Escape(p).Replace("%", ".*").Replace("_", ".");
-            var s = Functions.S(a[1]);
-            var inner = p.Trim('%');
-            int i = s.IndexOf(inner, StringComparison.OrdinalIgnoreCase);
-            return (long)(i + 1);
-        }
-    }
 }

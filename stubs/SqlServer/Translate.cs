@@ -12,14 +12,11 @@ namespace SqlServerStandIn
     {
         static readonly HashSet<string> CompareOps = new HashSet<string> { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>" };
         static readonly HashSet<string> NumericFuncs = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "datepart", "datediff", "year", "month", "day", "len", "charindex", "isnumeric", "count", "count_big", "patindex", "datalength" };
+        { "datepart", "datediff", "isnumeric", "count" };
         static readonly HashSet<string> Boundary = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         { "and", "or", "not", "select", "from", "where", "when", "then", "else", "end", "case", "on", "set", "values", "as", "between",
           "like", "in", "is", "by", "order", "group", "having", "union", "all", "distinct", "top", "into", "join", "inner", "outer", "cross",
           "exists", "asc", "desc", "limit", "update", "insert", "delete", "exec", "execute", "declare", "with", "output", "escape", "collate" };
-        static readonly HashSet<string> TextFuncs = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        { "substring", "left", "right", "ltrim", "rtrim", "upper", "lower", "replace", "str", "char", "nchar", "newid", "datename", "space",
-          "replicate", "reverse", "stuff", "concat", "trim", "quotename" };
 
         public static readonly bool Trace = Environment.GetEnvironmentVariable("STANDIN_TRACE") == "1";
 
@@ -368,12 +365,7 @@ namespace SqlServerStandIn
                 { item.Alias = it[0].V; item.Expr = it.GetRange(2, it.Count - 2); }
                 else
                 {
-                    int d = 0, asAt = -1;
-                    for (int k = 0; k < it.Count; k++)
-                    {
-                        if (it[k].T == TT.LP) d++; else if (it[k].T == TT.RP) d--;
-                        else if (d == 0 && it[k].Is("as")) asAt = k;
-                    }
+                    int asAt = LastAs(it);
                     if (asAt > 0 && asAt + 1 < it.Count) { item.Alias = it[asAt + 1].V; item.Expr = it.GetRange(0, asAt); }
                     else if (it.Count >= 2)
                     {
@@ -458,14 +450,9 @@ namespace SqlServerStandIn
         // ---- functions
         static readonly Dictionary<string, string> Renames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
-            {"isnull","ifnull"}, {"len","tsql_len"}, {"charindex","tsql_charindex"}, {"left","tsql_left"}, {"right","tsql_right"},
-            {"substring","tsql_substring"}, {"getdate","tsql_getdate"}, {"sysdatetime","tsql_getdate"}, {"getutcdate","tsql_getutcdate"},
-            {"sysutcdatetime","tsql_getutcdate"}, {"newid","tsql_newid"}, {"year","tsql_year"}, {"month","tsql_month"}, {"day","tsql_day"},
-            {"ceiling","tsql_ceiling"}, {"floor","tsql_floor"}, {"power","tsql_power"}, {"sqrt","tsql_sqrt"}, {"replicate","tsql_replicate"},
-            {"space","tsql_space"}, {"reverse","tsql_reverse"}, {"stuff","tsql_stuff"}, {"concat","tsql_concat"}, {"count_big","count"},
-            {"datalength","length"}, {"patindex","tsql_patindex"}, {"ascii","unicode"}, {"isnumeric","ISNUMERIC"}, {"nchar","char"},
+            {"isnull","ifnull"}, {"newid","tsql_newid"},
         };
-        static readonly HashSet<string> DateFuncs = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "datediff", "datepart", "dateadd", "datename" };
+        static readonly HashSet<string> DateFuncs = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "datediff", "datepart" };
 
         static List<Token> Funcs(List<Token> t)
         {
@@ -479,19 +466,14 @@ namespace SqlServerStandIn
                     int m = Lexer.Match(t, i + 1);
                     var inner = t.GetRange(i + 2, Math.Max(0, m - i - 2));
                     string name = k.V;
-                    if (name.Equals("convert", StringComparison.OrdinalIgnoreCase) || name.Equals("try_convert", StringComparison.OrdinalIgnoreCase))
+                    if (name.Equals("convert", StringComparison.OrdinalIgnoreCase))
                     {
                         var args = Lexer.SplitCommas(inner, 0, inner.Count);
                         if (args.Count >= 2) { o.AddRange(Conversion(TypeOf(args[0]), Funcs(args[1]))); i = m; continue; }
                     }
-                    if (name.Equals("cast", StringComparison.OrdinalIgnoreCase) || name.Equals("try_cast", StringComparison.OrdinalIgnoreCase))
+                    if (name.Equals("cast", StringComparison.OrdinalIgnoreCase))
                     {
-                        int d = 0, asAt = -1;
-                        for (int q = 0; q < inner.Count; q++)
-                        {
-                            if (inner[q].T == TT.LP) d++; else if (inner[q].T == TT.RP) d--;
-                            else if (d == 0 && inner[q].Is("as")) asAt = q;
-                        }
+                        int asAt = LastAs(inner);
                         if (asAt > 0)
                         {
                             o.AddRange(Conversion(TypeOf(inner.GetRange(asAt + 1, inner.Count - asAt - 1)), Funcs(inner.GetRange(0, asAt))));
@@ -524,7 +506,6 @@ namespace SqlServerStandIn
                     o.Add(k); o.AddRange(Funcs(t.GetRange(i + 1, Math.Max(0, m - i - 1)))); o.Add(new Token(TT.RP, ")"));
                     i = m; continue;
                 }
-                if (k.Is("current_timestamp")) { o.Add(Token.Id("tsql_getdate")); o.Add(new Token(TT.LP, "(")); o.Add(new Token(TT.RP, ")")); continue; }
                 o.Add(k);
             }
             return o;
@@ -557,23 +538,15 @@ namespace SqlServerStandIn
         {
             switch (ty.K)
             {
-                case Kind.Bit: case Kind.TinyInt: case Kind.SmallInt: case Kind.Int: case Kind.BigInt: return Call("tsql_toint", e);
                 case Kind.Real: case Kind.Float: return Call("tsql_tofloat", e);
                 case Kind.Decimal: return Call("round", Call("tsql_tofloat", e), Token.Num(ty.S.ToString(CultureInfo.InvariantCulture)));
-                case Kind.DateTime: return Call("tsql_todate", e);
-                case Kind.Binary:
+                case Kind.Text:
                     {
-                        var o = new List<Token> { Token.Id("CAST"), new Token(TT.LP, "(") }; o.AddRange(e);
-                        o.Add(Token.Id("AS")); o.Add(Token.Id("BLOB")); o.Add(new Token(TT.RP, ")")); return o;
-                    }
-                default:
-                    {
-                        int len = 30;
                         var m = System.Text.RegularExpressions.Regex.Match(ty.Name, @"\((\d+)\)");
-                        if (ty.Max) len = 0; else if (m.Success) len = int.Parse(m.Groups[1].Value);
-                        if (ty.Name.StartsWith("text") || ty.Name.StartsWith("ntext") || ty.Name.StartsWith("uniqueidentifier")) len = 0;
+                        int len = ty.Max ? 0 : m.Success ? int.Parse(m.Groups[1].Value) : 30;
                         return Call("tsql_tostr", e, Token.Num(len.ToString(CultureInfo.InvariantCulture)));
                     }
+                default: throw new SqlError("CONVERT/CAST to " + ty.Name + " is not supported by the stand-in");
             }
         }
 
@@ -688,12 +661,11 @@ namespace SqlServerStandIn
                 string n = f.Lower;
                 switch (n)
                 {
-                    case "count": case "len": case "charindex": case "datediff": case "datepart": case "year": case "month": case "day":
-                    case "isnumeric": case "patindex": case "datalength": case "ascii": case "unicode": case "sign":
+                    case "count": case "datediff": case "datepart": case "isnumeric":
                         return SqlType.Int;
-                    case "count_big": return SqlType.BigInt;
                     case "scope_identity": return SqlType.Identity;
-                    case "sum": case "avg":
+                    case "newid": return SqlType.Text;
+                    case "sum":
                         {
                             var at = args.Count > 0 ? InferImpl(StripDistinct(args[0])) : null;
                             if (at == null) return null;
@@ -703,24 +675,30 @@ namespace SqlServerStandIn
                             if (at.K == Kind.Decimal) return new SqlType(Kind.Decimal) { P = 38, S = at.S, Name = "decimal(38," + at.S + ")" };
                             return null;
                         }
-                    case "max": case "min": return args.Count > 0 ? InferImpl(StripDistinct(args[0])) : null;
-                    case "isnull": case "ifnull": return args.Count > 0 ? (InferImpl(args[0]) ?? (args.Count > 1 ? InferImpl(args[1]) : null)) : null;
-                    case "coalesce": { SqlType r = null; foreach (var a in args) r = SqlType.Higher(r, InferImpl(a)); return r; }
-                    case "nullif": case "abs": case "round": case "ceiling": case "floor": return args.Count > 0 ? InferImpl(args[0]) : null;
-                    case "power": case "sqrt": case "rand": case "exp": case "log": case "square": case "pi": return SqlType.Float;
-                    case "getdate": case "getutcdate": case "sysdatetime": case "dateadd": return SqlType.DateTime;
-                    case "convert": case "try_convert": return args.Count > 0 ? TypeOf(args[0]) : null;
-                    case "cast": case "try_cast":
+                    case "max": return args.Count > 0 ? InferImpl(StripDistinct(args[0])) : null;
+                    case "isnull": return args.Count > 0 ? (InferImpl(args[0]) ?? (args.Count > 1 ? InferImpl(args[1]) : null)) : null;
+                    case "convert": return args.Count > 0 ? TypeOf(args[0]) : null;
+                    case "cast":
                         {
-                            int asAt = -1, d = 0;
-                            for (int q = 0; q < inner.Count; q++) { if (inner[q].T == TT.LP) d++; else if (inner[q].T == TT.RP) d--; else if (d == 0 && inner[q].Is("as")) asAt = q; }
+                            int asAt = LastAs(inner);
                             return asAt > 0 ? TypeOf(inner.GetRange(asAt + 1, inner.Count - asAt - 1)) : null;
                         }
                 }
-                if (TextFuncs.Contains(n)) return SqlType.Text;
                 return null;
             }
             return null;
+        }
+
+        /// <summary>Index of the last AS outside parentheses, or -1.</summary>
+        static int LastAs(List<Token> t)
+        {
+            int d = 0, at = -1;
+            for (int k = 0; k < t.Count; k++)
+            {
+                if (t[k].T == TT.LP) d++; else if (t[k].T == TT.RP) d--;
+                else if (d == 0 && t[k].Is("as")) at = k;
+            }
+            return at;
         }
 
         static List<Token> StripDistinct(List<Token> a)
