@@ -145,11 +145,5 @@ namespace SqlServerStandIn
             if (table != null && Tables.TryGetValue(table, out ti) && ti.Types.TryGetValue(col, out t)) return t;
             return null;
         }
-
-        /// <summary>The type of an identity column read through SQLite's INTEGER PRIMARY KEY.</summary>
-        public static SqlType IdentityType(string table, string col)
-        {
-            return ColumnType(table, col) ?? SqlType.BigInt;
-        }
     }
 }

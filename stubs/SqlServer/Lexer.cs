@@ -67,36 +67,9 @@ namespace SqlServerStandIn
                     continue;
                 }
                 if ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\'') { i++; c = '\''; }
-                if (c == '\'')
-                {
-                    var sb = new StringBuilder(); i++;
-                    while (i < n)
-                    {
-                        if (s[i] == '\'') { if (i + 1 < n && s[i + 1] == '\'') { sb.Append('\''); i += 2; continue; } i++; break; }
-                        sb.Append(s[i++]);
-                    }
-                    r.Add(new Token(TT.Str, sb.ToString())); continue;
-                }
-                if (c == '[')
-                {
-                    var sb = new StringBuilder(); i++;
-                    while (i < n)
-                    {
-                        if (s[i] == ']') { if (i + 1 < n && s[i + 1] == ']') { sb.Append(']'); i += 2; continue; } i++; break; }
-                        sb.Append(s[i++]);
-                    }
-                    r.Add(new Token(TT.QIdent, sb.ToString())); continue;
-                }
-                if (c == '"')
-                {
-                    var sb = new StringBuilder(); i++;
-                    while (i < n)
-                    {
-                        if (s[i] == '"') { if (i + 1 < n && s[i + 1] == '"') { sb.Append('"'); i += 2; continue; } i++; break; }
-                        sb.Append(s[i++]);
-                    }
-                    r.Add(new Token(TT.QIdent, sb.ToString())); continue;
-                }
+                if (c == '\'') { r.Add(new Token(TT.Str, Quoted(s, ref i, '\''))); continue; }
+                if (c == '[') { r.Add(new Token(TT.QIdent, Quoted(s, ref i, ']'))); continue; }
+                if (c == '"') { r.Add(new Token(TT.QIdent, Quoted(s, ref i, '"'))); continue; }
                 if (c == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X'))
                 {
                     int st = i + 2; i = st;
@@ -152,6 +125,18 @@ namespace SqlServerStandIn
                 r.Add(new Token(TT.Op, c.ToString())); i++;
             }
             return r;
+        }
+
+        /// <summary>The text quoted from s[i] up to the closing character (doubled: itself); i moves past it.</summary>
+        static string Quoted(string s, ref int i, char close)
+        {
+            var sb = new StringBuilder(); i++;
+            while (i < s.Length)
+            {
+                if (s[i] == close) { if (i + 1 < s.Length && s[i + 1] == close) { sb.Append(close); i += 2; continue; } i++; break; }
+                sb.Append(s[i++]);
+            }
+            return sb.ToString();
         }
 
         public static string Render(IList<Token> t)

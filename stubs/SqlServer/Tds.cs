@@ -10,7 +10,7 @@ namespace SqlServerStandIn
     static class Tok
     {
         public const byte ColMetadata = 0x81, Row = 0xD1, Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF,
-            Error = 0xAA, Info = 0xAB, LoginAck = 0xAD, EnvChange = 0xE3, ReturnStatus = 0x79;
+            Error = 0xAA, LoginAck = 0xAD, EnvChange = 0xE3, ReturnStatus = 0x79;
         public const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttn = 0x20;
         public const ushort CmdSelect = 0xC1, CmdInsert = 0xC3, CmdDelete = 0xC4, CmdUpdate = 0xC5;
         // Latin1_General_CI_AS style collation bytes: LCID 0x0409, CI/AI flags, sort id 52
@@ -23,7 +23,6 @@ namespace SqlServerStandIn
         readonly byte[] b; public int Pos;
         public TdsReader(byte[] data, int pos = 0) { b = data; Pos = pos; }
         public bool More { get { return Pos < b.Length; } }
-        public int Left { get { return b.Length - Pos; } }
         public byte Byte() { return b[Pos++]; }
         public ushort UShort() { var v = (ushort)(b[Pos] | b[Pos + 1] << 8); Pos += 2; return v; }
         public int Int() { var v = BitConverter.ToInt32(b, Pos); Pos += 4; return v; }
@@ -33,7 +32,6 @@ namespace SqlServerStandIn
         public byte[] Bytes(int n) { var r = new byte[n]; Array.Copy(b, Pos, r, 0, n); Pos += n; return r; }
         public string Unicode(int chars) { var s = Encoding.Unicode.GetString(b, Pos, chars * 2); Pos += chars * 2; return s; }
         public string BVarChar() { return Unicode(Byte()); }
-        public string USVarChar() { return Unicode(UShort()); }
         public byte PeekByte() { return b[Pos]; }
 
         public byte[] Plp()
@@ -87,11 +85,6 @@ namespace SqlServerStandIn
             {
                 t.Int(number); t.Byte(1); t.Byte(cls); t.USVarChar(msg); t.BVarChar("SqlServerStandIn"); t.BVarChar(""); t.Int(line);
             });
-        }
-
-        public void Info(string msg)
-        {
-            Sized(Tok.Info, t => { t.Int(0); t.Byte(1); t.Byte(0); t.USVarChar(msg); t.BVarChar("SqlServerStandIn"); t.BVarChar(""); t.Int(1); });
         }
 
         // ---- result sets
@@ -189,27 +182,15 @@ namespace SqlServerStandIn
         }
     }
 
-    /// <summary>Reads the typed values of RPC parameters (TYPE_INFO + value).</summary>
+    /// <summary>Reads the typed values of RPC parameters (TYPE_INFO + value), in the types SqlClient sends for the
+    /// values the code passes: INTN, BITN, FLTN, DATETIMN, DECIMALN/NUMERICN, NVARCHAR.</summary>
     static class TdsParams
     {
         public static object ReadValue(TdsReader r, out SqlType type)
         {
             byte t = r.Byte();
-            type = SqlType.Text;
             switch (t)
             {
-                case 0x1F: type = SqlType.Text; return null;                       // NULLTYPE
-                case 0x30: type = new SqlType(Kind.TinyInt); return (long)r.Byte();
-                case 0x32: type = SqlType.Bit; return r.Byte() != 0;
-                case 0x34: type = new SqlType(Kind.SmallInt); return (long)(short)r.UShort();
-                case 0x38: type = SqlType.Int; return (long)r.Int();
-                case 0x7F: type = SqlType.BigInt; return r.Long();
-                case 0x3B: type = SqlType.Real; return (double)BitConverter.ToSingle(r.Bytes(4), 0);
-                case 0x3E: type = SqlType.Float; return BitConverter.ToDouble(r.Bytes(8), 0);
-                case 0x3D: type = SqlType.DateTime; return ReadDateTime(r, 8);
-                case 0x3A: type = SqlType.DateTime; return ReadDateTime(r, 4);
-                case 0x3C: type = new SqlType(Kind.Decimal) { P = 19, S = 4 }; return ReadMoney(r, 8);
-                case 0x7A: type = new SqlType(Kind.Decimal) { P = 10, S = 4 }; return ReadMoney(r, 4);
                 case 0x26: // INTN
                     {
                         r.Byte(); int n = r.Byte();
@@ -224,9 +205,14 @@ namespace SqlServerStandIn
                         if (n == 4) return (double)BitConverter.ToSingle(r.Bytes(4), 0);
                         return BitConverter.ToDouble(r.Bytes(8), 0);
                     }
-                case 0x6E: { r.Byte(); int n = r.Byte(); type = new SqlType(Kind.Decimal) { P = 19, S = 4 }; if (n == 0) return null; return ReadMoney(r, n); }
-                case 0x6F: { r.Byte(); int n = r.Byte(); type = SqlType.DateTime; if (n == 0) return null; return ReadDateTime(r, n); }
-                case 0x6A: case 0x6C: case 0x37: case 0x3F:
+                case 0x6F:
+                    {
+                        r.Byte(); int n = r.Byte(); type = SqlType.DateTime; if (n == 0) return null;
+                        if (n == 4) { int days = r.UShort(); int mins = r.UShort(); return Dates.Base1900.AddDays(days).AddMinutes(mins); }
+                        int d = r.Int(); uint ticks = r.UInt();
+                        return Dates.Base1900.AddDays(d).AddTicks((long)Math.Round(ticks * (10000000.0 / 300.0)));
+                    }
+                case 0x6A: case 0x6C:
                     {
                         r.Byte(); byte p = r.Byte(), s = r.Byte();
                         type = new SqlType(Kind.Decimal) { P = p, S = s, Name = "decimal(" + p + "," + s + ")" };
@@ -239,72 +225,18 @@ namespace SqlServerStandIn
                         for (int i = 0; i < s; i++) m /= 10;
                         return m;
                     }
-                case 0x24: { r.Byte(); int n = r.Byte(); type = SqlType.Text; if (n == 0) return null; return new Guid(r.Bytes(16)).ToString(); }
-                case 0x28: { int n = r.Byte(); type = SqlType.DateTime; if (n == 0) return null; return new DateTime(1, 1, 1).AddDays(Read3(r)); }
-                case 0x29: { byte sc = r.Byte(); int n = r.Byte(); type = SqlType.Text; if (n == 0) return null; return TimeSpan.FromTicks(ReadTime(r, n, sc)).ToString(); }
-                case 0x2A: case 0x2B:
-                    {
-                        byte sc = r.Byte(); int n = r.Byte(); type = SqlType.DateTime; if (n == 0) return null;
-                        int tlen = n - 3 - (t == 0x2B ? 2 : 0);
-                        long ticks = ReadTime(r, tlen, sc);
-                        int days = Read3(r);
-                        if (t == 0x2B) r.UShort();
-                        return new DateTime(1, 1, 1).AddDays(days).AddTicks(ticks);
-                    }
-                case 0xE7: case 0xEF: case 0xA7: case 0xAF: // (N)VARCHAR/(N)CHAR
+                case 0xE7: // NVARCHAR
                     {
                         int max = r.UShort(); r.Bytes(5);
                         type = SqlType.Text;
-                        bool uni = t == 0xE7 || t == 0xEF;
                         byte[] data;
                         if (max == 0xFFFF) data = r.Plp();
                         else { int n = r.UShort(); if (n == 0xFFFF) return null; data = r.Bytes(n); }
-                        if (data == null) return null;
-                        return uni ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(1252).GetString(data);
-                    }
-                case 0xA5: case 0xAD:
-                    {
-                        int max = r.UShort(); type = SqlType.Binary;
-                        if (max == 0xFFFF) return r.Plp();
-                        int n = r.UShort(); if (n == 0xFFFF) return null; return r.Bytes(n);
-                    }
-                case 0x63: case 0x23: case 0x22: // NTEXT / TEXT / IMAGE
-                    {
-                        r.Int(); if (t != 0x22) r.Bytes(5);
-                        type = t == 0x22 ? SqlType.Binary : SqlType.Text;
-                        int n = r.Int(); if (n == -1) return null;
-                        var data = r.Bytes(n);
-                        if (t == 0x22) return data;
-                        return t == 0x63 ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(1252).GetString(data);
+                        return data == null ? null : Encoding.Unicode.GetString(data);
                     }
                 default:
                     throw new NotSupportedException("parameter type 0x" + t.ToString("X2") + " is not supported by the stand-in");
             }
-        }
-
-        static int Read3(TdsReader r) { return r.Byte() | r.Byte() << 8 | r.Byte() << 16; }
-
-        static long ReadTime(TdsReader r, int n, byte scale)
-        {
-            long v = 0;
-            for (int i = 0; i < n; i++) v |= (long)r.Byte() << (8 * i);
-            for (int i = scale; i < 7; i++) v *= 10;
-            return v;
-        }
-
-        static DateTime ReadDateTime(TdsReader r, int n)
-        {
-            if (n == 4) { int days = r.UShort(); int mins = r.UShort(); return Dates.Base1900.AddDays(days).AddMinutes(mins); }
-            int d = r.Int(); uint ticks = r.UInt();
-            return Dates.Base1900.AddDays(d).AddTicks((long)Math.Round(ticks * (10000000.0 / 300.0)));
-        }
-
-        static decimal ReadMoney(TdsReader r, int n)
-        {
-            long v;
-            if (n == 4) v = r.Int();
-            else { long hi = r.Int(); uint lo = r.UInt(); v = (hi << 32) | lo; }
-            return v / 10000m;
         }
     }
 }
