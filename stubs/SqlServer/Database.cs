@@ -80,7 +80,7 @@ namespace SqlServerStandIn
             var names = new List<string>();
             using (var c = Conn.CreateCommand())
             {
-                c.CommandText = "select name from sqlite_master where type in ('table','view') and name not like 'sqlite_%' and name <> '" + IdentityTable + "'";
+                c.CommandText = "select name from sqlite_master where type = 'table' and name not like 'sqlite_%' and name <> '" + IdentityTable + "'";
                 using (var r = c.ExecuteReader()) while (r.Read()) names.Add(r.GetString(0));
             }
             var ident = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
@@ -144,12 +144,6 @@ namespace SqlServerStandIn
             TableInfo ti; SqlType t;
             if (table != null && Tables.TryGetValue(table, out ti) && ti.Types.TryGetValue(col, out t)) return t;
             return null;
-        }
-
-        /// <summary>The type of an identity column read through SQLite's INTEGER PRIMARY KEY.</summary>
-        public static SqlType IdentityType(string table, string col)
-        {
-            return ColumnType(table, col) ?? SqlType.BigInt;
         }
     }
 }
