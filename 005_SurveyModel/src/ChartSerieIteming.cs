@@ -97,7 +97,7 @@ namespace SurveyModel
         //插入方法
         private void Insert(SqlConnection cn, ref ChartSerieItem fact)
         {
-            string SqlStr = "insert into  ChartSeries (RoleID,ReportID,ChartOrder,IfClose,ChartName,ChartScript,ChartTimeType,ChartSQL,ChartKPI,ChartShift,Chart3D,ChartSearchStr,ChartFieldStr,CategoryAxisStr,ValueAxisStr,ChartProStr,IfToolbar) values (@RoleID,@ReportID,@ChartOrder,@IfClose,@ChartName,@ChartScript,@ChartTimeType,@ChartSQL,@ChartKPI,@ChartShift,@Chart3D,@ChartSearchStr,@ChartFieldStr,@ChartCategoryAxisStr,@ChartValueAxisStr,@ChartProStr,@IfToolbar);select SCOPE_IDENTITY()";
+            string SqlStr = "insert into  ChartSeries (RoleID,ReportID,ChartOrder,IfClose,ChartName,ChartScript,ChartTimeType,ChartSQL,ChartKPI,ChartShift,Chart3D,ChartSearchStr,ChartFieldStr,CategoryAxisStr,ValueAxisStr,ChartProStr,IfToolbar,ChartType,ChartRadioType,ChartTimeSchema) values (@RoleID,@ReportID,@ChartOrder,@IfClose,@ChartName,@ChartScript,@ChartTimeType,@ChartSQL,@ChartKPI,@ChartShift,@Chart3D,@ChartSearchStr,@ChartFieldStr,@ChartCategoryAxisStr,@ChartValueAxisStr,@ChartProStr,@IfToolbar,@ChartType,@ChartRadioType,@ChartTimeSchema);select SCOPE_IDENTITY()";
             SqlCommand cmd = new SqlCommand(SqlStr, cn);
             cmd.Parameters.Clear();
 
@@ -119,6 +119,9 @@ namespace SurveyModel
             cmd.Parameters.AddWithValue("@ChartValueAxisStr", fact.ChartValueAxisStr);
             cmd.Parameters.AddWithValue("@ChartProStr", fact.ChartProStr);
             cmd.Parameters.AddWithValue("@IfToolbar", fact.IfToolbar);
+            cmd.Parameters.AddWithValue("@ChartType", fact.ChartType);
+            cmd.Parameters.AddWithValue("@ChartRadioType", fact.ChartRadioType);
+            cmd.Parameters.AddWithValue("@ChartTimeSchema", fact.ChartTimeSchema);
             // SCOPE_IDENTITY() returns the identity created by this insert in this scope, so a
             // trigger inserting into another table does not change the id read back. It comes back
             // as a decimal, so it is turned into text and parsed as a long.
@@ -174,7 +177,7 @@ namespace SurveyModel
             string SqlStr = "";
             // The WHERE clause also requires the RoleID, so one role cannot change another role's
             // chart. ReportID is not part of the SET list and stays as it was inserted.
-            SqlStr = "Update ChartSeries set ChartName=@ChartName,ChartOrder=@ChartOrder,IfClose=@IfClose,ChartScript=@ChartScript,ChartTimeType=@ChartTimeType,ChartSQL=@ChartSQL,ChartKPI=@ChartKPI,ChartShift=@ChartShift,Chart3D=@Chart3D,ChartSearchStr=@ChartSearchStr,ChartFieldStr=@ChartFieldStr,CategoryAxisStr=@ChartCategoryAxisStr,ValueAxisStr=@ChartValueAxisStr,ChartProStr=@ChartProStr,IfToolbar=@IfToolbar where TableID=@TableID and RoleID=@RoleID";
+            SqlStr = "Update ChartSeries set ChartName=@ChartName,ChartOrder=@ChartOrder,IfClose=@IfClose,ChartScript=@ChartScript,ChartTimeType=@ChartTimeType,ChartSQL=@ChartSQL,ChartKPI=@ChartKPI,ChartShift=@ChartShift,Chart3D=@Chart3D,ChartSearchStr=@ChartSearchStr,ChartFieldStr=@ChartFieldStr,CategoryAxisStr=@ChartCategoryAxisStr,ValueAxisStr=@ChartValueAxisStr,ChartProStr=@ChartProStr,IfToolbar=@IfToolbar,ChartType=@ChartType,ChartRadioType=@ChartRadioType,ChartTimeSchema=@ChartTimeSchema where TableID=@TableID and RoleID=@RoleID";
             SqlCommand cmd = new SqlCommand(SqlStr, cn);
             cmd.Parameters.Clear();
 
@@ -195,6 +198,9 @@ namespace SurveyModel
             cmd.Parameters.AddWithValue("@ChartValueAxisStr", fact.ChartValueAxisStr);
             cmd.Parameters.AddWithValue("@ChartProStr", fact.ChartProStr);
             cmd.Parameters.AddWithValue("@IfToolbar", fact.IfToolbar);
+            cmd.Parameters.AddWithValue("@ChartType", fact.ChartType);
+            cmd.Parameters.AddWithValue("@ChartRadioType", fact.ChartRadioType);
+            cmd.Parameters.AddWithValue("@ChartTimeSchema", fact.ChartTimeSchema);
             cmd.Parameters.AddWithValue("@TableID", fact.TableID);
             cmd.ExecuteNonQuery();
 

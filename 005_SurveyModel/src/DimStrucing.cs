@@ -177,16 +177,14 @@ namespace SurveyModel
             // "A,B" and "1,2" give [A]=@InputValue0="1" and [B]=@InputValue1="2".
             if (fact.InputType != "")
             {
-                // This branch omits RoleID from the column list, even though @RoleID is still
-                // added as a parameter.
-                Script = ("insert into  " + (QuoteName(fact.TargetTable) + "(MainDemoName,Script,FatherKey,FatherKeyValue,ifLeaf,Level,StartTime") + ",FastCode,ShowOrder,SaaSClientKey");
+                Script = ("insert into  " + (QuoteName(fact.TargetTable) + "(RoleID,MainDemoName,Script,FatherKey,FatherKeyValue,ifLeaf,Level,StartTime") + ",FastCode,ShowOrder,SaaSClientKey");
 
                 string[] cubetypelist = fact.InputType.Split(char.Parse(","));
                 for (int i = 0; i < cubetypelist.Length; i++)
                 {
                     Script = Script + "," + QuoteName(cubetypelist[i]);
                 }
-                Script = Script + ") values (@MainDemoName,@Script,@FatherKey,@FatherKeyValue,@ifLeaf,@Level,@StartTime,@FastCode,@ShowOrder,@SaaSClientKey";
+                Script = Script + ") values (@RoleID,@MainDemoName,@Script,@FatherKey,@FatherKeyValue,@ifLeaf,@Level,@StartTime,@FastCode,@ShowOrder,@SaaSClientKey";
                 string[] cubetypeValuelist = fact.InputValue.Split(char.Parse(","));
                 for (int j = 0; j < cubetypeValuelist.Length; j++)
                 {
@@ -201,8 +199,6 @@ namespace SurveyModel
             SqlCommand UpdateKori = new SqlCommand(Script, cn);
             DateTime now = System.DateTime.Now;
             UpdateKori.Parameters.Clear();
-            // Every parameter is added even when the chosen SQL does not reference it. SQL Server
-            // ignores the unused ones.
             UpdateKori.Parameters.AddWithValue("@RoleID", fact.RoleID);
             UpdateKori.Parameters.AddWithValue("@MainDemoName", fact.MainDemoName);
             UpdateKori.Parameters.AddWithValue("@Script", fact.Script);

@@ -799,6 +799,7 @@ namespace SurveyModel
                 dv.RowFilter = "ifLeaf=1 and ifdel=0";
 
                 DataRowView[] drv = null;
+                DimItem imsiItem = null;
 
                 dv.Sort = "MainDemoName";
 
@@ -827,7 +828,7 @@ namespace SurveyModel
                             item.fromDimPropertyValue = dic;
                             item.updateTag = "edit";
 
-                            itemBll.SaveSingle(service.cnOKcon,ref item);
+                            imsiItem = item; //密码正确后才绑定
                             IsValid = true;
 
 
@@ -852,7 +853,7 @@ namespace SurveyModel
                             item.fromDimPropertyValue = dic;
                             item.updateTag = "edit";
 
-                            itemBll.SaveSingle(service.cnOKcon,ref item);
+                            imsiItem = item; //密码正确后才绑定
                             IsValid = true;
 
                         }
@@ -917,6 +918,10 @@ namespace SurveyModel
                             }
                         }
                         #endregion
+                        if (IsValid == true && imsiItem != null)
+                        {
+                            new DimIteming().SaveSingle(service.cnOKcon, ref imsiItem);
+                        }
 
                     }
                     else

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Script.Serialization;
+using SurveyModel;
 using Xunit;
 
 namespace SatisfyWeb.Tests
@@ -27,8 +28,10 @@ namespace SatisfyWeb.Tests
 
         static long AddChart(string kpis, string user, string shift, string radio, string type)
         {
-            return Convert.ToInt64(Db.Scalar("insert into ChartSeries(RoleID,ChartName,ChartTimeType,ChartShift,ChartRadioType,ChartKPI,ChartUser,ChartUserLevel,Chart3D,ChartType)" +
-                " values ('1','c','YM',@s,@r,@k,@u,'1','0',@t);select SCOPE_IDENTITY()", "@s", shift, "@r", radio, "@k", kpis, "@u", user, "@t", type));
+            ChartSerieItem c = new ChartSerieItem { RoleID = "1", ChartName = "c", ChartTimeType = "YM", ChartShift = shift, ChartRadioType = radio, ChartKPI = kpis, Chart3D = "0", ChartType = type, updateTag = "add" };
+            new ChartSerieIteming().SaveSingle(ref c);
+            Db.Exec("update ChartSeries set ChartUser=@u,ChartUserLevel='1' where TableID=@k", "@u", user, "@k", c.TableID);   // no fields of ChartSerieItem
+            return c.TableID;
         }
 
         [Fact]

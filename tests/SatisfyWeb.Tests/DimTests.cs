@@ -140,9 +140,11 @@ namespace SatisfyWeb.Tests
                 Assert.Equal("edit", top.updateTag);
                 DimStruc child = new DimStruc { RoleID = "1", TargetTable = "OLAPRegionDim", DimType = "Simple", MainDemoName = Db.Unique("市"), FatherKey = top.OLAPKey, Level = 3, ifLeaf = 1, updateTag = "add" };
                 new DimStrucing().SaveSingle(cn, ref child);
-                DimStruc grandchild = new DimStruc { RoleID = "1", TargetTable = "OLAPRegionDim", DimType = "Simple", MainDemoName = Db.Unique("县"), FatherKey = child.OLAPKey, Level = 4, ifLeaf = 1, updateTag = "add" };
+                DimStruc grandchild = new DimStruc { RoleID = "1", TargetTable = "OLAPRegionDim", DimType = "Simple", MainDemoName = Db.Unique("县"), FatherKey = child.OLAPKey, Level = 4, ifLeaf = 1, InputType = "TagValue", InputValue = "TV9", updateTag = "add" };
                 new DimStrucing().SaveSingle(cn, ref grandchild);
                 Assert.Equal(top.OLAPKey, Convert.ToInt64(RegionValue(child.OLAPKey, "FatherKey")));
+                Assert.Equal("1", RegionValue(grandchild.OLAPKey, "RoleID"));
+                Assert.Equal("TV9", RegionValue(grandchild.OLAPKey, "TagValue"));
 
                 top.MainDemoName = top.MainDemoName + "2";
                 new DimStrucing().SaveSingle(cn, ref top);

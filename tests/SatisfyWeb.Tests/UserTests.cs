@@ -59,6 +59,7 @@ namespace SatisfyWeb.Tests
             string name = Db.Unique("钱");
             long id = Db.AddAgent(name, Db.Unique("S"), dll.SetPassword("pw1"), null, null);
             Db.ReloadAgents();
+            Assert.False(new User(name, "pw2", "IMSI-X").IsValid);   // a refused password binds no device
             User first = new User(name, "pw1", "IMSI-A");
             Assert.True(first.IsValid);
             Assert.Equal(id, first.ID);
