@@ -21,6 +21,7 @@ namespace DLLforSatisfyWeb
 
         public DLLforSatisfyWeb()
         {
+            EnsureResultTables();
         }
 
         #region 释放

@@ -777,6 +777,8 @@ namespace PelveDor
                     jqGrid.rows.Add(r);
                 }
                 idr.Close();
+                SumaryField["Changeuirows"] = tmpChangeRowID;
+                jqGrid.userdata = SumaryField;
                 if (HROKcon3.State == ConnectionState.Open)
                 {
                     HROKcon3.Close();
