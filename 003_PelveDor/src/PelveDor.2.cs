@@ -586,11 +586,6 @@ namespace PelveDor
                     else if (DimType == "Complex")//复杂维度
                     {
                         rowstr = "a.OLAPKey";
-                        if (OrderName != "")
-                        {
-                            complexOrderName = "c." + OrderName;
-                            OrderName = "a." + OrderName;
-                        }
 
                         //过滤条件
                         fromhelper.getSearchConditionStr(FromWhere, DimType, NameKey, valuesFromDB, null,
@@ -818,6 +813,11 @@ namespace PelveDor
                                     MyKPI[selcolnum - 1] = baseKPIInfo;
                                 }
                             }
+                        }
+                        if (OrderName != "" && complexOrderName == "")//没有列认领的排序列,按主表排
+                        {
+                            complexOrderName = "c." + OrderName;
+                            OrderName = "a." + OrderName;
                         }
                         if (selcolnum > 0)
                         {
@@ -1107,7 +1107,7 @@ namespace PelveDor
                                     if (CurrentContrastType == "")
                                     {
                                         string getColumnName = fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 1);
-                                        if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 27) == "1" && fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 3) == "4") //求和
+                                        if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 8) == "1" && fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 3) == "4") //求和
                                         {
                                             string ourOrderNum = "";
                                             if (OAOrderNum == "")
@@ -1147,7 +1147,7 @@ namespace PelveDor
 
                                             Sumarycolums[getColumnName] = Mycom2.ExecuteScalar().ToString();
                                         }
-                                        else if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 27) == "2") //合计列
+                                        else if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 8) == "2") //合计列
                                         {
                                             if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 3) == "6"
                                         || fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 3) == "66"
