@@ -184,7 +184,8 @@ namespace PelveDor
                         NotInStr = " and d.sourcekey not in (" + NotInStr + ")";
                     }
                     str = " and ((a.ifleaf=1 "+InStr + NotInStr + ") or a.ifleaf=0)";
-                 strSQL = @"select a.OLAPKey,a.MainDemoName,a.ifLeaf,a.SourceKey,b.personsisolutionkey,b.positionkeyvalue,c.RoleStr,a.FatherKeyValue,a.fatherpath from OLAPAgentDim as a inner join OLAPAgentAttriDim as b on a.olapkey=b.olapkey left join salaryto as c on a.olapkey=c.SalaryToID and c.TypeID=@sendID left outer join olap" + NameKeyStr.ToUpper().Replace("KEY", "") + "dim as d  on a.";
+                    searchCondition = @" ((a.ifdel=0 and b.ifdel=0) or (a.ifdel=1 and a.LeaveResonKey<>61 and a.ifclosekey =1 and b.ifLeaveKey=2)) ";
+                 strSQL = @"select a.OLAPKey,a.MainDemoName,a.ifLeaf,a.SourceKey,b.personsisolutionkey,b.positionkeyvalue,c.RoleStr,a.FatherKeyValue,a.fatherpath from OLAPAgentDim as a inner join OLAPAgentAttriDim as b on a.olapkey=b.olapkey left join salaryto as c on a.olapkey=c.SalaryToID and c.TypeID=@sendID left outer join olap" + NameKeyStr.ToUpper().Replace("KEY", "") + "dim as d  on b.";
                     strSQL += NameKeyStr;
                     strSQL += "=d.olapkey where a.olapkey in (" + ToIDStr + ") and "
                    + searchCondition
@@ -458,7 +459,7 @@ namespace PelveDor
                     if (SearchValue == "Agent")
                     {
                         searchCondition = @" ((a.ifdel=0 and b.ifdel=0) or (a.ifdel=1 and a.LeaveResonKey<>61 and a.ifclosekey =1 and b.ifLeaveKey=2)) ";
-                        strSQL = @"select a.OLAPKey,a.MainDemoName,a.ifLeaf,a.SourceKey,b.positionkeyvalue,a.FatherKeyValue,a.fatherpath from OLAPAgentDim as a inner join OLAPAgentAttriDim as b on a.olapkey=b.olapkey left outer join olap" + NameKeyStr.ToUpper().Replace("KEY", "") + @"dim as c  on a.";
+                        strSQL = @"select a.OLAPKey,a.MainDemoName,a.ifLeaf,a.SourceKey,b.positionkeyvalue,a.FatherKeyValue,a.fatherpath from OLAPAgentDim as a inner join OLAPAgentAttriDim as b on a.olapkey=b.olapkey left outer join olap" + NameKeyStr.ToUpper().Replace("KEY", "") + @"dim as c  on b.";
                         strSQL += NameKeyStr;
                         strSQL += @"=c.olapkey  where "
                      + searchCondition
