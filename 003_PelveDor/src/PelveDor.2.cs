@@ -1030,7 +1030,7 @@ namespace PelveDor
                         Mycom2.CommandText = "select count(dev.olapkey) from " +
                             "(select a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email,count(b.agentkey) as needmailnum " +
                             "from olapagentdim as a left join TrainingPlanFactBill as b on a.olapkey=b.agentkey where a.ifdel=0 and a.ifleaf=1 " +
-                            "and a.olapkey in (" + cubeAttriDim + ") group by a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email) as dev " +
+                            (cubeAttriDim == "2" ? "" : "and a.olapkey in (" + cubeAttriDim + ") ") + "group by a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email) as dev " +
                             "inner join olapagentattridim as c on dev.olapkey = c.olapkey " +
                             "where dev.needmailnum=0 and c.ifdel=0";
 
@@ -1514,12 +1514,12 @@ namespace PelveDor
                     {
                         Mycom2.CommandText = "SELECT top " + PagerNum.ToString() + " dev.olapkey as TableID,dev.maindemoname,dev.sourcekey,dev.fatherkeyvalue,c.positionkeyvalue,dev.email FROM " +
                             "(select a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email,count(b.agentkey) as needmailnum from olapagentdim as a left " +
-                            "join TrainingPlanFactBill as b on a.olapkey=b.agentkey where a.ifdel=0 and a.ifleaf=1 and a.olapkey in (" + cubeAttriDim + ") group by " +
+                            "join TrainingPlanFactBill as b on a.olapkey=b.agentkey where a.ifdel=0 and a.ifleaf=1 " + (cubeAttriDim == "2" ? "" : "and a.olapkey in (" + cubeAttriDim + ") ") + "group by " +
                             "a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email) as dev inner join olapagentattridim as c on dev.olapkey = c.olapkey " +
                             "where dev.needmailnum=0 and c.ifdel=0";
                         Mycom2.CommandText = Mycom2.CommandText + " and dev.olapkey not in (SELECT top " + trirows.ToString() + " dev2.olapkey as TableID FROM " +
                             "(select aa.olapkey,aa.maindemoname,aa.sourcekey,aa.fatherkeyvalue,aa.email,count(bb.agentkey) as needmailnum from olapagentdim as aa left " +
-                            "join TrainingPlanFactBill as bb on aa.olapkey=bb.agentkey where aa.ifdel=0 and aa.ifleaf=1 and aa.olapkey in (" + cubeAttriDim + ") group by " +
+                            "join TrainingPlanFactBill as bb on aa.olapkey=bb.agentkey where aa.ifdel=0 and aa.ifleaf=1 " + (cubeAttriDim == "2" ? "" : "and aa.olapkey in (" + cubeAttriDim + ") ") + "group by " +
                             "aa.olapkey,aa.maindemoname,aa.sourcekey,aa.fatherkeyvalue,aa.email) as dev2 inner join olapagentattridim as cc on dev2.olapkey = cc.olapkey " +
                             "where dev2.needmailnum=0 and cc.ifdel=0 order by " + OrderName + " " + sord + ") order by " + OrderName + " " + sord;
                     }

@@ -404,6 +404,7 @@ namespace PelveDor
                         if (cmStr.Contains(valueArr[i]) == false)
                         {
                             //如果控制字符串中没有当前的字段，则增加；
+                            valueArr[i] = "a." + valueArr[i]; //没有定义行的字段从主表取
                             if (cmStr == "")
                             {
                                 cmStr = valueArr[i];
@@ -412,8 +413,6 @@ namespace PelveDor
                             {
                                 cmStr = cmStr + "," + valueArr[i];
                             }
-                            // The requested names are bare, so these "a." and "b." comparisons
-                            // only match if the caller passed prefixed names.
                             if (valueArr[i] == "a.OLAPKey")
                             {
                                 cmStr = cmStr + ",a.MainDemoName";

@@ -42,7 +42,7 @@ namespace PelveDor
                     PackageKeyStr = "2";
                 }
                 string str_sql = "select b.tableID, a.maindemoname,a.email from trainingPlanFactBill b left join olapagentdim a on b.agentkey=a.olapkey where b.support4=@planid" 
-                    + " and a.olapkey in (" + PackageKeyStr + ") and a.ifdel=0 and a.ifleaf=1 ";
+                    + (PackageKeyStr == "2" ? "" : " and a.olapkey in (" + PackageKeyStr + ")") + " and a.ifdel=0 and a.ifleaf=1 ";
                 System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
                 cmd.Connection = cnOK;
                 cmd.CommandText = str_sql;

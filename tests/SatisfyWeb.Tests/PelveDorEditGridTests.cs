@@ -40,5 +40,13 @@ namespace SatisfyWeb.Tests
             Assert.Equal("350", user["Salary1"].ToString());
             Assert.Equal("合计:", user["AgentKeyValue"].ToString());
         }
+
+        [Fact]
+        public void MailGridWithoutDepartmentListsEverybodyWithoutATrainingPlan()
+        {
+            long p = Db.AddAgent(Db.Unique("无"), "", null, null, null);
+            ArrayList rows = (ArrayList)Grid("OrderName", "TableID", "sord", "desc", "FromWhere", "Cube", "SpecialCube", "needemailnum", "FatherKey", "")["rows"];
+            Assert.Equal(p.ToString(), ((ArrayList)((Dictionary<string, object>)rows[0])["cell"])[0]);
+        }
     }
 }

@@ -71,6 +71,9 @@ namespace SatisfyWeb.Tests
             // Agent complex dimension: main-table (a) and attribute (b) columns, with their …Value partners (jobs.md §7 item 4)
             Assert.Equal(new[] { "OLAPKey~" + li, "RegionKey~3", "RegionKeyValue~上海", "PositionKey~7", "PositionKeyValue~专员" },
                 Json(Db.PelveDor("GetValueJson", "SearchValue", li, "FromWhere", "", "GetValueStr", "a:OLAPKey,b:RegionKey,c:PositionKey", "SelectColumn", "OLAPKey", "fatherstatus", "", "ifDel", "0", "DimsolutionID", sol, "filstr", dept + ":x")));
+            // no definition row for OLAPKey: read from the main table, with its name
+            Assert.Equal(new[] { "OLAPKey~" + li, "MainDemoName~李" + dn },
+                Json(Db.PelveDor("GetValueJson", "SearchValue", li, "FromWhere", "", "GetValueStr", "a:OLAPKey,a:MainDemoName", "SelectColumn", "OLAPKey", "fatherstatus", "", "ifDel", "0", "DimsolutionID", sol + "1", "filstr", "")));
             Assert.Equal("{MainDemoName:'张" + dn + "',PositionKeyValue:'经理',Mobile:'张" + dn + "-m'}",
                 Db.PelveDor("GetManyValuesByDimSingleJson", "OLAPKey", zhang, "NameKey", "Agent", "DimType", "Complex", "TargetColumn", "MainDemoName:0,PositionKeyValue:1,Mobile:0"));
             Assert.Equal("{MainDemoName:'李" + dn + "',Email:'李" + dn + "@x.com'}",

@@ -47,6 +47,8 @@ namespace SatisfyWeb.Tests
             Assert.Equal("<b>请报名</b>", Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n") + 4).Trim())));
 
             Assert.Equal("||当前没有选中任何email地址。", Db.PelveDor("SendTrainingNeedMail", "sendtype", "0", "emails", "", "subject", subject, "planid", plan));
+            // an empty FatherKey is the whole plan
+            Assert.Equal(3, Db.PelveDor("SendTrainingNeedMail", "sendtype", "1", "emails", "", "emailcc", "", "backemail", "", "subject", subject, "body", "b", "planid", plan, "FatherKey", "").Split(',').Length);
         }
 
         [Fact]
