@@ -813,7 +813,6 @@ namespace SurveyModel
                         {
                             //如果为空 则更新当前登录的imsi
                             DimItem item = new DimItem();
-                            DimIteming itemBll = new DimIteming();
 
                             Dictionary<string, string> dic = new Dictionary<string, string>();
                             item.RoleID = "1";
@@ -838,7 +837,6 @@ namespace SurveyModel
                         {
                             //如果为空 则更新当前登录的imsi
                             DimItem item = new DimItem();
-                            DimIteming itemBll = new DimIteming();
 
                             Dictionary<string, string> dic = new Dictionary<string, string>();
                             item.RoleID = "1";
