@@ -145,6 +145,8 @@ public class ChartHelper : System.Web.UI.Page
                         ProCurrentChart = KPINameN + SearchN + "天趋势图";
                     }
 
+                    web.cnOKcon.Close();//CreateNormalChart 以 Response.End 结束，之后的代码不再执行
+                    web.DisposeAll();
                     CreateNormalChart(ProCurrentChart, "", "", DtButtomY, arrKPIFactArray, MifGoalArray, arrKPIGoal, dtKPINameUnit, "", MbarArray, "1", "");
                 }
 
@@ -374,9 +376,9 @@ public class ChartHelper : System.Web.UI.Page
                     }
                 }
 
-                CreateNormalChart("", "", "", DtButtomY, arrKPIFactArray, TempIFGoal, arrKPIGoal, dtGraphLabel, "", TempChartType, ChartB.Chart3D, ChartB.ChartType);
                 web.cnOKcon.Close();
                 web.DisposeAll();
+                CreateNormalChart("", "", "", DtButtomY, arrKPIFactArray, TempIFGoal, arrKPIGoal, dtGraphLabel, "", TempChartType, ChartB.Chart3D, ChartB.ChartType);
             }
         }
     }

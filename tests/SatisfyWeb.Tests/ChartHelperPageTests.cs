@@ -90,5 +90,23 @@ namespace SatisfyWeb.Tests
             Assert.Equal("pie", e.Single()["type"]);
             Assert.Equal(new[] { 8m, 75m }, Values(e[0]));
         }
+
+        /// <summary>Open client connections to the SQL Server stand-in (its port from the HROK connection string).</summary>
+        static int SqlConnections()
+        {
+            string port = int.Parse(Db.ConnStr.Split(',')[1].Split(';')[0]).ToString("X4");
+            return System.IO.File.ReadAllLines("/proc/net/tcp").Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Count(f => f[2].EndsWith(":" + port) && f[3] == "01");
+        }
+
+        [Fact]
+        public void ChartRequestsGiveTheirConnectionBack()
+        {
+            long k = Kpi.Add(Db.Unique("工时"), "cast(Amount1 as decimal(18,2))"), p = Kpi.Agent(Db.Unique("褚"), 2, true);
+            string kpi = "SearchType=KPI&LogicalKPIID=" + k + "-0-0-0&TimeType=YM&KPIUser=x;" + p + ";1&SearchN=2&ifGoal=false", chart = "SearchType=Chart&ChartID=" + AddChart(k + "-0-0-0-0-bar?", "x;" + p, "2", "0", "");
+            Chart(kpi); Chart(chart);
+            int before = SqlConnections();
+            for (int i = 0; i < 6; i++) { Chart(kpi); Chart(chart); }
+            Assert.InRange(SqlConnections() - before, -12, 1);
+        }
     }
 }
