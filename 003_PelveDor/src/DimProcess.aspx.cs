@@ -67,7 +67,7 @@ namespace PelveDor
             bool useCurrentUser = false;
 
             string bosFieldStr = "";
-            string attriFieldStr = "";
+            string attriFieldStr = "''";//没有列时 in ('') 不取定义列
             string kpifatheridValue = "";
 
             SqlConnection HROKcon3 = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
@@ -196,9 +196,9 @@ namespace PelveDor
                 {
                     if (model.GetSubString(FieldList[J].ToString(), "|", 2) == "1")
                     {
+                        RowValue = model.GetSubString(FieldList[J].ToString(), "|", 1);
                         if (model.GetSubString(FieldList[J].ToString(), "|", 4) == "0")
                         {
-                            RowValue = model.GetSubString(FieldList[J].ToString(), "|", 1);
                             string columnname = model.GetSubString(FieldList[J].ToString(), "|", 1);
                             if (model.GetSubString(FieldList[J].ToString(), "|", 8) == "1" && model.GetSubString(FieldList[J].ToString(), "|", 3) == "4")
                             {

@@ -61,7 +61,8 @@ namespace PelveDor
 
             DataRow needR = null;
 
-            using (SqlConnection linkconn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString))
+            using (SqlConnection linkconn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString),
+                myconn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString))
             {
                 linkconn.Open();
                 fromhelper.cnOKcon = linkconn;
@@ -72,7 +73,6 @@ namespace PelveDor
                 Mycom.Parameters.AddWithValue("@Passed", Passed ?? "");
                 Mycom.Parameters.AddWithValue("@AgentKey", "");
 
-                SqlConnection myconn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
                 myconn.Open();
                 fromhelper.GetKPIPrepare();
                 SqlCommand Mycom2 = new SqlCommand();
@@ -93,6 +93,10 @@ namespace PelveDor
 
                 if (FromWhere == "Dim")
                 {
+                    if (OrderName == "")
+                    {
+                        OrderName = "OLAPKey";
+                    }
                     if (DimsolutionID == "")
                     {
                         DimsolutionID = "0,1";
@@ -1098,10 +1102,9 @@ namespace PelveDor
                     {
                         if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 2) == "1") //取出每一行的值
                         {
+                            firstColumn = fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 1);
                             if (fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 4) == "0")//主表列
                             {
-                                firstColumn = fromhelper.GetSubString(valuesFromDB[i].ToString(), "|", 1);
-
                                 if (SpecialCube == "Salary")//工资
                                 {
                                     if (CurrentContrastType == "")
@@ -1610,7 +1613,7 @@ namespace PelveDor
                 {
                     Mycom2.CommandText = "SELECT count(*) FROM WorkForm ";
                     rowstr = "WorkFormID, WFPID, WFID, NameKey, RealNameKey, WFPName, WorkFormName, WorkFormScipt, WorkFormFromWhere, WorkFormDimType,TargetPageID, ifshow,DimSolutionID,ShowOrder,Icon,ifAdd,ifModify,ifDel,ifImport,ifExport,ifMainTable";
-                    selcolnum = 15;
+                    selcolnum = 21;
                     if (OrderName == "")
                     {
                         OrderName = "WorkFormID";

@@ -289,7 +289,7 @@ namespace PelveDor
        protected string GetManyValuesByDimSingleJson(string OLAPKey, string NameKey, string DimType, string TargetColumn)
        {
            string selectstr = "";
-           string[] Titles = TargetColumn.Split(char.Parse(","));
+           string[] Titles = TargetColumn.Split(new char[] { char.Parse(",") }, StringSplitOptions.RemoveEmptyEntries);
            SqlConnection cnLP_MIS = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
            SqlCommand cmLP = new SqlCommand();
            cmLP.Connection = cnLP_MIS;
@@ -385,6 +385,7 @@ namespace PelveDor
            }
            catch (Exception ex)
            {
+               cnLP_MIS.Dispose();
                throw new Exception(ex.ToString() + "|" + SQLCMD);
            }
 

@@ -98,7 +98,7 @@ namespace PelveDor
             {
                 ifdelwhere = " IfDel=0 ";
             }
-            OLAPDimTree = ws.GetValuesFromDB("", "RoleID", "1", ws.cnOKcon, "OLAP" + SearchValue + "Dim",
+            OLAPDimTree = ws.GetValuesFromDB("", "RoleID", RoleID, ws.cnOKcon, "OLAP" + SearchValue + "Dim",
                 "OLAPKey,MainDemoName", ifdelwhere + FilterColumnWhere + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < OLAPDimTree.Count; i++)
             {

@@ -150,9 +150,9 @@ namespace PelveDor
                     valueArr = HideKeyStr.Split(char1);
                     for (int i = 0; i < valueArr.Length; i++)
                     {
-                        // This is a substring test, so a requested column whose name is part of
-                        // one already selected (Name inside MainDemoName) is not added again.
-                        if (cmStr.Contains(valueArr[i]) == false)
+                        // Whole names are compared, so a requested column whose name is only part
+                        // of one already selected (Name inside MainDemoName) is still added.
+                        if (("," + cmStr + ",").Contains("," + valueArr[i] + ",") == false)
                         {
                             //如果控制字符串中没有当前的字段，则增加；
                             if (cmStr == "")
@@ -266,7 +266,7 @@ namespace PelveDor
                     valueArr = HideKeyStr.Split(char1);
                     for (int i = 0; i < valueArr.Length; i++)
                     {
-                        if (cmStr.Contains(valueArr[i]) == false)
+                        if (("," + cmStr + ",").Contains("," + valueArr[i] + ",") == false)
                         {
                             //如果控制字符串中没有当前的字段，则增加；
                             if (cmStr == "")
@@ -401,7 +401,7 @@ namespace PelveDor
                     valueArr = HideKeyStr.Split(char1);
                     for (int i = 0; i < valueArr.Length; i++)
                     {
-                        if (cmStr.Contains(valueArr[i]) == false)
+                        if ((cmStr + ",").Contains("." + valueArr[i] + ",") == false)
                         {
                             //如果控制字符串中没有当前的字段，则增加；
                             valueArr[i] = "a." + valueArr[i]; //没有定义行的字段从主表取
@@ -541,7 +541,7 @@ namespace PelveDor
                 {
                     // The search column is not added again for cubes; every other missing field is
                     // read from the bill table a.
-                    if (cmStr.Contains(valueArr[i]) == false && valueArr[i]!=SelectColumn)
+                    if ((cmStr + ",").Contains("." + valueArr[i] + ",") == false && valueArr[i]!=SelectColumn)
                     {
                         //如果控制字符串中没有当前的字段，则增加；
                         if (cmStr == "")
@@ -644,8 +644,6 @@ namespace PelveDor
                         }
                     }
                 }
-                // Cleanup runs only on success. When an exception is rethrown, the reader and
-                // connection are not closed here.
                 params1.Close();
                 cnHR.Close();
                 cnHR.Dispose();
@@ -654,7 +652,8 @@ namespace PelveDor
             catch (Exception ex)
             {
                 // The generated SQL is prepended to the message so the failing statement can be
-                // seen.
+                // seen. Closing the connection also closes an open reader.
+                cnHR.Dispose();
                 throw new Exception(cmStr2 + "|" + ex.ToString());
             }
             //返回JSON

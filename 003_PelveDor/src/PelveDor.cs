@@ -291,19 +291,17 @@ namespace PelveDor
                 }
 
             }
-            if (OLAPKeys != "")
+            string safeRoleID = (RoleID ?? "").Replace("'", "''");
+            string agentStr = OLAPKeys != "" ? "AgentKey in (" + OLAPKeys + ") and " : "";//右侧树没选或选全部时不限人员
+            if (ContextFilterStr != "")
             {
-                string safeRoleID = (RoleID ?? "").Replace("'", "''");
-                if (ContextFilterStr != "")
-                {
-                    filterStr = "AgentKey in (" + OLAPKeys + ") and RoleID='" + safeRoleID + "' and " + ContextFilterStr;
+                filterStr = agentStr + "RoleID='" + safeRoleID + "' and " + ContextFilterStr;
  
-                }
-                else
-                {
-                    filterStr = "AgentKey in (" + OLAPKeys + ") and RoleID='" + safeRoleID + "'";
+            }
+            else
+            {
+                filterStr = agentStr + "RoleID='" + safeRoleID + "'";
 
-                }
             }
             ArrayList retrundata = DLLweb.GetValuesFromDB("", TargetColumn, SearchValue, DLLweb.cnOKcon, TargetTable, CubeStr, filterStr);
             for (int i = 0; i < retrundata.Count; i++)
@@ -791,7 +789,7 @@ namespace PelveDor
                     }
                     if (!dr.IsDBNull(3))
                     {
-                        retrunstr = retrunstr + "<cell>" + dr.GetString(3).ToString() + "</cell>";
+                        retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(3).ToString() + "]]></cell>";
                     }
                     else
                     {
@@ -954,7 +952,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(3))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(3).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(3).ToString() + "]]></cell>";
                         }
                         else
                         {

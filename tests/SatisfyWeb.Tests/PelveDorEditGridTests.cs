@@ -33,10 +33,11 @@ namespace SatisfyWeb.Tests
         public void PayrollGridTotalsTheSummedItems()
         {
             string sol = new Random().Next(100000, 999999).ToString();
-            Db.Exec("insert into SalarySolutionFactBill(RoleID,CubeID,SalarySolutionKey,SQLColumnName,ControlNameStr,fromAttri,ifManageShow,ifSumary,showorder) values ('1','CubeSalarySolutionFact',@s,'AgentKeyValue','1','0',1,2,1),('1','CubeSalarySolutionFact',@s,'Salary1','4','0',1,1,2)", "@s", sol);
-            Db.Exec("insert into FactPayFactBill(RoleID,SalarySolutionKey,SalaryReleaseKey,AgentKeyValue,Salary1) values ('1',@s,1,'甲','100'),('1',@s,1,'乙','250')", "@s", sol);
-            Dictionary<string, object> user = (Dictionary<string, object>)Grid("sord", "asc", "FromWhere", "Cube", "NameKey", "CubeFactPayFact", "CubeID", "CubeFactPayFact",
-                "SpecialCube", "Salary", "ShowTable", "SalaryMain", "DimsolutionID", sol, "SearchConditionStr", "SalarySolutionKey?=?" + sol)["userdata"];
+            Db.Exec("insert into SalarySolutionFactBill(RoleID,CubeID,SalarySolutionKey,SQLColumnName,ControlNameStr,fromAttri,ifManageShow,ifSumary,showorder) values ('1','CubeSalarySolutionFact',@s,'AgentKeyValue','1','0',1,2,1),('1','CubeSalarySolutionFact',@s,'Salary1','4','0',1,1,2),('1','CubeSalarySolutionFact',@s,'PositionName','1','1',1,0,3)", "@s", sol);
+            Db.Exec("insert into FactPayFactBill(RoleID,SalarySolutionKey,SalaryReleaseKey,AgentKeyValue,Salary1,PositionName) values ('1',@s,1,'甲','100','经理'),('1',@s,1,'乙','250','专员')", "@s", sol);
+            Dictionary<string, object> grid = Grid("sord", "asc", "FromWhere", "Cube", "NameKey", "CubeFactPayFact", "CubeID", "CubeFactPayFact",
+                "SpecialCube", "Salary", "ShowTable", "SalaryMain", "DimsolutionID", sol, "SearchConditionStr", "SalarySolutionKey?=?" + sol), user = (Dictionary<string, object>)grid["userdata"];
+            Assert.Equal(new[] { "甲|100|经理", "乙|250|专员" }, ((ArrayList)grid["rows"]).Cast<Dictionary<string, object>>().Select(r => string.Join("|", ((ArrayList)r["cell"]).Cast<object>().Skip(1))).ToArray());
             Assert.Equal("350", user["Salary1"].ToString());
             Assert.Equal("合计:", user["AgentKeyValue"].ToString());
         }
@@ -47,6 +48,15 @@ namespace SatisfyWeb.Tests
             long p = Db.AddAgent(Db.Unique("无"), "", null, null, null);
             ArrayList rows = (ArrayList)Grid("OrderName", "TableID", "sord", "desc", "FromWhere", "Cube", "SpecialCube", "needemailnum", "FatherKey", "")["rows"];
             Assert.Equal(p.ToString(), ((ArrayList)((Dictionary<string, object>)rows[0])["cell"])[0]);
+        }
+
+        [Fact]
+        public void WorkFormGridGivesAllItsColumns()
+        {
+            string name = Db.Unique("表单");
+            long id = Convert.ToInt64(Db.Scalar("insert into WorkForm(WorkFormName,ifAdd,ifModify,ifDel,ifImport,ifExport,ifMainTable) values (@n,'1','0','1','0','1','1');select SCOPE_IDENTITY()", "@n", name));
+            ArrayList cell = (ArrayList)((Dictionary<string, object>)((ArrayList)Grid("OrderName", "WorkFormID", "sord", "desc", "FromWhere", "WorkForm")["rows"])[0])["cell"];
+            Assert.Equal(new[] { id.ToString(), name, "1", "0", "1", "0", "1", "1" }, cell.Cast<object>().Where((c, i) => i == 0 || i == 6 || i >= 15).Select(c => c.ToString()).ToArray());
         }
     }
 }

@@ -56,9 +56,12 @@ namespace SatisfyWeb.Tests
 
             foreach (long p in new[] { zhang, li, wang })
                 Db.Exec("insert into TrainingPlanFactBill(RoleID,AgentKey,Script,support4) values ('1',@a,@s,@p)", "@a", p, "@s", "课" + p, "@p", plan);
-            string[] args = { "RoleID", "1", "TargetTable", "TrainingPlanFactBill", "TargetColumn", "support4", "SearchValue", plan, "CubeStr", "AgentKey,Script", "ContextFilterStr", "" };
-            Assert.Equal(3, Json(Db.PelveDor("GetCubeContextFreeJson", args.Concat(new[] { "FatherKeySelectStr", "2" }).ToArray())).Length);
-            Assert.Equal(new[] { wang + "|课" + wang }, Json(Db.PelveDor("GetCubeContextFreeJson", args.Concat(new[] { "FatherKeySelectStr", team.ToString() }).ToArray())));
+            Db.Exec("insert into TrainingPlanFactBill(RoleID,AgentKey,Script,support4) values ('2',@a,'其他角色',@p)", "@a", li, "@p", plan);
+            string[] args = { "RoleID", "1", "TargetTable", "TrainingPlanFactBill", "TargetColumn", "support4", "SearchValue", plan, "CubeStr", "AgentKey,Script" };
+            Assert.Equal(3, Json(Db.PelveDor("GetCubeContextFreeJson", args.Concat(new[] { "ContextFilterStr", "", "FatherKeySelectStr", "2" }).ToArray())).Length);
+            Assert.Equal(new[] { wang + "|课" + wang }, Json(Db.PelveDor("GetCubeContextFreeJson", args.Concat(new[] { "ContextFilterStr", "", "FatherKeySelectStr", team.ToString() }).ToArray())));
+            // no right-tree selection: the role and the left-tree condition still hold
+            Assert.Equal(new[] { li + "|课" + li }, Json(Db.PelveDor("GetCubeContextFreeJson", args.Concat(new[] { "ContextFilterStr", "AgentKey=" + li, "FatherKeySelectStr", "" }).ToArray())));
         }
 
         [Fact]
@@ -74,8 +77,14 @@ namespace SatisfyWeb.Tests
             // no definition row for OLAPKey: read from the main table, with its name
             Assert.Equal(new[] { "OLAPKey~" + li, "MainDemoName~李" + dn },
                 Json(Db.PelveDor("GetValueJson", "SearchValue", li, "FromWhere", "", "GetValueStr", "a:OLAPKey,a:MainDemoName", "SelectColumn", "OLAPKey", "fatherstatus", "", "ifDel", "0", "DimsolutionID", sol + "1", "filstr", "")));
+            // a requested column whose name is part of another one is still read
+            foreach (string dimType in new[] { "Simple", "Complex" })
+                Assert.Equal(new[] { "RegionKeyValue~上海", "RegionKey~3" },
+                    Json(Db.PelveDor("GetValueJson", "SearchValue", li, "FromWhere", "Dim", "NameKey", "Agent", "DimType", dimType, "GetValueStr", "a:RegionKeyValue,a:RegionKey", "SelectColumn", "OLAPKey", "fatherstatus", "", "ifDel", "0", "DimsolutionID", sol + "1", "filstr", "")));
             Assert.Equal("{MainDemoName:'张" + dn + "',PositionKeyValue:'经理',Mobile:'张" + dn + "-m'}",
                 Db.PelveDor("GetManyValuesByDimSingleJson", "OLAPKey", zhang, "NameKey", "Agent", "DimType", "Complex", "TargetColumn", "MainDemoName:0,PositionKeyValue:1,Mobile:0"));
+            Assert.Equal("{MainDemoName:'张" + dn + "',Mobile:'张" + dn + "-m'}",
+                Db.PelveDor("GetManyValuesByDimSingleJson", "OLAPKey", zhang, "NameKey", "Agent", "DimType", "Simple", "TargetColumn", "MainDemoName:0,,Mobile:0,"));
             Assert.Equal("{MainDemoName:'李" + dn + "',Email:'李" + dn + "@x.com'}",
                 Db.PelveDor("GetManyValuesByItemSingleJson", "InputName", "OLAPKey", "InputValue", li, "TableName", "OLAPAgentDim", "OutPutName", "MainDemoName,Email", "WhereCondition", "ifLeaf=1", "Para", "^"));
             Assert.Equal("李" + dn + "-m", Db.PelveDor("GetNameValuesJson", "InputName", "OLAPKey", "InputValue", li, "TableName", "OLAPAgentDim", "OutPutName", "Mobile", "WhereCondition", "ifDel=0"));

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Script.Serialization;
+using System.Xml.Linq;
 using Xunit;
 
 namespace SatisfyWeb.Tests
@@ -50,10 +51,18 @@ namespace SatisfyWeb.Tests
             Assert.Equal("1", row["id"].ToString());   // row number on the page
             Assert.Equal(new[] { c.ToString(), "丙", "5" }, ((ArrayList)row["cell"]).Cast<object>().Select(x => x.ToString()).ToArray());
             Assert.Equal("12", ((Dictionary<string, object>)grid["userdata"])["TagValue"].ToString());
+            // no sort column given: the grid still pages
+            Assert.Contains("\"records\":3", Db.PelveDor("GetChildFromDimJsonforEdit", "RoleID", "1", "PagerIndex", "1", "PagerNum", "2", "OrderName", "", "sord", "asc",
+                "FromWhere", "Dim", "NameKey", "Position", "DimType", "Simple", "SearchConditionStr", "Rate?=?" + tag, "IfDel", "0", "DimsolutionID", sol));
 
             long top = AddDim("Region", "华东", 2, 0, "", "", ""), s1 = AddDim("Region", "上海", top, 0, "", "t", "r"), s2 = AddDim("Region", "杭州", top, 0, "", "", "");
             AddDim("Region", "门店", top, 1, "", "", "");
+            Db.Exec("update OLAPRegionDim set Script='R&D <北>' where OLAPKey=@k", "@k", s1);
             string xml = Db.PelveDor("GetdimStruc", "RoleID", "1", "DimName", "Region", "nodeid", top.ToString(), "n_level", "1");
+            Assert.Equal("R&D <北>", XDocument.Parse(xml).Root.Element("row").Elements("cell").ElementAt(2).Value);
+            long dept = Db.AddDim("Agent", Db.Unique("部"), 2, 0, "IfDel", 0), team = Db.AddDim("Agent", "组", dept, 0, "IfDel", 0, "Script", "R&D <北>");
+            string agentXml = Db.PelveDor("GetagentStruc", "RoleID", "1", "DimName", "Agent", "nodeid", dept.ToString(), "n_level", "1");
+            Assert.Equal(new[] { team.ToString(), "组", "R&D <北>" }, XDocument.Parse(agentXml).Root.Element("row").Elements("cell").Take(3).Select(e => e.Value).ToArray());
             Assert.StartsWith("<?xml version='1.0' encoding='utf-8'?>\n<rows><page>1</page><total>1</total><records>1</records><row><cell>" + s1 + "</cell><cell><![CDATA[上海]]></cell>", xml);
             Assert.Contains("<row><cell>" + s2 + "</cell><cell><![CDATA[杭州]]></cell>", xml);
             Assert.Equal(2, xml.Split(new[] { "<row>" }, StringSplitOptions.None).Length - 1);
@@ -78,6 +87,12 @@ namespace SatisfyWeb.Tests
             Assert.Contains("id ='OLAPKeyRegion_7_" + top + "'", union);
             Assert.Contains("id ='OLAPKeyRegion_7_" + sub + "'", union);
             Assert.DoesNotContain("_7_" + shop + "'", union);
+
+            string other = Db.Unique("乙");
+            Db.Exec("insert into OLAPRegionDim(RoleID,MainDemoName,FatherKey,ifLeaf,IfDel,ShowOrder) values ('2',@n,2,1,0,0)", "@n", other);
+            string edit = Db.PelveDor("GetSimpleDimJsonTreeeditproperty", "RoleID", "2", "SearchValue", "Region", "sqlcolumnname", "RegionKey", "constr", "", "FilterType", "0", "FilterColumn", "", "fromAttri", "0", "FilterStr", "");
+            Assert.Contains(">" + other + "</span>", edit);
+            Assert.DoesNotContain(">A店</span>", edit);
         }
 
         [Fact]
