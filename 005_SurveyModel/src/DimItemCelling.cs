@@ -387,9 +387,9 @@ namespace SurveyModel
                             {
                                 olappattrikey = obj.ToString();
                             }
-                            // The current attribute row is closed only when attribute values were
-                            // submitted; the inner empty check can never be true here.
-                            if (olappattrikey != "" && str != "")
+                            // The current attribute row is closed, with the submitted attribute
+                            // values when there are any.
+                            if (olappattrikey != "")
                             {
                                 if (str == "")
                                 {

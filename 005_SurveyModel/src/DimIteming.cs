@@ -1795,22 +1795,19 @@ namespace SurveyModel
                             }
                             if (ifExist != "")
                             {
-                                if (sqlField != "")
+                                if (sqlField == "")
                                 {
-                                    if (sqlField == "")
-                                    {
-                                        sql = "Update OLAP" + fact.NameKey + "AttriDim set EditTime=@EditTime,ifdel=1,ifLeaveKey=2 where OLAPAttriKey='" + ifExist + "'";
-                                    }
-                                    else
-                                    {
-                                        sql = "Update OLAP" + fact.NameKey + "AttriDim set EditTime=@EditTime,ifdel=1,ifLeaveKey=2 ," + sqlField + " where OLAPAttriKey='" + ifExist + "'";
-                                    }
-                                    cmd.CommandText = sql;
-                                    cmd.Parameters.Clear();
-                                    cmd.Parameters.AddWithValue("@EditTime", now);
-                                    cmd.Parameters.AddRange(attriParams.ToArray());
-                                    cmd.ExecuteNonQuery();
+                                    sql = "Update OLAP" + fact.NameKey + "AttriDim set EditTime=@EditTime,ifdel=1,ifLeaveKey=2 where OLAPAttriKey='" + ifExist + "'";
                                 }
+                                else
+                                {
+                                    sql = "Update OLAP" + fact.NameKey + "AttriDim set EditTime=@EditTime,ifdel=1,ifLeaveKey=2 ," + sqlField + " where OLAPAttriKey='" + ifExist + "'";
+                                }
+                                cmd.CommandText = sql;
+                                cmd.Parameters.Clear();
+                                cmd.Parameters.AddWithValue("@EditTime", now);
+                                cmd.Parameters.AddRange(attriParams.ToArray());
+                                cmd.ExecuteNonQuery();
                             }
                         }
                         if (fact.NameKey == "Agent")

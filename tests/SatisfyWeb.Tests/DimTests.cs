@@ -131,6 +131,21 @@ namespace SatisfyWeb.Tests
         }
 
         [Fact]
+        public void DeletingAComplexMemberWithoutAttributeValuesClosesItsAttributeRow()
+        {
+            long a = Db.AddDim("Region", Db.Unique("区"), 2, 1, "IfDel", 0), b = Db.AddDim("Region", Db.Unique("区"), 2, 1, "IfDel", 0);
+            foreach (long k in new[] { a, b })
+                Db.Exec("insert into OLAPRegionAttriDim(OLAPKey,RoleID,IfDel,ifLeaveKey) values (@k,'1',0,1)", "@k", k);
+            DimItemCell cell = new DimItemCell { RoleID = "1", NameKey = "Region", DimType = "Complex", FromWhere = "Dim", updateTag = "edit", OLAPKey = a, ifDel = 1 };
+            new DimItemCelling().SaveSingle(ref cell);
+            DimItem item = new DimItem { RoleID = "1", NameKey = "Region", DimType = "Complex", FromWhere = "Dim", updateTag = "edit", OLAPKey = b, ifDel = 1, ETLDatafilled = "1" };
+            using (var cn = Db.Open())
+                new DimIteming().SaveSingle(cn, ref item);
+            foreach (long k in new[] { a, b })
+                Assert.Equal(3, Convert.ToInt32(Db.Scalar("select IfDel+ifLeaveKey from OLAPRegionAttriDim where OLAPKey=@k", "@k", k)));
+        }
+
+        [Fact]
         public void DimStrucingAddsEditsAndDeletesANodeWithItsDescendants()
         {
             using (var cn = Db.Open())
