@@ -87,8 +87,8 @@ namespace SurveyModel
 
 
         /// <summary>
-        /// Removes the parent row matching both TableID and RoleID, then every child row that
-        /// points at that TableID.
+        /// Removes the parent row matching both TableID and RoleID and, when it was removed, every
+        /// child row that points at that TableID.
         /// </summary>
         private void Delete(SqlConnection cn, ref AssessTrueFromUser fact)
         {
@@ -98,9 +98,8 @@ namespace SurveyModel
             cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@RoleID", fact.RoleID);
             cmd.Parameters.AddWithValue("@TableID", fact.TableID);
-            cmd.ExecuteNonQuery();
-            // Child rows are matched by AssessTrueFromID alone, so they are removed even when the
-            // parent's RoleID did not match and no parent row was deleted.
+            // The child rows go only when the parent row of this RoleID was deleted.
+            if (cmd.ExecuteNonQuery() == 0) return;
             strSQL = "delete  AssessTrueFromChild where AssessTrueFromID=@TableID";
             cmd.CommandText = strSQL;
             // The parameters are cleared because the second statement takes only @TableID.

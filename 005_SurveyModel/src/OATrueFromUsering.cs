@@ -83,7 +83,7 @@ namespace SurveyModel
 
 
         /// <summary>
-        /// Removes the step and then every child row of that step. The two deletes are not atomic,
+        /// Removes the step and, when it was removed, every child row of that step. The two deletes are not atomic,
         /// so a failure after the first one leaves orphaned child rows.
         /// </summary>
         private void Delete(SqlConnection cn, ref OATrueFromUser fact)
@@ -102,12 +102,10 @@ namespace SurveyModel
 
             cmd.Parameters.AddWithValue("@RoleID", fact.RoleID);
             cmd.Parameters.AddWithValue("@TableID", fact.TableID);
-            cmd.ExecuteNonQuery();
+            // The child rows go only when the parent row of this RoleID was deleted.
+            if (cmd.ExecuteNonQuery() == 0) return;
 
 
-            // The child rows are matched on OATrueFromID alone, not on RoleID. All children
-            // pointing at this TableID are removed, even when the parent delete matched no row
-            // because RoleID differed.
             strcmd = "delete  OATrueFromChild "
                     + " where OATrueFromID=@TableID";
 

@@ -106,6 +106,9 @@ namespace SatisfyWeb.Tests
             Assert.Equal("子1|5;子2|", Rows("select MainDemoName,AssessOrder from AssessTrueFromChild where AssessTrueFromID=@k order by TableID", "@k", p.TableID));
             c1.updateTag = "del"; u.SaveSingleChild(ref c1);
             Assert.Equal("子2", Rows("select MainDemoName from AssessTrueFromChild where AssessTrueFromID=@k", "@k", p.TableID));
+            AssessTrueFromUser other = new AssessTrueFromUser { RoleID = "2", TableID = p.TableID, updateTag = "del" };
+            u.SaveSingle(ref other);   // another role's delete matches no step and leaves its children
+            Assert.Equal("子2", Rows("select MainDemoName from AssessTrueFromChild where AssessTrueFromID=@k", "@k", p.TableID));
             p.updateTag = "del"; u.SaveSingle(ref p);
             Assert.Equal("", Rows("select TableID from AssessTrueFrom where TypeID=@t union all select TableID from AssessTrueFromChild where TypeID=@t", "@t", p.TypeID));
         }
