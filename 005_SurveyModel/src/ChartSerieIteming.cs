@@ -70,14 +70,14 @@ namespace SurveyModel
         {
             string SqlStr = "";
             // Both TableID and RoleID must match, so a record whose RoleID differs from the stored
-            // row deletes nothing, yet the cache entry is still removed below.
+            // row deletes nothing, and its cache entry is then left as well.
             SqlStr = "delete  ChartSeries where TableID=@TableID and RoleID=@RoleID";
             SqlCommand cmd = new SqlCommand(SqlStr, cn);
             cmd.Parameters.Clear();
 
             cmd.Parameters.AddWithValue("@RoleID", fact.RoleID);
             cmd.Parameters.AddWithValue("@TableID", fact.TableID);
-            cmd.ExecuteNonQuery();
+            if (cmd.ExecuteNonQuery() == 0) return;
 
             //////////更新缓存表
             DLLforSatisfyWeb.DLLforSatisfyWeb DLLforSatisfyWeb1 = new DLLforSatisfyWeb.DLLforSatisfyWeb();
@@ -139,26 +139,26 @@ namespace SurveyModel
             // The cache keys are the table's column names, such as CategoryAxisStr and
             // ValueAxisStr, and not the parameter names used in the SQL.
             Dict2.Add("TableID", param1.ToString());
-            // Each value has doubled single quotes collapsed back to one, so the cache holds the
-            // text as it would read unescaped. ToString() throws if a string field is null, and
-            // that happens after the database row is already written.
-            Dict2.Add("RoleID", fact.RoleID.ToString().Replace("''", "'"));
-            Dict2.Add("ChartOrder", fact.Order.ToString().Replace("''", "'"));
-            Dict2.Add("ReportID", fact.ReportID.ToString().Replace("''", "'"));
-            Dict2.Add("IfClose", fact.ifclose.ToString().Replace("''", "'"));
-            Dict2.Add("ChartName", fact.ChartName.ToString().Replace("''", "'"));
-            Dict2.Add("ChartScript", fact.ChartScript.ToString().Replace("''", "'"));
-            Dict2.Add("ChartTimeType", fact.ChartTimeType.ToString().Replace("''", "'"));
-            Dict2.Add("ChartSQL", fact.ChartSQL.ToString().Replace("''", "'"));
-            Dict2.Add("ChartKPI", fact.ChartKPI.ToString().Replace("''", "'"));
-            Dict2.Add("ChartShift", fact.ChartShift.ToString().Replace("''", "'"));
-            Dict2.Add("Chart3D", fact.Chart3D.ToString().Replace("''", "'"));
-            Dict2.Add("ChartSearchStr", fact.ChartSearchStr.ToString().Replace("''", "'"));
-            Dict2.Add("ChartFieldStr", fact.ChartFieldStr.ToString().Replace("''", "'"));
-            Dict2.Add("CategoryAxisStr", fact.ChartCategoryAxisStr.ToString().Replace("''", "'"));
-            Dict2.Add("ValueAxisStr", fact.ChartValueAxisStr.ToString().Replace("''", "'"));
-            Dict2.Add("ChartProStr", fact.ChartProStr.ToString().Replace("''", "'"));
-            Dict2.Add("IfToolbar", fact.IfToolbar.ToString().Replace("''", "'"));
+            // Each value goes in as it was stored, so the cache holds the same text as the table.
+            // ToString() throws if a string field is null, and that happens after the database
+            // row is already written.
+            Dict2.Add("RoleID", fact.RoleID.ToString());
+            Dict2.Add("ChartOrder", fact.Order.ToString());
+            Dict2.Add("ReportID", fact.ReportID.ToString());
+            Dict2.Add("IfClose", fact.ifclose.ToString());
+            Dict2.Add("ChartName", fact.ChartName.ToString());
+            Dict2.Add("ChartScript", fact.ChartScript.ToString());
+            Dict2.Add("ChartTimeType", fact.ChartTimeType.ToString());
+            Dict2.Add("ChartSQL", fact.ChartSQL.ToString());
+            Dict2.Add("ChartKPI", fact.ChartKPI.ToString());
+            Dict2.Add("ChartShift", fact.ChartShift.ToString());
+            Dict2.Add("Chart3D", fact.Chart3D.ToString());
+            Dict2.Add("ChartSearchStr", fact.ChartSearchStr.ToString());
+            Dict2.Add("ChartFieldStr", fact.ChartFieldStr.ToString());
+            Dict2.Add("CategoryAxisStr", fact.ChartCategoryAxisStr.ToString());
+            Dict2.Add("ValueAxisStr", fact.ChartValueAxisStr.ToString());
+            Dict2.Add("ChartProStr", fact.ChartProStr.ToString());
+            Dict2.Add("IfToolbar", fact.IfToolbar.ToString());
             // The outer dictionary is keyed by the row's TableID. The inner dictionary holds
             // column name to value for that row.
             Dict1.Add(fact.TableID.ToString(), Dict2);
@@ -202,7 +202,8 @@ namespace SurveyModel
             cmd.Parameters.AddWithValue("@ChartRadioType", fact.ChartRadioType);
             cmd.Parameters.AddWithValue("@ChartTimeSchema", fact.ChartTimeSchema);
             cmd.Parameters.AddWithValue("@TableID", fact.TableID);
-            cmd.ExecuteNonQuery();
+            // Another role's chart is not changed, and neither is its cache entry.
+            if (cmd.ExecuteNonQuery() == 0) return;
 
             //////////更新缓存表
             DLLforSatisfyWeb.DLLforSatisfyWeb DLLforSatisfyWeb1 = new DLLforSatisfyWeb.DLLforSatisfyWeb();
@@ -210,22 +211,22 @@ namespace SurveyModel
             Dictionary<string, Dictionary<string, string>> Dict1 = new Dictionary<string, Dictionary<string, string>>();
             Dictionary<string, string> Dict2 = new Dictionary<string, string>();
             Dict2.Add("TableID", fact.TableID.ToString());
-            Dict2.Add("RoleID", fact.RoleID.ToString().Replace("''", "'"));
-            Dict2.Add("ChartOrder", fact.Order.ToString().Replace("''", "'"));
-            Dict2.Add("IfClose", fact.ifclose.ToString().Replace("''", "'"));
-            Dict2.Add("ChartName", fact.ChartName.ToString().Replace("''", "'"));
-            Dict2.Add("ChartScript", fact.ChartScript.ToString().Replace("''", "'"));
-            Dict2.Add("ChartTimeType", fact.ChartTimeType.ToString().Replace("''", "'"));
-            Dict2.Add("ChartSQL", fact.ChartSQL.ToString().Replace("''", "'"));
-            Dict2.Add("ChartKPI", fact.ChartKPI.ToString().Replace("''", "'"));
-            Dict2.Add("ChartShift", fact.ChartShift.ToString().Replace("''", "'"));
-            Dict2.Add("Chart3D", fact.Chart3D.ToString().Replace("''", "'"));
-            Dict2.Add("ChartSearchStr", fact.ChartSearchStr.ToString().Replace("''", "'"));
-            Dict2.Add("ChartFieldStr", fact.ChartFieldStr.ToString().Replace("''", "'"));
-            Dict2.Add("CategoryAxisStr", fact.ChartCategoryAxisStr.ToString().Replace("''", "'"));
-            Dict2.Add("ValueAxisStr", fact.ChartValueAxisStr.ToString().Replace("''", "'"));
-            Dict2.Add("ChartProStr", fact.ChartProStr.ToString().Replace("''", "'"));
-            Dict2.Add("IfToolbar", fact.IfToolbar.ToString().Replace("''", "'"));
+            Dict2.Add("RoleID", fact.RoleID.ToString());
+            Dict2.Add("ChartOrder", fact.Order.ToString());
+            Dict2.Add("IfClose", fact.ifclose.ToString());
+            Dict2.Add("ChartName", fact.ChartName.ToString());
+            Dict2.Add("ChartScript", fact.ChartScript.ToString());
+            Dict2.Add("ChartTimeType", fact.ChartTimeType.ToString());
+            Dict2.Add("ChartSQL", fact.ChartSQL.ToString());
+            Dict2.Add("ChartKPI", fact.ChartKPI.ToString());
+            Dict2.Add("ChartShift", fact.ChartShift.ToString());
+            Dict2.Add("Chart3D", fact.Chart3D.ToString());
+            Dict2.Add("ChartSearchStr", fact.ChartSearchStr.ToString());
+            Dict2.Add("ChartFieldStr", fact.ChartFieldStr.ToString());
+            Dict2.Add("CategoryAxisStr", fact.ChartCategoryAxisStr.ToString());
+            Dict2.Add("ValueAxisStr", fact.ChartValueAxisStr.ToString());
+            Dict2.Add("ChartProStr", fact.ChartProStr.ToString());
+            Dict2.Add("IfToolbar", fact.IfToolbar.ToString());
             Dict1.Add(fact.TableID.ToString(), Dict2);
             // As with insert, an empty cache is left alone rather than given a single row.
             if (DLLforSatisfyWeb.DLLforSatisfyWeb.ChartCach.Rows.Count > 0)

@@ -49,7 +49,7 @@ namespace SurveyModel
 
         /// <summary>
         /// Removes the report row and its chart rows for the same RoleID, then drops both from the
-        /// caches; the caches are cleared even when no row matched.
+        /// caches; when no report row matched, nothing is removed.
         /// </summary>
         private void Delete(SqlConnection cn, ref ReportSerieItem fact)
         {
@@ -61,7 +61,7 @@ namespace SurveyModel
             cm.Parameters.Clear();
             cm.Parameters.AddWithValue("@RoleID", fact.RoleID);
             cm.Parameters.AddWithValue("@TypeID", fact.TypeID);
-            cm.ExecuteNonQuery();
+            if (cm.ExecuteNonQuery() == 0) return;
 
             // ChartSeries is keyed by ReportID, which holds the report's TypeID, so fact.TypeID is
             // bound to @ReportID here.
@@ -174,18 +174,16 @@ namespace SurveyModel
         }
         /// <summary>
         /// Updates the row matched by both TypeID and RoleID; if RoleID differs from the stored
-        /// one, no row changes but the cache is still patched.
+        /// one, neither the row nor the cache changes.
         /// </summary>
         private void Update(SqlConnection cn, ref ReportSerieItem fact)
         {
             string mysql = "";
-            mysql = "Update ReportSeries set ReportName=@ReportName,ReportOrder=@ReportOrder,IfClose=@IfClose,ReportScript=@ReportScript,ReportType=@ReportType,ReportTimeSchema=@ReportTimeSchema,ReportTimeType=@ReportTimeType,ReportUser=@ReportUser,ReportKPI=@ReportKPI,ReportShift=@ReportShift,ReportRadioType=@ReportRadioType,ReportSQLDB=@ReportSQL,ReportLink=@ReportLink,ReportMDX=@ReportMDX,IfShowDashBoard=@IfShowDashBoard,IfFreshColumn=@IfFreshColumn,ReportSearchStr=@ReportSearchStr,ReportFieldStr=@ReportFieldStr,SubSearchStr=@SubSearchStr,ReportRowNum=@ReportRowNum,IfToolbar=@IfToolbar where TypeID=@TypeID and RoleID=@RoleID";
+            mysql = "Update ReportSeries set FatherID=@FatherID,ReportName=@ReportName,ReportOrder=@ReportOrder,IfClose=@IfClose,ReportScript=@ReportScript,ReportType=@ReportType,ReportTimeSchema=@ReportTimeSchema,ReportTimeType=@ReportTimeType,ReportUser=@ReportUser,ReportKPI=@ReportKPI,ReportShift=@ReportShift,ReportRadioType=@ReportRadioType,ReportSQLDB=@ReportSQL,ReportLink=@ReportLink,ReportMDX=@ReportMDX,IfShowDashBoard=@IfShowDashBoard,IfFreshColumn=@IfFreshColumn,ReportSearchStr=@ReportSearchStr,ReportFieldStr=@ReportFieldStr,SubSearchStr=@SubSearchStr,ReportRowNum=@ReportRowNum,IfToolbar=@IfToolbar where TypeID=@TypeID and RoleID=@RoleID";
             SqlCommand cm;
             cm = new SqlCommand(mysql, cn);
             cm.Parameters.Clear();
             cm.Parameters.AddWithValue("@RoleID", fact.RoleID);
-            // FatherID and ReportRowNum are bound but only ReportRowNum appears in the SET list;
-            // FatherID is not written by this statement.
             cm.Parameters.AddWithValue("@FatherID", fact.FatherID);
             cm.Parameters.AddWithValue("@ReportOrder", fact.Order);
             cm.Parameters.AddWithValue("@ReportRowNum", fact.RowNum);
@@ -209,7 +207,7 @@ namespace SurveyModel
             cm.Parameters.AddWithValue("@SubSearchStr", fact.SubSearchStr);
             cm.Parameters.AddWithValue("@IfToolbar", fact.IfToolbar);
             cm.Parameters.AddWithValue("@TypeID", fact.TypeID);
-            cm.ExecuteNonQuery();
+            if (cm.ExecuteNonQuery() == 0) return;
             DLLforSatisfyWeb.DLLforSatisfyWeb MyHRWeb = new DLLforSatisfyWeb.DLLforSatisfyWeb();
             MyHRWeb.cnOKcon = cn;
             Dictionary<string, Dictionary<string, string>> Con = new Dictionary<string, Dictionary<string, string>>();

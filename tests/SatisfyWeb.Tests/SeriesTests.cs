@@ -47,17 +47,20 @@ namespace SatisfyWeb.Tests
 
             Dll.ReportCach = Load("select * from ReportSeries");
             Dll.ChartCach = Load("select * from ChartSeries");
-            ChartSerieItem second = new ChartSerieItem { RoleID = "1", ReportID = report.TypeID, ChartName = Db.Unique("图"), ChartKPI = "1-1-1-1-1-line?", updateTag = "add" };
+            ChartSerieItem second = new ChartSerieItem { RoleID = "1", ReportID = report.TypeID, ChartName = Db.Unique("图"), ChartKPI = "1-1-1-1-1-line?", ChartSQL = "select Amount from T where Name='O''Neil'", updateTag = "add" };
             new ChartSerieIteming().SaveSingle(ref second);
             Assert.Single(Dll.ChartCach.Select("TableID=" + second.TableID + " and ChartKPI='1-1-1-1-1-line?'"));
+            Assert.Equal(second.ChartSQL, Dll.ChartCach.Select("TableID=" + second.TableID)[0]["ChartSQL"]);
 
             second.ChartName += "2";
             new ChartSerieIteming().SaveSingle(ref second);
             Assert.Equal(second.ChartName, Db.Scalar("select ChartName from ChartSeries where TableID=@k", "@k", second.TableID));
             Assert.Equal(second.ChartName, Dll.ChartCach.Select("TableID=" + second.TableID)[0]["ChartName"]);
+            Assert.Equal(Db.Scalar("select ChartSQL from ChartSeries where TableID=@k", "@k", second.TableID), Dll.ChartCach.Select("TableID=" + second.TableID)[0]["ChartSQL"]);
 
-            report.ReportName += "2";
+            report.ReportName += "2"; report.FatherID = 3;   // renamed and moved under another parent
             new ReportSerieIteming().SaveSingle(ref report);
+            Assert.Equal(3L, Convert.ToInt64(Db.Scalar("select FatherID from ReportSeries where TypeID=@k", "@k", report.TypeID)));
             Assert.Equal(report.ReportName, Dll.ReportCach.Select("TypeID=" + report.TypeID)[0]["ReportName"]);
 
             report.updateTag = "del";
