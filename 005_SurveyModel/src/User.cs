@@ -651,7 +651,10 @@ namespace SurveyModel
             service.DisposeAll("1");
 
 
-            User.version = verShort + " " + User.version;
+            if (verShort != "")
+            {
+                User.version = verShort + " " + User.version;
+            }
 
             //多角色以及合成的字符串
             ManyValue = RoleStrValue + "#" + Name + "~" + PositionName + "~" + PartName + "~" + FatherID + "~" + SourceKey + "~" + LeaderKey + "~" + Email + "~" + Mobile + "#" + User.oatype + "#" + motto + "#" + SaaSClientKey + "#" + SaaSClientKeyValue;

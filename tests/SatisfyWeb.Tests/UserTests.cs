@@ -41,6 +41,7 @@ namespace SatisfyWeb.Tests
                 Assert.True(u.IsValid);
                 Assert.Equal("管理员#" + name + "~经理~全部~2~" + sk + "~~x@y.com~#HR##1#", u.ManyValue);
                 Assert.True(new User("1", noMd5, "pw1", "").IsValid);
+                Assert.Equal("0.0 Dev版 ", User.version);   // the same at every later login
 
                 SetSysPara(22, "1");
                 Assert.True(new User("1", name, "pw1", "").IsValid);
