@@ -502,7 +502,9 @@ namespace SurveyModel
                                     }
                                 }
                                 // Builds the period label shown with the KPI. Example: March 2024
-                                // with Q gives "2024年-1季", and with YM gives "2024年-3月".
+                                // with Q gives "2024年-1季", and with YM gives "2024年-3月"; a day
+                                // period has no label.
+                                timeStr = "";
                                 if (tertimetype == "Y")
                                 {
                                     timeStr = currenttime.Year.ToString() + "年";

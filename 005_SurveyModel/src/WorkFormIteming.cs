@@ -150,8 +150,7 @@ namespace SurveyModel
             cmd.Parameters.AddWithValue("@DescColumn", fact.DescColumn);
             cmd.Parameters.AddWithValue("@SortOrder", fact.SortOrder);
             cmd.Parameters.AddWithValue("@ifSync", fact.ifSync);
-            // This helper is created before the try, but DisposeAll is reached only when no
-            // exception is thrown.
+            // This helper is created before the try, and is released on both ways out of it.
             DLLforSatisfyWeb.DLLforSatisfyWeb cls = new DLLforSatisfyWeb.DLLforSatisfyWeb();
             try
             {
@@ -219,6 +218,7 @@ namespace SurveyModel
             {
                 // The SQL text is appended to the message, but parameter values are not; the
                 // original exception type is lost, and only its text survives inside the new one.
+                cls.DisposeAll();
                 throw new Exception(ex.ToString() + "|" + sql);
             }
 
