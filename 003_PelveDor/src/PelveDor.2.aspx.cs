@@ -351,7 +351,7 @@ namespace PelveDor
                     {
                         if (reader1.GetString(24).ToString() != "")
                         {
-                            Password = dnew.GetPassword(reader1.GetString(24).ToString());
+                            Password = reader1.GetString(24).ToString();
                         }
                         else
                         {
@@ -427,7 +427,7 @@ namespace PelveDor
            }
 
            al = web.GetValuesFromDB("", "CubeID", SearchValue, web.cnOKcon, cubedefination, "SQLColumnName,ifShow,ControlNameStr,fromAttri,DimDemoName,Length,ifShow,ifMust,ifHide,Position,XMLData,DimType,Special,Unit,Prefix,DefaultValue,XMLDataType,XMLDataCondition,ContextFilterStr,SubDim,ifReadOnly,ifCellEdit,PostFix,ifDialogHide,SearchDim,SearchDim,SearchDim,SolutionRoleKey,CubeID,ifCheckDunplicate,ETLTargetColumnName",
-               "isTemplate=" + LastIstemplate + " and ifShow=1 and OASolutionKey='" + (OASolutionKey ?? "").Replace("'", "''") + "' and SQLColumnName in (" + SearchColumns + ") order by DimsolutionID,showorder");
+               "isTemplate=" + int.Parse(LastIstemplate) + " and ifShow=1 and OASolutionKey='" + (OASolutionKey ?? "").Replace("'", "''") + "' and SQLColumnName in (" + SearchColumns + ") order by DimsolutionID,showorder");
            string tempstr = "FullOrderNum|1|1|0|单据号|2|1|0|0|0,0||||||||||||||0|||||||";
            if (LastIstemplate == "0") { SearchArray.Add(tempstr); }
            for (int i = 0; i < al.Count; i++)
@@ -447,7 +447,7 @@ namespace PelveDor
             web.cnOKcon = cn;
             web.cnOKcon.Open();
                 ArrayList al = new ArrayList();
-                al = web.GetValuesFromDB("", "FatherKey", FatherKey, web.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName,SourceKey,TagValue", "ifLeaf=1 and ifDel=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
+                al = web.GetValuesFromDB("", "FatherKey", FatherKey, web.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName,SourceKey,TagValue", "ifLeaf=1 and ifDel=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
                     for (int i = 0; i < al.Count; i++)
                         SearchArray.Add(al[i].ToString());
            web.cnOKcon.Close();
@@ -471,6 +471,7 @@ namespace PelveDor
             string sqlstr = "";
             string sResult = "";
             DateTime myDate = DateTime.Parse(ParaValue);
+            NameKey = CheckIdentifier(NameKey); SelectColumn = CheckIdentifier(SelectColumn); Para = CheckIdentifier(Para); TargetColumn = CheckIdentifier(TargetColumn);
             if (FromWhere == "Dim")
             {
                 sqlstr = "SELECT max(" + TargetColumn + ") + 1 FROM OLAP" + NameKey + "Dim";
@@ -605,7 +606,7 @@ namespace PelveDor
            sqlCon.Open();
            SqlCommand sqlCmd = new SqlCommand();
            sqlCmd.Connection = sqlCon;
-           sqlCmd.CommandText = "select " + DimName + ",count(*) from  " + TableName + " " + WhereCondition + " group by " + DimName;
+           sqlCmd.CommandText = "select " + CheckIdentifier(DimName) + ",count(*) from  " + CheckIdentifier(TableName) + " " + WhereCondition + " group by " + DimName;
            sqlCmd.CommandTimeout = 0;
            SqlDataReader reader = sqlCmd.ExecuteReader();
            string DimValue = "";

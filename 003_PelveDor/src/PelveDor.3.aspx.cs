@@ -592,7 +592,7 @@ namespace PelveDor
                     {
                         string[] tel = sectionselect[i].Split('-');
                         resultstr += "<li>";
-                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + tel[0] + "' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + tel[1] + "</span>";
+                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue + tel[0]) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(tel[1]) + "</span>";
                         resultstr += "</li>";
                     }
                 }
@@ -622,7 +622,7 @@ namespace PelveDor
                     {
                         string[] tel = sectionselect[i].Split('-');
                         resultstr += "<li>";
-                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + tel[0] + "' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + tel[1] + "</span>";
+                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue + tel[0]) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(tel[1]) + "</span>";
                         resultstr += "</li>";
                     }
                 }
@@ -716,13 +716,13 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    innerstr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    innerstr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 } //子类维度
 
 
                 if (left != "")
                 {
-                    right = " and " + FilterColumn + " not in (" + left + ")";
+                    right = " and " + CheckIdentifier(FilterColumn) + " not in (" + left + ")";
                 }
 
                 tempstr = innerstr + right;
@@ -742,7 +742,7 @@ namespace PelveDor
             for (int i = 0; i < strArrayList.Count; i++)
             {
                 resultstr += "<li>";
-                resultstr += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + (oa.GetSubString(strArrayList[i].ToString(), "|", 1)) + "' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDim.apply(this)' class='file'>" + (oa.GetSubString(strArrayList[i].ToString(), "|", 2)) + "</span>";
+                resultstr += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + (oa.GetSubString(strArrayList[i].ToString(), "|", 1)) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDim.apply(this)' class='file'>" + HttpUtility.HtmlEncode(oa.GetSubString(strArrayList[i].ToString(), "|", 2)) + "</span>";
                 resultstr += "</li>";
             }
             oa.cnOKcon.Close();

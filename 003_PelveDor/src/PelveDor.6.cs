@@ -21,7 +21,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = "";
@@ -98,7 +98,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = ""; 
@@ -175,12 +175,12 @@ namespace PelveDor
                 {
                     CurrentOrFatherKey ="0";
                 }
-                cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
+                cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
                  myCommand1.CommandText = cmdText1;
             }
             else if (DataType == "CurrentKey")
             {
-                 cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
+                 cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
                  myCommand1.CommandText = cmdText1;
             }
             SqlDataReader myReader = null;
@@ -280,7 +280,7 @@ namespace PelveDor
             string[] ContextFilterStrArry = fullfullcolumnname.Split(Convert.ToChar(":"));
             if (fullfullcolumnname != "")
             {
-                string tempkfk = ContextFilterStrArry[0].ToString(); fullcolumnname = ContextFilterStrArry[1].ToString(); string columnsource = ContextFilterStrArry[2].ToString(); keyStr = ContextFilterStrArry[3].ToString();
+                string tempkfk = ContextFilterStrArry[0].ToString(); fullcolumnname = CheckIdentifier(ContextFilterStrArry[1].ToString()); string columnsource = ContextFilterStrArry[2].ToString(); keyStr = ContextFilterStrArry[3].ToString();
             }
             string notagentkeyx = "";
             string agentkeyy = "";
@@ -337,7 +337,7 @@ namespace PelveDor
             }
 
             string cmdText1 = "";
-            cmdText1 = "Select OLAPKey,MainDemoName,SourceKey from  OLAP" + SearchValue + "Dim  where IfDel=0 and RoleID=@RoleID " + agentkeyy + notagentkeyy + Constr + " order by showorder,MainDemoName";
+            cmdText1 = "Select OLAPKey,MainDemoName,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where IfDel=0 and RoleID=@RoleID " + agentkeyy + notagentkeyy + Constr + " order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand() ;
             myCommand1.CommandText = cmdText1;
             myCommand1.Connection = mycn;
@@ -390,7 +390,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = "";
@@ -460,7 +460,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = "";

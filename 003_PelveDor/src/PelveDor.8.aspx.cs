@@ -35,7 +35,7 @@ namespace PelveDor
             {
                 defaultkeyArrUnion = defaultconstr.Split(':');
                 ChoseLevel = defaultkeyArrUnion[0];
-                showconstrtype = defaultkeyArrUnion[1];
+                showconstrtype = CheckIdentifier(defaultkeyArrUnion[1]);
                 ifhaveconstr = defaultkeyArrUnion[2];
                 showkeystr = defaultkeyArrUnion[3];
             }
@@ -248,26 +248,26 @@ namespace PelveDor
                     xmlOut += "<li>";
                     if (ifcell == "folder")
                     {
-                        xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' " +
-                     "SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + sourcekey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' " +
-                     "ContextFilterStr='" + encodeContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleafbychoseUnion.apply(this);' " +
-                     "class='" + ifcell + "'>" + MainDemoName + "</span>";
+                        xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' " +
+                     "SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(sourcekey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' " +
+                     "ContextFilterStr='" + HttpUtility.HtmlEncode(encodeContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleafbychoseUnion.apply(this);' " +
+                     "class='" + ifcell + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                     }
                     else
                     {
                         if (fatherpath == "")
                         {
-                            xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' " +
-                     "SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + sourcekey + "' FatherKeyValue='" + fatherkeyvalue + "' PositionKeyValue='" + positionkeyvalue + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' " +
-                     "ContextFilterStr='" + encodeContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowDimbychoseUnion.apply(this);' " +
-                     "class='" + ifcell + "'>" + MainDemoName + "</span>";
+                            xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' " +
+                     "SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(sourcekey) + "' FatherKeyValue='" + HttpUtility.HtmlEncode(fatherkeyvalue) + "' PositionKeyValue='" + HttpUtility.HtmlEncode(positionkeyvalue) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' " +
+                     "ContextFilterStr='" + HttpUtility.HtmlEncode(encodeContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowDimbychoseUnion.apply(this);' " +
+                     "class='" + ifcell + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                         }
                         else
                         {
-                            xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' " +
-                    "SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + sourcekey + "' FatherKeyValue='" + fatherkeyvalue + "' PositionKeyValue='" + positionkeyvalue + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' " +
-                    "ContextFilterStr='" + encodeContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowDimbychoseUnion.apply(this);' " +
-                    "class='" + ifcell + "'>" + MainDemoName + "</span><span>" + fatherpath + "</span>";
+                            xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' " +
+                    "SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(sourcekey) + "' FatherKeyValue='" + HttpUtility.HtmlEncode(fatherkeyvalue) + "' PositionKeyValue='" + HttpUtility.HtmlEncode(positionkeyvalue) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' " +
+                    "ContextFilterStr='" + HttpUtility.HtmlEncode(encodeContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowDimbychoseUnion.apply(this);' " +
+                    "class='" + ifcell + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span><span>" + HttpUtility.HtmlEncode(fatherpath) + "</span>";
                         }
 
                     }
@@ -278,10 +278,10 @@ namespace PelveDor
                     if (ifcell == "folder")
                     {
                         xmlOut += "<li>";
-                        xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' " +
-                        "SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + sourcekey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' " +
-                        "ContextFilterStr='" + encodeContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleafbychoseUnion.apply(this);' " +
-                        "class='" + ifcell + "'>" + MainDemoName + "</span>";
+                        xmlOut += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' " +
+                        "SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(sourcekey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' " +
+                        "ContextFilterStr='" + HttpUtility.HtmlEncode(encodeContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleafbychoseUnion.apply(this);' " +
+                        "class='" + ifcell + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                         xmlOut += "</li>";
                     }
                 }

@@ -92,7 +92,7 @@ namespace PelveDor
                     if (r.Match(email).Success)
                     {
                         sendResult = DotNetNuke.Services.Mail.Mail.SendMail(SMTPUsername, email, emailcc, "", DotNetNuke.Services.Mail.MailPriority.High, subject, DotNetNuke.Services.Mail.MailFormat.Html,
-                            System.Text.Encoding.UTF8, body, "", SMTPServer, SMTPAuthentication, SMTPUsername, SMTPPassword, false);
+                            System.Text.Encoding.UTF8, body, "", SMTPServer, SMTPAuthentication, SMTPUsername, SMTPPassword, SMTPEnableSSL == "Y");
                         if (result == "")
                         {
                             result = maindemoname + "|" + email + "|" + sendResult;
@@ -279,7 +279,7 @@ namespace PelveDor
                 solutionid = "0,1";
             }
             else {
-                solutionid = "0," + solutionid ;
+                solutionid = "0,'" + EscapeSqlLiteral(solutionid).Replace(",", "','") + "'" ;
             }
 
             myres = DLLforSatisfyWeb.GetValuesFromDB("", "NameKey", namekey, DLLforSatisfyWeb.cnOKcon, "DimDefination",
@@ -321,7 +321,7 @@ namespace PelveDor
             }
             else
             {
-                solutionid = "0," + solutionid;
+                solutionid = "0,'" + EscapeSqlLiteral(solutionid).Replace(",", "','") + "'";
             }
 
             myres = DLLforSatisfyWeb.GetValuesFromDB("", "CubeID", CubeID, DLLforSatisfyWeb.cnOKcon, "CubeDefination",

@@ -46,7 +46,7 @@ namespace SatisfyWeb.Tests
             Assert.Equal("张" + dn + "||张" + dn + "-m|张" + dn + "@x.com||" + dn + "|经理", Db.PelveDor("GetPersonInfo", "userid", zhang));
             string[] staff = Json(Db.PelveDor("GetChildUserDimJson", "RoleID", "1", "FatherKey", dept));
             Assert.Equal(new[] { zhang + "|张" + dn, li + "|李" + dn }, staff.Select(r => string.Join("|", r.Split('|').Take(2))).ToArray());
-            Assert.Equal(new[] { "", "pw9" }, staff.Select(r => r.Split('|')[24]).ToArray());   // PassKey decoded
+            Assert.Equal(new[] { "", new DLLforSatisfyWeb.DLLforSatisfyWeb().SetPassword("pw9") }, staff.Select(r => r.Split('|')[24]).ToArray());   // stored form, as for one person
             string[] single = Json(Db.PelveDor("GetChildUserSingleDimJson", "RoleID", "1", "OLAPKey", li));
             Assert.Equal(new DLLforSatisfyWeb.DLLforSatisfyWeb().SetPassword("pw9"), single.Single().Split('|')[24]);   // stored form
             Assert.Equal("7", single[0].Split('|')[19]);
@@ -117,14 +117,14 @@ namespace SatisfyWeb.Tests
 
             // code-name enumerations kept in the definitions (XMLDataCondition of column <SearchValue>Key)
             string dim = Db.Unique("D"), cubeId = Db.Unique("Cube");
-            Db.Exec("insert into DimDefination(RoleID,NameKey,SQLColumnName,XMLDataCondition,DimSolutionID) values ('1',@n,'GradeKey','A-优;B-良',0)", "@n", dim);
-            Db.Exec("insert into CubeDefination(RoleID,CubeID,SQLColumnName,XMLDataCondition,DimSolutionID,isTemplate) values ('1',@c,'LevelKey','1-高;2-中;3-低',0,0)", "@c", cubeId);
+            Db.Exec("insert into DimDefination(RoleID,NameKey,SQLColumnName,XMLDataCondition,DimSolutionID) values ('1',@n,'GradeKey','A-优;B-良 & 中',0)", "@n", dim);
+            Db.Exec("insert into CubeDefination(RoleID,CubeID,SQLColumnName,XMLDataCondition,DimSolutionID,isTemplate) values ('1',@c,'LevelKey','1-高;2-中;3-低 & 无',0,0)", "@c", cubeId);
             string li = "<li><span style='cursor:pointer;' id ='OLAPKey{0}{1}' title='{0}:{3}' onclick='ClickshowDimbychose.apply(this)' class='file'>{2}</span></li>";
-            Assert.Equal(string.Format(li, "Grade", "A", "优", "g") + string.Format(li, "Grade", "B", "良", "g"),
+            Assert.Equal(string.Format(li, "Grade", "A", "优", "g") + string.Format(li, "Grade", "B", "良 &amp; 中", "g"),
                 Db.PelveDor("GetAttriDimJsonTree", "RoleID", "1", "SearchValue", "Grade", "fatherkey", dim, "sqlcolumnname", "g"));
-            Assert.Equal(string.Format(li, "Level", "1", "高", "LevelKey") + string.Format(li, "Level", "2", "中", "LevelKey") + string.Format(li, "Level", "3", "低", "LevelKey"),
+            Assert.Equal(string.Format(li, "Level", "1", "高", "LevelKey") + string.Format(li, "Level", "2", "中", "LevelKey") + string.Format(li, "Level", "3", "低 &amp; 无", "LevelKey"),
                 Db.PelveDor("GetAttriCubeJsonTree", "RoleID", "1", "SearchValue", "Level", "fatherkey", cubeId, "sqlcolumnname", "LevelKey"));
-            Assert.Equal("1-高;2-中;3-低", Db.PelveDor("GetCubeStr2", "RoleID", "1", "SearchValue", "Level", "fatherkey", cubeId));
+            Assert.Equal("1-高;2-中;3-低 & 无", Db.PelveDor("GetCubeStr2", "RoleID", "1", "SearchValue", "Level", "fatherkey", cubeId));
 
             long r1 = Convert.ToInt64(Db.Scalar("insert into ReportSeries(RoleID,ReportName,ReportSQLDB,ReportLink) values ('1','r1','select 1','/r/1');select SCOPE_IDENTITY()"));
             long r2 = Convert.ToInt64(Db.Scalar("insert into ReportSeries(RoleID,ReportName,ReportSQLDB,ReportLink) values ('1','r2','select 2','/r/2');select SCOPE_IDENTITY()"));

@@ -81,6 +81,17 @@ namespace SatisfyWeb.Tests
         }
 
         [Fact]
+        public void J3SimpleTreeListsTheMembersOfTheFilterValues()
+        {
+            string tag = Db.Unique("S");
+            long rd = AddDim("Region", "R&D <North>" + tag, 2, 1, "", tag, ""), hz = AddDim("Region", "杭州" + tag, 2, 1, "", tag, "");
+            AddDim("Region", "南京" + tag, 2, 1, "", Db.Unique("other"), "");
+            string li = "<li><span style='cursor:pointer;' Pre='p' id ='OLAPKeyRegion{0}' title='Region:RegionKey' onclick='ClickshowDim.apply(this)' class='file'>{1}</span></li>";
+            Assert.Equal(string.Format(li, rd, "R&amp;D &lt;North&gt;" + tag) + string.Format(li, hz, "杭州" + tag), Db.PelveDor("GetSimpleDimJsonTree", "RoleID", "1", "SearchValue", "Region",
+                "sqlcolumnname", "RegionKey", "constr", "", "FilterColumn", "TagValue", "FilterStr", tag, "Pre", "p"));
+        }
+
+        [Fact]
         public void ABadDimensionNameIsRefused()
         {
             object paras = Db.Scalar("select count(*) from SysPara");
