@@ -63,11 +63,11 @@ namespace PelveDor
                                      mystr = mystr + "<li>";
                                      if (filetype == "folder")
                                      {
-                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                                      }
                                      else
                                      {
-                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimbychose.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimbychose.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                                      }
                                      mystr = mystr + "</li>";
                              }
@@ -75,7 +75,7 @@ namespace PelveDor
                              {
                                  mystr = mystr + "<li>";
 
-                                 mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                                 mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
 
                                  mystr = mystr + "</li>";
                              }
@@ -137,18 +137,18 @@ namespace PelveDor
                     mystr = mystr + "<li>";
                     if (filetype == "folder")
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleaffortree.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleaffortree.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimfortree.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimfortree.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     mystr = mystr + "</li>";
                 }
                 else if ((getType == "NoLeaf") && (filetype == "folder"))
                 {
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleaffortree.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleaffortree.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     mystr = mystr + "</li>";
                 }
             }
@@ -242,11 +242,11 @@ namespace PelveDor
                             mystr = mystr + "<li>";
                             if (filetype == "folder")
                             {
-                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' ContextFilterStr='" + encodedContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                             }
                             else
                             {
-                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' ContextFilterStr='" + encodedContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "'  onclick='ClickshowDimfbychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "'  onclick='ClickshowDimfbychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                             }
                             mystr = mystr + "</li>";
                         }
@@ -254,7 +254,7 @@ namespace PelveDor
                         {
                             mystr = mystr + "<li>";
 
-                            mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "'  ContextFilterStr='" + encodedContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "'  onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                            mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "'  ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "'  onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
 
                             mystr = mystr + "</li>";
                         }
@@ -369,7 +369,7 @@ namespace PelveDor
                 }
                 
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='Leaf' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' ContextFilterStr='" + encodedContextFilterStr + "' onclick='ClickshowSimplebychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='Leaf' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' onclick='ClickshowSimplebychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                     mystr = mystr + "</li>";
             }
             myReader.Close();
@@ -429,18 +429,18 @@ namespace PelveDor
                     mystr = mystr + "<li>";
                     if (filetype == "folder")
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose2.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose2.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimbychose2.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimbychose2.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     mystr = mystr + "</li>";
                 }
                 else if ((getType == "NoLeaf") && (filetype == "folder"))
                 {
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose2.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose2.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     mystr = mystr + "</li>";
                 }
             }
@@ -499,18 +499,18 @@ namespace PelveDor
                     mystr = mystr + "<li>";
                     if (filetype == "folder")
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose5.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose5.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimbychose5.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimbychose5.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     mystr = mystr + "</li>";
                 }
                 else if ((getType == "NoLeaf") && (filetype == "folder"))
                 {
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose5.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose5.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     mystr = mystr + "</li>";
                 }
             }

@@ -64,6 +64,7 @@ namespace SatisfyWeb.Tests
         public void J3NormalFilteredAndUnionTrees()
         {
             long top = AddDim("Region", "华南", 2, 0, "", "", ""), shop = AddDim("Region", "A店", top, 1, "x1", "", ""), shop2 = AddDim("Region", "B店", top, 1, "x2", "", ""), sub = AddDim("Region", "广州", top, 0, "", "", "");
+            long rd = AddDim("Region", "R&D <North>", 2, 0, "", "", "");
             string li = "<li><span style='cursor:pointer;' Pre='p' id ='OLAPKeyRegion{0}' title='Region:RegionKey:Leaf:0:{2}:0:{3}' ConstrLeaf='' onclick='{4}.apply(this)' class='{5}'>{1}</span></li>";
             Func<long, string, string, string, string> item = (k, n, fc, fs) => string.Format(li, k, n, fc, fs, k == sub ? "ClickshowNoleaf" : "ClickshowDim", k == sub ? "folder" : "file");
             string[] args = { "RoleID", "1", "SearchValue", "Region", "getType", "Leaf", "FatherKey", top.ToString(), "sqlcolumnname", "RegionKey", "FilterType", "0", "fromAttri", "0", "Pre", "p", "ConstrLeaf", "" };
@@ -73,11 +74,12 @@ namespace SatisfyWeb.Tests
                 Db.PelveDor("GetNormalDimJsonTree", args.Concat(new[] { "FilterColumn", "SourceKey", "FilterStr", "!x2" }).ToArray()));
 
             string union = Db.PelveDor("GetNormalDimUnionJsonTree", "RoleID", "1", "SearchValue", "Region", "getType", "NoLeaf", "DataType", "CurrentKey",
-                "CurrentOrFatherKey", top + ":华南," + shop + ":A店," + sub + ":广州", "ColumnName", "RegionKey", "sendID", "7", "sendPara", "", "encodedContextFilterStr", "", "Constr", "", "ConstrLeaf", "");
-            Assert.Equal(2, union.Split(new[] { "<li>" }, StringSplitOptions.None).Length - 1);
+                "CurrentOrFatherKey", top + ":华南," + shop + ":A店," + sub + ":广州," + rd + ":R", "ColumnName", "RegionKey", "sendID", "7", "sendPara", "", "encodedContextFilterStr", "", "Constr", "", "ConstrLeaf", "");
+            Assert.Equal(3, union.Split(new[] { "<li>" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("id ='OLAPKeyRegion_7_" + top + "'", union);
             Assert.Contains("id ='OLAPKeyRegion_7_" + sub + "'", union);
             Assert.DoesNotContain("_7_" + shop + "'", union);
+            Assert.Contains("'>R&amp;D &lt;North&gt;</span>", union);
         }
 
         [Fact]
