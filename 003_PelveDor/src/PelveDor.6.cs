@@ -21,7 +21,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = "";
@@ -63,11 +63,11 @@ namespace PelveDor
                                      mystr = mystr + "<li>";
                                      if (filetype == "folder")
                                      {
-                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                                      }
                                      else
                                      {
-                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimbychose.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                                         mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimbychose.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                                      }
                                      mystr = mystr + "</li>";
                              }
@@ -75,7 +75,7 @@ namespace PelveDor
                              {
                                  mystr = mystr + "<li>";
 
-                                 mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                                 mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
 
                                  mystr = mystr + "</li>";
                              }
@@ -98,7 +98,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = ""; 
@@ -137,18 +137,18 @@ namespace PelveDor
                     mystr = mystr + "<li>";
                     if (filetype == "folder")
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleaffortree.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleaffortree.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimfortree.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimfortree.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     mystr = mystr + "</li>";
                 }
                 else if ((getType == "NoLeaf") && (filetype == "folder"))
                 {
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleaffortree.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleaffortree.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     mystr = mystr + "</li>";
                 }
             }
@@ -175,12 +175,12 @@ namespace PelveDor
                 {
                     CurrentOrFatherKey ="0";
                 }
-                cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
+                cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
                  myCommand1.CommandText = cmdText1;
             }
             else if (DataType == "CurrentKey")
             {
-                 cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
+                 cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where OLAPKey=@OLAPKey and IfDel=0 and RoleID=@RoleID  and ifleaf=0 " + Constr + " order by showorder,MainDemoName";
                  myCommand1.CommandText = cmdText1;
             }
             SqlDataReader myReader = null;
@@ -242,11 +242,11 @@ namespace PelveDor
                             mystr = mystr + "<li>";
                             if (filetype == "folder")
                             {
-                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' ContextFilterStr='" + encodedContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                             }
                             else
                             {
-                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' ContextFilterStr='" + encodedContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "'  onclick='ClickshowDimfbychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                                mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "'  onclick='ClickshowDimfbychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                             }
                             mystr = mystr + "</li>";
                         }
@@ -254,7 +254,7 @@ namespace PelveDor
                         {
                             mystr = mystr + "<li>";
 
-                            mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='" + getType + "' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "'  ContextFilterStr='" + encodedContextFilterStr + "' ConstrLeaf='" + ConstrLeaf + "'  onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                            mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='" + getType + "' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "'  ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "'  onclick='ClickshowNoleafbychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
 
                             mystr = mystr + "</li>";
                         }
@@ -280,7 +280,7 @@ namespace PelveDor
             string[] ContextFilterStrArry = fullfullcolumnname.Split(Convert.ToChar(":"));
             if (fullfullcolumnname != "")
             {
-                string tempkfk = ContextFilterStrArry[0].ToString(); fullcolumnname = ContextFilterStrArry[1].ToString(); string columnsource = ContextFilterStrArry[2].ToString(); keyStr = ContextFilterStrArry[3].ToString();
+                string tempkfk = ContextFilterStrArry[0].ToString(); fullcolumnname = CheckIdentifier(ContextFilterStrArry[1].ToString()); string columnsource = ContextFilterStrArry[2].ToString(); keyStr = ContextFilterStrArry[3].ToString();
             }
             string notagentkeyx = "";
             string agentkeyy = "";
@@ -337,7 +337,7 @@ namespace PelveDor
             }
 
             string cmdText1 = "";
-            cmdText1 = "Select OLAPKey,MainDemoName,SourceKey from  OLAP" + SearchValue + "Dim  where IfDel=0 and RoleID=@RoleID " + agentkeyy + notagentkeyy + Constr + " order by showorder,MainDemoName";
+            cmdText1 = "Select OLAPKey,MainDemoName,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where IfDel=0 and RoleID=@RoleID " + agentkeyy + notagentkeyy + Constr + " order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand() ;
             myCommand1.CommandText = cmdText1;
             myCommand1.Connection = mycn;
@@ -369,7 +369,7 @@ namespace PelveDor
                 }
                 
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + sendID + "_" + OLAPKey + "' SendID='" + sendID + "' getType='Leaf' SourceKey='" + SourceKey + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + ColumnName + "' SendPara='" + sendPara + "' ContextFilterStr='" + encodedContextFilterStr + "' onclick='ClickshowSimplebychoseUnion.apply(this)' class='" + filetype + "'>" + MainDemoName + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "_" + HttpUtility.HtmlEncode(sendID) + "_" + OLAPKey + "' SendID='" + HttpUtility.HtmlEncode(sendID) + "' getType='Leaf' SourceKey='" + HttpUtility.HtmlEncode(SourceKey) + "' OLAPKey='" + OLAPKey + "' NameKey='" + SearchValue + "' ColumnName='" + HttpUtility.HtmlEncode(ColumnName) + "' SendPara='" + HttpUtility.HtmlEncode(sendPara) + "' ContextFilterStr='" + HttpUtility.HtmlEncode(encodedContextFilterStr) + "' onclick='ClickshowSimplebychoseUnion.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(MainDemoName) + "</span>";
                     mystr = mystr + "</li>";
             }
             myReader.Close();
@@ -390,7 +390,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = "";
@@ -429,18 +429,18 @@ namespace PelveDor
                     mystr = mystr + "<li>";
                     if (filetype == "folder")
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose2.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose2.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimbychose2.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimbychose2.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     mystr = mystr + "</li>";
                 }
                 else if ((getType == "NoLeaf") && (filetype == "folder"))
                 {
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose2.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose2.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     mystr = mystr + "</li>";
                 }
             }
@@ -460,7 +460,7 @@ namespace PelveDor
             SqlConnection mycn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             mycn.Open();
 
-            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
+            string cmdText1 = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and IfDel=0 and OLAPKey<>1 and RoleID=@RoleID  and ifleaf=0 order by showorder,MainDemoName";
             SqlCommand myCommand1 = new SqlCommand(cmdText1, mycn);
             SqlDataReader myReader = null;
             string filetype = "";
@@ -499,18 +499,18 @@ namespace PelveDor
                     mystr = mystr + "<li>";
                     if (filetype == "folder")
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose5.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose5.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowDimbychose5.apply(this)' class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                        mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowDimbychose5.apply(this)' class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     }
                     mystr = mystr + "</li>";
                 }
                 else if ((getType == "NoLeaf") && (filetype == "folder"))
                 {
                     mystr = mystr + "<li>";
-                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey + "'" + " onclick='ClickshowNoleafbychose5.apply(this)'  class='" + filetype + "'>" + myReader.GetString(1).ToString() + "</span>";
+                    mystr = mystr + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + SourceKey) + "'" + " onclick='ClickshowNoleafbychose5.apply(this)'  class='" + filetype + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1).ToString()) + "</span>";
                     mystr = mystr + "</li>";
                 }
             }

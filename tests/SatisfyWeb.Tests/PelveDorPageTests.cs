@@ -73,6 +73,7 @@ namespace SatisfyWeb.Tests
         public void J3NormalFilteredAndUnionTrees()
         {
             long top = AddDim("Region", "华南", 2, 0, "", "", ""), shop = AddDim("Region", "A店", top, 1, "x1", "", ""), shop2 = AddDim("Region", "B店", top, 1, "x2", "", ""), sub = AddDim("Region", "广州", top, 0, "", "", "");
+            long rd = AddDim("Region", "R&D <North>", 2, 0, "", "", "");
             string li = "<li><span style='cursor:pointer;' Pre='p' id ='OLAPKeyRegion{0}' title='Region:RegionKey:Leaf:0:{2}:0:{3}' ConstrLeaf='' onclick='{4}.apply(this)' class='{5}'>{1}</span></li>";
             Func<long, string, string, string, string> item = (k, n, fc, fs) => string.Format(li, k, n, fc, fs, k == sub ? "ClickshowNoleaf" : "ClickshowDim", k == sub ? "folder" : "file");
             string[] args = { "RoleID", "1", "SearchValue", "Region", "getType", "Leaf", "FatherKey", top.ToString(), "sqlcolumnname", "RegionKey", "FilterType", "0", "fromAttri", "0", "Pre", "p", "ConstrLeaf", "" };
@@ -82,17 +83,29 @@ namespace SatisfyWeb.Tests
                 Db.PelveDor("GetNormalDimJsonTree", args.Concat(new[] { "FilterColumn", "SourceKey", "FilterStr", "!x2" }).ToArray()));
 
             string union = Db.PelveDor("GetNormalDimUnionJsonTree", "RoleID", "1", "SearchValue", "Region", "getType", "NoLeaf", "DataType", "CurrentKey",
-                "CurrentOrFatherKey", top + ":华南," + shop + ":A店," + sub + ":广州", "ColumnName", "RegionKey", "sendID", "7", "sendPara", "", "encodedContextFilterStr", "", "Constr", "", "ConstrLeaf", "");
-            Assert.Equal(2, union.Split(new[] { "<li>" }, StringSplitOptions.None).Length - 1);
+                "CurrentOrFatherKey", top + ":华南," + shop + ":A店," + sub + ":广州," + rd + ":R", "ColumnName", "RegionKey", "sendID", "7", "sendPara", "", "encodedContextFilterStr", "", "Constr", "", "ConstrLeaf", "");
+            Assert.Equal(3, union.Split(new[] { "<li>" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("id ='OLAPKeyRegion_7_" + top + "'", union);
             Assert.Contains("id ='OLAPKeyRegion_7_" + sub + "'", union);
             Assert.DoesNotContain("_7_" + shop + "'", union);
+            Assert.Contains("'>R&amp;D &lt;North&gt;</span>", union);
 
             string other = Db.Unique("乙");
             Db.Exec("insert into OLAPRegionDim(RoleID,MainDemoName,FatherKey,ifLeaf,IfDel,ShowOrder) values ('2',@n,2,1,0,0)", "@n", other);
             string edit = Db.PelveDor("GetSimpleDimJsonTreeeditproperty", "RoleID", "2", "SearchValue", "Region", "sqlcolumnname", "RegionKey", "constr", "", "FilterType", "0", "FilterColumn", "", "fromAttri", "0", "FilterStr", "");
             Assert.Contains(">" + other + "</span>", edit);
             Assert.DoesNotContain(">A店</span>", edit);
+        }
+
+        [Fact]
+        public void J3SimpleTreeListsTheMembersOfTheFilterValues()
+        {
+            string tag = Db.Unique("S");
+            long rd = AddDim("Region", "R&D <North>" + tag, 2, 1, "", tag, ""), hz = AddDim("Region", "杭州" + tag, 2, 1, "", tag, "");
+            AddDim("Region", "南京" + tag, 2, 1, "", Db.Unique("other"), "");
+            string li = "<li><span style='cursor:pointer;' Pre='p' id ='OLAPKeyRegion{0}' title='Region:RegionKey' onclick='ClickshowDim.apply(this)' class='file'>{1}</span></li>";
+            Assert.Equal(string.Format(li, rd, "R&amp;D &lt;North&gt;" + tag) + string.Format(li, hz, "杭州" + tag), Db.PelveDor("GetSimpleDimJsonTree", "RoleID", "1", "SearchValue", "Region",
+                "sqlcolumnname", "RegionKey", "constr", "", "FilterColumn", "TagValue", "FilterStr", tag, "Pre", "p"));
         }
 
         [Fact]
