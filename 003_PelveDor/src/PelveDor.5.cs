@@ -26,13 +26,13 @@ namespace PelveDor
             tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue.Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
-            result += "<span style='cursor:pointer;' Pre='"+Pre+"' id ='OLAPKey" + SearchValue + "1' title='" + SearchValue + ":" + sqlcolumnname + ":none' onclick='ClickshowDim.apply(this)' class='file'>未指定</span>";  //显示维度
+            result += "<span style='cursor:pointer;' Pre='"+HttpUtility.HtmlEncode(Pre)+"' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + ":none' onclick='ClickshowDim.apply(this)' class='file'>未指定</span>";  //显示维度
             result += "</li>";
 
             for (int i = 0; i < tempcolumnnamesarray.Count; i++)
             {
                 result += "<li>";
-                result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 3) + "' onclick='ClickshowDim.apply(this)' class='file'>" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2) + "</span>";  //显示维度
+                result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 3)) + "' onclick='ClickshowDim.apply(this)' class='file'>" + HttpUtility.HtmlEncode(searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2)) + "</span>";  //显示维度
                 result += "</li>";
             }
             searchhelper.cnOKcon.Close();
@@ -53,13 +53,13 @@ namespace PelveDor
             tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue.Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
-            result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + "1' title='" + SearchValue + ":" + sqlcolumnname + ":none:none:none' onclick='ClickshowDimbychose.apply(this)' class='file'>未指定</span>";  //显示维度
+            result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + ":none:none:none' onclick='ClickshowDimbychose.apply(this)' class='file'>未指定</span>";  //显示维度
             result += "</li>";
 
             for (int i = 0; i < tempcolumnnamesarray.Count; i++)
             {
                 result += "<li>";
-                result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + SearchValue + ":" + sqlcolumnname + ":none:none:" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 3) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2) + "</span>";  //显示维度
+                result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":none:none:" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 3)) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2)) + "</span>";  //显示维度
                 result += "</li>";
             }
             searchhelper.cnOKcon.Close();
@@ -80,13 +80,13 @@ namespace PelveDor
             tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue.Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
-            result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + "1' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + rowid + ":none' onclick='ClickshowDimbychose2.apply(this)' class='file'>未指定</span>";  //显示维度
+            result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + rowid) + ":none' onclick='ClickshowDimbychose2.apply(this)' class='file'>未指定</span>";  //显示维度
             result += "</li>";
 
             for (int i = 0; i < tempcolumnnamesarray.Count; i++)
             {
                 result += "<li>";
-                result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + rowid + ":" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 3) + "' onclick='ClickshowDimbychose2.apply(this)' class='file'>" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2) + "</span>";  //显示维度
+                result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + rowid + ":" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 3)) + "' onclick='ClickshowDimbychose2.apply(this)' class='file'>" + HttpUtility.HtmlEncode(searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2)) + "</span>";  //显示维度
                 result += "</li>";
             }
             searchhelper.cnOKcon.Close();
@@ -107,13 +107,13 @@ namespace PelveDor
             tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue + "Series", "TypeID,TypeName", "RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
-            result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + "1' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDim.apply(this)' class='file'>未指定</span>";  //显示维度
+            result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDim.apply(this)' class='file'>未指定</span>";  //显示维度
             result += "</li>";
 
             for (int i = 0; i < tempcolumnnamesarray.Count; i++)
             {
                 result += "<li>";
-                result += "<span style='cursor:pointer;' Pre='"+Pre+"' id ='OLAPKey" + SearchValue + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDim.apply(this)' class='file'>" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2) + "</span>";  //显示维度
+                result += "<span style='cursor:pointer;' Pre='"+HttpUtility.HtmlEncode(Pre)+"' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDim.apply(this)' class='file'>" + HttpUtility.HtmlEncode(searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2)) + "</span>";  //显示维度
                 result += "</li>";
             }
             searchhelper.cnOKcon.Close();
@@ -134,14 +134,14 @@ namespace PelveDor
             tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue + "Series", "TypeID,TypeName", "RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
-            result += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "1' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDimbychose.apply(this)' class='file'>未指定</span>";  //显示维度
+            result += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>未指定</span>";  //显示维度
 
             result += "</li>";
 
             for (int i = 0; i < tempcolumnnamesarray.Count; i++)
             {
                 result += "<li>";
-                result += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2) + "</span>";  //显示维度
+                result += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "" + searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 1) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(searchhelper.GetSubString(tempcolumnnamesarray[i].ToString(), "|", 2)) + "</span>";  //显示维度
                 result += "</li>";
             }
             searchhelper.cnOKcon.Close();
@@ -263,13 +263,13 @@ namespace PelveDor
 
                     if (image == "folder")
                     {
-                        result += "<span style='cursor:pointer;' Pre='"+Pre+"' id ='OLAPKey" + SearchValue + Convert.ToInt64(tempreader.GetInt64(0))
-                             +  "' title='" + title + "' ConstrLeaf='"+ConstrLeaf+"' onclick='ClickshowNoleaf.apply(this)' class='" + image + "'>" + tempreader.GetString(1).ToString() + "</span>";  //显示维度
+                        result += "<span style='cursor:pointer;' Pre='"+HttpUtility.HtmlEncode(Pre)+"' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + Convert.ToInt64(tempreader.GetInt64(0))
+                             +  "' title='" + HttpUtility.HtmlEncode(title) + "' ConstrLeaf='"+HttpUtility.HtmlEncode(ConstrLeaf)+"' onclick='ClickshowNoleaf.apply(this)' class='" + image + "'>" + HttpUtility.HtmlEncode(tempreader.GetString(1).ToString()) + "</span>";  //显示维度
                     }
                     else
                     {
-                        result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + Convert.ToInt64(tempreader.GetInt64(0))
-                            +  "' title='" + title + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowDim.apply(this)' class='" + image + "'>" + tempreader.GetString(1).ToString() + "</span>";  //显示维度
+                        result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + Convert.ToInt64(tempreader.GetInt64(0))
+                            +  "' title='" + HttpUtility.HtmlEncode(title) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowDim.apply(this)' class='" + image + "'>" + HttpUtility.HtmlEncode(tempreader.GetString(1).ToString()) + "</span>";  //显示维度
                     }
                     result += "</li>";
                 }
@@ -280,8 +280,8 @@ namespace PelveDor
                     if (image == "folder")
                     {
                         result += "<li>";
-                        result += "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + SearchValue + Convert.ToInt64(tempreader.GetInt64(0))
-                         + "' title='" + title + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleaf.apply(this)'  class='" + image + "'>" + tempreader.GetString(1).ToString() + "</span>";
+                        result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + Convert.ToInt64(tempreader.GetInt64(0))
+                         + "' title='" + HttpUtility.HtmlEncode(title) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)'  class='" + image + "'>" + HttpUtility.HtmlEncode(tempreader.GetString(1).ToString()) + "</span>";
                         result += "</li>";
                     }
 
@@ -511,13 +511,13 @@ namespace PelveDor
 
                     if (image == "folder")
                     {
-                        result += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + Convert.ToInt64(tempreader.GetInt64(0))
-                        + "' title='" + title + "' onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + image + "'>" + tempreader.GetString(1).ToString() + "</span>";
+                        result += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + Convert.ToInt64(tempreader.GetInt64(0))
+                        + "' title='" + HttpUtility.HtmlEncode(title) + "' onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + image + "'>" + HttpUtility.HtmlEncode(tempreader.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        result += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + Convert.ToInt64(tempreader.GetInt64(0))
-                        + "' title='" + title + "' onclick='ClickshowDimbyeditproperty.apply(this)' class='" + image + "'>" + tempreader.GetString(1).ToString() + "</span>";
+                        result += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + Convert.ToInt64(tempreader.GetInt64(0))
+                        + "' title='" + HttpUtility.HtmlEncode(title) + "' onclick='ClickshowDimbyeditproperty.apply(this)' class='" + image + "'>" + HttpUtility.HtmlEncode(tempreader.GetString(1).ToString()) + "</span>";
                     }
                     result += "</li>";
 
@@ -529,8 +529,8 @@ namespace PelveDor
                     if (image == "folder")
                     {
                         result += "<li>";
-                        result += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + Convert.ToInt64(tempreader.GetInt64(0))
-                        + "' title='" + title + "' onclick='ClickshowNoleafbyeditproperty.apply(this)'  class='" + image + "'>" + tempreader.GetString(1).ToString() + "</span>";
+                        result += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + Convert.ToInt64(tempreader.GetInt64(0))
+                        + "' title='" + HttpUtility.HtmlEncode(title) + "' onclick='ClickshowNoleafbyeditproperty.apply(this)'  class='" + image + "'>" + HttpUtility.HtmlEncode(tempreader.GetString(1).ToString()) + "</span>";
                         result += "</li>";
                     }
 

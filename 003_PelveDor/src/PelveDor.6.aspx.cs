@@ -71,9 +71,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();
@@ -138,9 +138,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose2.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose2.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();
@@ -330,7 +330,7 @@ namespace PelveDor
             while (myreader.Read())
             {
                 Str += "<li>";
-                Str +="<span style='cursor:pointer;' id = 'OLAPKey" + SearchValue + myreader.GetInt64(0).ToString() + "' Pre='" + Pre +  "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "'  onclick='ClickshowDimbyeditproperty.apply(this)' class='file'>" + myreader.GetString(1).ToString() + "</span>";
+                Str +="<span style='cursor:pointer;' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myreader.GetInt64(0).ToString() + "' Pre='" + HttpUtility.HtmlEncode(Pre) +  "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "'  onclick='ClickshowDimbyeditproperty.apply(this)' class='file'>" + HttpUtility.HtmlEncode(myreader.GetString(1).ToString()) + "</span>";
                 Str += "</li>";
             }
             myreader.Close();
@@ -395,9 +395,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose3.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose3.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();
@@ -462,9 +462,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose33.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose33.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();
@@ -529,9 +529,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose4.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose4.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();
@@ -596,9 +596,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose44.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose44.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();
@@ -663,9 +663,9 @@ namespace PelveDor
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
-                Str += "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + "' onclick='ClickshowDimbychose5.apply(this)' class='file'>" +
-                    SatisfyDll.GetSubString(c[i].ToString(), "|", 2) + "</span>";
+                Str += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + SatisfyDll.GetSubString(c[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) + "' onclick='ClickshowDimbychose5.apply(this)' class='file'>" +
+                    HttpUtility.HtmlEncode(SatisfyDll.GetSubString(c[i].ToString(), "|", 2)) + "</span>";
                 Str += "</li>";
             }
             SatisfyDll.cnOKcon.Close();

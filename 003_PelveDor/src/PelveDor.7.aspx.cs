@@ -217,18 +217,18 @@ namespace PelveDor
                             strtemp = strtemp + "<li>";
                             if (flag == "folder")
                             {
-                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' Pre='"+Pre+"' title='" + fenjifilterStr + "' onclick='ClickshowNoleaf.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' Pre='"+HttpUtility.HtmlEncode(Pre)+"' title='" + HttpUtility.HtmlEncode(fenjifilterStr) + "' onclick='ClickshowNoleaf.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             }
                             else
                             {
-                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "'  Pre='"+Pre+"' title='" + fenjifilterStr + "' onclick='ClickshowDim.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "'  Pre='"+HttpUtility.HtmlEncode(Pre)+"' title='" + HttpUtility.HtmlEncode(fenjifilterStr) + "' onclick='ClickshowDim.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             }
                             strtemp = strtemp + "</li>";
                         }
                         else if (getType == "NoLeaf" && flag == "folder")
                         {
                             strtemp = strtemp + "<li>";
-                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "'  Pre='"+Pre+"' title='" + fenjifilterStr + "' onclick='ClickshowNoleaf.apply(this)'  class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "'  Pre='"+HttpUtility.HtmlEncode(Pre)+"' title='" + HttpUtility.HtmlEncode(fenjifilterStr) + "' onclick='ClickshowNoleaf.apply(this)'  class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             strtemp = strtemp + "</li>";
                         }
                     }
@@ -439,18 +439,18 @@ namespace PelveDor
                             strtemp = strtemp + "<li>";
                             if (flag == "folder")
                             {
-                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' title='" + fenjifilterStr + "' onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(fenjifilterStr) + "' onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             }
                             else
                             {
-                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' title='" + fenjifilterStr + "' onclick='ClickshowDimbyeditproperty.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(fenjifilterStr) + "' onclick='ClickshowDimbyeditproperty.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             }
                             strtemp = strtemp + "</li>";
                         }
                         else if (getType == "NoLeaf" && flag == "folder")
                         {
                             strtemp = strtemp + "<li>";
-                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' title='" + fenjifilterStr + "' onclick='ClickshowNoleafbyeditproperty.apply(this)'  class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(fenjifilterStr) + "' onclick='ClickshowNoleafbyeditproperty.apply(this)'  class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             strtemp = strtemp + "</li>";
                         }
                     }
@@ -517,7 +517,7 @@ namespace PelveDor
                         strtemp = strtemp + "<li>";
                         if (flag == "folder")
                         {
-                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKeybymulti" + SearchValue + myReader.GetInt64(0) + "' title='" + SearchValue + ":" + sqlcolumnname + "' onclick='ClickshowNoleafbymulti.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKeybymulti" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowNoleafbymulti.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                         }
                         strtemp = strtemp + "</li>";
                     }
@@ -579,18 +579,18 @@ namespace PelveDor
                             strtemp = strtemp + "<li>";
                             if (flag == "folder")
                             {
-                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + souercestr + "' onclick='ClickshowNoleafbychose2.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + souercestr) + "' onclick='ClickshowNoleafbychose2.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             }
                             else
                             {
-                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + souercestr + "' onclick='ClickshowDimbychose2.apply(this)' class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                                strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + souercestr) + "' onclick='ClickshowDimbychose2.apply(this)' class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             }
                             strtemp = strtemp + "</li>";
                         }
                         else if (getType == "NoLeaf" && flag == "folder")
                         {
                             strtemp = strtemp + "<li>";
-                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + myReader.GetInt64(0) + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + souercestr + "' onclick='ClickshowNoleafbychose2.apply(this)'  class='" + flag + "'>" + myReader.GetString(1) + "</span>";
+                            strtemp = strtemp + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader.GetInt64(0) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + souercestr) + "' onclick='ClickshowNoleafbychose2.apply(this)'  class='" + flag + "'>" + HttpUtility.HtmlEncode(myReader.GetString(1)) + "</span>";
                             strtemp = strtemp + "</li>";
                         }
                     }

@@ -74,11 +74,11 @@ namespace PelveDor
 
                     if (classtype == "folder")
                     {
-                    tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" +SearchValue+ reader2.GetInt64(0).ToString() + "' title='" +SearchValue+":"+sqlcolumnname+":"+num+":"+getType+":"+tagvalue+ "' onclick='ClickshowNoleafbychose3.apply(this)' class='" + classtype + "'>" + reader2.GetString(1).ToString() + "</span>";
+                    tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" +HttpUtility.HtmlEncode(SearchValue)+ reader2.GetInt64(0).ToString() + "' title='" +HttpUtility.HtmlEncode(SearchValue+":"+sqlcolumnname+":"+num+":"+getType+":"+tagvalue)+ "' onclick='ClickshowNoleafbychose3.apply(this)' class='" + classtype + "'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                    tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" +SearchValue+ reader2.GetInt64(0).ToString() + "' title='" +SearchValue+":"+sqlcolumnname+":"+num+":"+getType+":"+tagvalue+ "' onclick='ClickshowDimbychose3.apply(this)' class='" + classtype + "'>" + reader2.GetString(1).ToString() + "</span>";
+                    tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" +HttpUtility.HtmlEncode(SearchValue)+ reader2.GetInt64(0).ToString() + "' title='" +HttpUtility.HtmlEncode(SearchValue+":"+sqlcolumnname+":"+num+":"+getType+":"+tagvalue)+ "' onclick='ClickshowDimbychose3.apply(this)' class='" + classtype + "'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                     }
                     tree = tree + "</li>";
                 }
@@ -87,7 +87,7 @@ namespace PelveDor
                     if (classtype == "folder")
                     {
                         tree = tree + "<li>";
-                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" +SearchValue+ reader2.GetInt64(0).ToString() + "' title='" +SearchValue+":"+sqlcolumnname+":"+num+":"+getType+":"+tagvalue+ "' onclick='ClickshowNoleafbychose3.apply(this)'  class='" + classtype + "'>" + reader2.GetString(1).ToString() + "</span>";
+                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" +HttpUtility.HtmlEncode(SearchValue)+ reader2.GetInt64(0).ToString() + "' title='" +HttpUtility.HtmlEncode(SearchValue+":"+sqlcolumnname+":"+num+":"+getType+":"+tagvalue)+ "' onclick='ClickshowNoleafbychose3.apply(this)'  class='" + classtype + "'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                         tree = tree + "</li>";
                     }
                 }
@@ -144,11 +144,11 @@ namespace PelveDor
 
                     if (classtype == "folder")
                     {
-                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + reader2.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + tagvalue + "' onclick='ClickshowNoleafbychose.apply(this)' class='" + classtype + "'>" + reader2.GetString(1).ToString() + "</span>";
+                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + reader2.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + tagvalue) + "' onclick='ClickshowNoleafbychose.apply(this)' class='" + classtype + "'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + reader2.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + tagvalue + "' onclick='ClickshowDimbychose.apply(this)' class='" + classtype + "'>" + reader2.GetString(1).ToString() + "</span>";
+                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + reader2.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + tagvalue) + "' onclick='ClickshowDimbychose.apply(this)' class='" + classtype + "'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                     }
                     tree = tree + "</li>";
                 }
@@ -157,7 +157,7 @@ namespace PelveDor
                     if (classtype == "folder")
                     {
                         tree = tree + "<li>";
-                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" + SearchValue + reader2.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + tagvalue + "' onclick='ClickshowNoleafbychose.apply(this)'  class='" + classtype + "'>" + reader2.GetString(1).ToString() + "</span>";
+                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + reader2.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + getType + ":" + tagvalue) + "' onclick='ClickshowNoleafbychose.apply(this)'  class='" + classtype + "'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                         tree = tree + "</li>";
                     }
                 }
@@ -270,11 +270,11 @@ namespace PelveDor
                     string MainDemoName="";
                     if (count>0)
                     {
-                    MainDemoName=reader2.GetString(1).ToString()+"&nbsp&nbsp&nbsp&nbsp<img style='' alt='计划' title='计划' width='11' height='15'  src='/kpiicon/gnome-volume-control.png' style='position:relative;top:3px;'/><span title='计划'>&nbsp"+count.ToString()+"</span>";
+                    MainDemoName=HttpUtility.HtmlEncode(reader2.GetString(1).ToString())+"&nbsp&nbsp&nbsp&nbsp<img style='' alt='计划' title='计划' width='11' height='15'  src='/kpiicon/gnome-volume-control.png' style='position:relative;top:3px;'/><span title='计划'>&nbsp"+count.ToString()+"</span>";
                     }
                     else
                     {
-                    MainDemoName=reader2.GetString(1).ToString();
+                    MainDemoName=HttpUtility.HtmlEncode(reader2.GetString(1).ToString());
                     }
                 if (getType == "Leaf")
                 {
@@ -282,13 +282,13 @@ namespace PelveDor
                     
                     if (classtype == "folder")
                     {
-                    tree = tree + "<span style='cursor:pointer;'id ='OLAPKeyWIP" + reader2.GetInt64(0).ToString() + "' firstline='1' sptitle='WIP:"+getType+":"+":"+reader2.GetString(1).ToString()+":"+count+"' onclick='ClickshowNoleafbywip.apply(this)' class='" + classtype + "'>" + MainDemoName + "</span>";
+                    tree = tree + "<span style='cursor:pointer;'id ='OLAPKeyWIP" + reader2.GetInt64(0).ToString() + "' firstline='1' sptitle='"+HttpUtility.HtmlEncode("WIP:"+getType+":"+":"+reader2.GetString(1).ToString()+":"+count)+"' onclick='ClickshowNoleafbywip.apply(this)' class='" + classtype + "'>" + MainDemoName + "</span>";
 
                     
                     }
                     else
                     {
-                    tree = tree + "<span style='cursor:pointer;' id ='OLAPKeyWIP" + reader2.GetInt64(0).ToString() + "' sptitle='WIP:"+getType+":"+":"+reader2.GetString(1).ToString()+":"+count+"' onclick='ClickshowDimbywip.apply(this)' class='" + classtype + "'>" + MainDemoName + "</span>";
+                    tree = tree + "<span style='cursor:pointer;' id ='OLAPKeyWIP" + reader2.GetInt64(0).ToString() + "' sptitle='"+HttpUtility.HtmlEncode("WIP:"+getType+":"+":"+reader2.GetString(1).ToString()+":"+count)+"' onclick='ClickshowDimbywip.apply(this)' class='" + classtype + "'>" + MainDemoName + "</span>";
                     }
                     tree = tree + "</li>";
                 }
@@ -297,7 +297,7 @@ namespace PelveDor
                     if (classtype == "folder")
                     {
                         tree = tree + "<li>";
-                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKeyWIP" + reader2.GetInt64(0).ToString() + "' firstline='1' sptitle='WIP:"+getType+":"+":"+reader2.GetString(1).ToString()+":"+count+"' onclick='ClickshowNoleafbywip.apply(this)'  class='" + classtype + "'>" + MainDemoName + "</span>";
+                        tree = tree + "<span style='cursor:pointer;' id ='OLAPKeyWIP" + reader2.GetInt64(0).ToString() + "' firstline='1' sptitle='"+HttpUtility.HtmlEncode("WIP:"+getType+":"+":"+reader2.GetString(1).ToString()+":"+count)+"' onclick='ClickshowNoleafbywip.apply(this)'  class='" + classtype + "'>" + MainDemoName + "</span>";
                         tree = tree + "</li>";
                     }
                 }
@@ -333,7 +333,7 @@ namespace PelveDor
                         while (reader2.Read())
                         {
                             tree = tree + "<li>";
-                            tree = tree + "<span style='cursor:pointer;' Pre='" + Pre + "' id ='OLAPKey" + reader2.GetInt64(0).ToString() + "' onclick='Templateshowuser.apply(this)' class='folder'>" + reader2.GetString(1).ToString() + "</span>";
+                            tree = tree + "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + reader2.GetInt64(0).ToString() + "' onclick='Templateshowuser.apply(this)' class='folder'>" + HttpUtility.HtmlEncode(reader2.GetString(1).ToString()) + "</span>";
                             writenode(sql2, reader2.GetInt64(0).ToString(), ref tree, Pre);
                             tree = tree + "</li>";
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.Script.Serialization;
 using System.Web.UI.HtmlControls;
@@ -219,11 +220,11 @@ namespace PelveDor
                     writehtml.Append("<li>");
                     if (nodetype == "folder")
                     {
-                        writehtml.Append("<span style='cursor:pointer;' Pre='" + Pre + "' id = 'OLAPKey" + SearchValue + myReader22.GetInt64(0).ToString() + "' fatherpath='" + CustomerTree + "' title='" + treestr + "'  ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>");
+                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' fatherpath='" + HttpUtility.HtmlEncode(CustomerTree) + "' title='" + HttpUtility.HtmlEncode(treestr) + "'  ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
                     }
                     else
                     {
-                        writehtml.Append("<span style='cursor:pointer;' Pre='" + Pre + "' id = 'OLAPKey" + SearchValue + myReader22.GetInt64(0).ToString() + "' title='" + treestr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowDim.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>");
+                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(treestr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowDim.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
                     }
                     writehtml.Append("</li>");
                 }
@@ -232,7 +233,7 @@ namespace PelveDor
                     if (nodetype == "folder")
                     {
                         writehtml.Append("<li>");
-                        writehtml.Append("<span style='cursor:pointer;' Pre='" + Pre + "' id = 'OLAPKey" + SearchValue + myReader22.GetInt64(0).ToString() + "' fatherpath='" + CustomerTree + "' title='" + treestr + "' ConstrLeaf='" + ConstrLeaf + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>");
+                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' fatherpath='" + HttpUtility.HtmlEncode(CustomerTree) + "' title='" + HttpUtility.HtmlEncode(treestr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
                         writehtml.Append("</li>");
                     }
                 }
@@ -433,11 +434,11 @@ namespace PelveDor
                     CustomerTree += "<li>";
                     if (nodetype == "folder")
                     {
-                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKey" + SearchValue + myReader22.GetInt64(0).ToString() + "' title='" + treestr + "'  onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>";
+                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(treestr) + "'  onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>";
                     }
                     else
                     {
-                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKey" + SearchValue + myReader22.GetInt64(0).ToString() + "' title='" + treestr + "'  onclick='ClickshowDimbyeditproperty.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>";
+                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(treestr) + "'  onclick='ClickshowDimbyeditproperty.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>";
                     }
                     CustomerTree += "</li>";
                 }
@@ -447,7 +448,7 @@ namespace PelveDor
                     if (nodetype == "folder")
                     {
                         CustomerTree += "<li>";
-                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKey" + SearchValue + myReader22.GetInt64(0).ToString() + "' title='" + treestr + "'  onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>";
+                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(treestr) + "'  onclick='ClickshowNoleafbyeditproperty.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>";
                         CustomerTree += "</li>";
                     }
                 }
@@ -500,7 +501,7 @@ namespace PelveDor
                     CustomerTree += "<li>";
                     if (nodetype == "folder")
                     {
-                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKeybymulti" + SearchValue + myReader22.GetInt64(0).ToString() + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + getType + "'  onclick='ClickshowNoleafbymulti.apply(this)' class='" + nodetype + "'>" + myReader22.GetString(1).ToString() + "</span>";
+                        CustomerTree += "<span style='cursor:pointer;'  id = 'OLAPKeybymulti" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + getType) + "'  onclick='ClickshowNoleafbymulti.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>";
                     }
                     CustomerTree += "</li>";
                 }

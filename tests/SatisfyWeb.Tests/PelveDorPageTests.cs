@@ -81,6 +81,24 @@ namespace SatisfyWeb.Tests
         }
 
         [Fact]
+        public void J3TreesShowNamesWithMarkupAsText()
+        {
+            string name = "R&D <North> " + Db.Unique("");
+            long folder = AddDim("Region", name, 2, 0, "x", "", "");
+            AddDim("Region", name, folder, 1, "x", "", "");
+            long agent = Db.AddDim("Agent", name, 2, 0, "IfDel", 0);
+            object[] args = { "RoleID", "1", "SearchValue", "Region", "getType", "Leaf", "FatherKey", "2", "AgentKeystr", folder + ":x", "FilterType", "0", "fromAttri", "0",
+                "SearchValuestr", agent, "Pre", "O'Neil", "FilterStr", "O'Neil" };
+            foreach (string handler in new[] { "GetNormalDimJsonTree", "GetNormalDimJsonTreeeditproperty", "GetNormalDimJsonTree2", "GetNormalDimJsonTree33", "GetNormalDimJsonFilterTree",
+                "GetNormalDimJsonFilterTreeeditproperty", "GetMultiDimJsonFilterTree", "GetNormalDimJsonTree44", "GetUserByNodeStrString", "GetSimpleDimJsonTreeforpositioneditproperty", "GetSimpleDimJsonTree2" })
+            {
+                string tree = Db.PelveDor(handler, args);
+                Assert.Contains(">R&amp;D &lt;North&gt; ", tree);
+                Assert.DoesNotContain("O'Neil", tree);
+            }
+        }
+
+        [Fact]
         public void ABadDimensionNameIsRefused()
         {
             object paras = Db.Scalar("select count(*) from SysPara");

@@ -27,5 +27,20 @@ namespace SatisfyWeb.Tests
                 Assert.DoesNotContain("OLAPKey='" + people[0] + "'", picked);
             }
         }
+
+        [Fact]
+        public void UnionPickersShowNamesWithMarkupAsText()
+        {
+            string sol = new Random().Next(100000, 999999).ToString();
+            long person = Db.AddAgent("O'Neil <R&D>", Db.Unique("E"), null, null, null);
+            Db.Exec("insert into SalaryTo(RoleID,TypeID,SalaryToID) values ('1',@s,@k)", "@s", sol, "@k", person);
+            string salary = Db.PelveDor("GetSimpleDimJsonTreeforsalaryeditpropertyUnion", "RoleID", "1", "sendID", sol, "getType", "Leaf", "ColumnName", "AgentKey", "sendPara", "O'Neil");
+            string position = Db.PelveDor("GetSimpleDimJsonTreeforpositioneditpropertyUnion", "RoleID", "1", "SearchValue", "Agent", "sendPara", "O'Neil", "Constr", " and a.ifLeaf=1");
+            foreach (string picked in new[] { salary, position })
+            {
+                Assert.Contains(">O&#39;Neil &lt;R&amp;D&gt;</span>", picked);
+                Assert.Contains("SendPara='O&#39;Neil'", picked);
+            }
+        }
     }
 }
