@@ -507,7 +507,7 @@ namespace PelveDor
            cmd.Connection = cn;
            web.cnOKcon.Open();
            string outStr = "";
-           web.UpdateValueFromDB(InputName, InputValue, cn, TableName, TargetName, TargetValue, WhereCondition);
+           web.UpdateValueFromDB(CheckIdentifier(InputName), InputValue, cn, CheckIdentifier(TableName), CheckIdentifier(TargetName), TargetValue, WhereCondition);
            web.cnOKcon.Close();
            web.cnOKcon.Dispose();
            web.DisposeAll();
@@ -553,7 +553,7 @@ namespace PelveDor
            cmd.Connection = cn;
            web.cnOKcon.Open();
            string outStr = "";
-           outStr = web.GetValueFromDB(InputName, InputValue, cn, TableName, OutPutName,
+           outStr = web.GetValueFromDB(CheckIdentifier(InputName), InputValue, cn, CheckIdentifier(TableName), CheckIdentifier(OutPutName),
                WhereCondition);
            web.cnOKcon.Close();
            web.cnOKcon.Dispose();

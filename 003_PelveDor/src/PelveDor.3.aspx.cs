@@ -543,7 +543,7 @@ namespace PelveDor
 
             string ordernum = "";
 
-            ordernum = oa.getNextRecorderNum(Prefix, TableName, SelectColumn, int.Parse(numlengh));
+            ordernum = oa.getNextRecorderNum(Prefix, CheckIdentifier(TableName), CheckIdentifier(SelectColumn), int.Parse(numlengh));
 
             oa.cnOKcon.Close();
             oa.cnOKcon.Dispose();

@@ -55,9 +55,9 @@ namespace PelveDor
                     {
                         extrawhere = "";
                     }
-                    else { extrawhere = "  and " + DimName + "Key in (" + jsonstr + ")"; }
+                    else { extrawhere = "  and " + CheckIdentifier(DimName) + "Key in (" + jsonstr + ")"; }
 
-                    SQLCMD = "SELECT count(TableID) FROM " + CubeTable + " where " + SelectColumn + "=@SelectValue and " + SelectColumn + "=@SelectValue " + extrawhere;
+                    SQLCMD = "SELECT count(TableID) FROM " + CheckIdentifier(CubeTable) + " where " + CheckIdentifier(SelectColumn) + "=@SelectValue and " + CheckIdentifier(SelectColumn) + "=@SelectValue " + extrawhere;
                     cmLP.CommandText = SQLCMD;
                     object outint = null;
                     outint = cmLP.ExecuteScalar();
@@ -131,11 +131,11 @@ namespace PelveDor
            if (WhereCondition == "")
            {
 
-               cmLP.CommandText = "select " + chosedimname + ",count(*) from  " + TableName + " where " + (jsonstr == "2" ? "1=1" : DimName + "Key in (" + jsonstr + ")")+" group by "+chosedimname;
+               cmLP.CommandText = "select " + CheckIdentifier(chosedimname) + ",count(*) from  " + CheckIdentifier(TableName) + " where " + (jsonstr == "2" ? "1=1" : CheckIdentifier(DimName) + "Key in (" + jsonstr + ")")+" group by "+chosedimname;
            }
            else 
            {
-               cmLP.CommandText = "select " + chosedimname + ",count(*) from  " + TableName + " "+WhereCondition+ " and " + (jsonstr == "2" ? "1=1" : DimName + "Key in (" + jsonstr + ")") + " group by " + chosedimname; 
+               cmLP.CommandText = "select " + CheckIdentifier(chosedimname) + ",count(*) from  " + CheckIdentifier(TableName) + " "+WhereCondition+ " and " + (jsonstr == "2" ? "1=1" : CheckIdentifier(DimName) + "Key in (" + jsonstr + ")") + " group by " + chosedimname; 
            }
                cmLP.CommandTimeout = 0;
            drLP = cmLP.ExecuteReader();
@@ -177,7 +177,7 @@ namespace PelveDor
          
            SqlCommand cmLP = new SqlCommand();
            cmLP.Connection = cnLP_MIS;
-           cmLP.CommandText = "select dev.olapkey,dev.maindemoname,dev.sourcekey,dev.fatherkeyvalue,c.positionkeyvalue,dev.email from (select a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email,count(b.agentkey) as needmailnum from olapagentdim as a left join "+TableName+ " as b on a.olapkey=b.agentkey " + WhereCondition + " group by a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email) as dev inner join olapagentattridim as c on dev.olapkey = c.olapkey where dev.needmailnum=0 and c.ifdel=0";
+           cmLP.CommandText = "select dev.olapkey,dev.maindemoname,dev.sourcekey,dev.fatherkeyvalue,c.positionkeyvalue,dev.email from (select a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email,count(b.agentkey) as needmailnum from olapagentdim as a left join "+CheckIdentifier(TableName)+ " as b on a.olapkey=b.agentkey " + WhereCondition + " group by a.olapkey,a.maindemoname,a.sourcekey,a.fatherkeyvalue,a.email) as dev inner join olapagentattridim as c on dev.olapkey = c.olapkey where dev.needmailnum=0 and c.ifdel=0";
            cmLP.CommandTimeout = 0;
            SqlDataReader drLP= cmLP.ExecuteReader();
            string newkey = "";
@@ -236,6 +236,7 @@ namespace PelveDor
        #region 批量获取元素
        protected string GetManyValuesByItemSingleJson(string InputName, string InputValue, string TableName, string OutPutName, string WhereCondition, string Para)
        {
+           InputName = CheckIdentifier(InputName); TableName = CheckIdentifier(TableName); OutPutName = string.Join(",", Array.ConvertAll(OutPutName.Split(','), CheckIdentifier));
            DLLforSatisfyWeb.DLLforSatisfyWeb a = new DLLforSatisfyWeb.DLLforSatisfyWeb();
            SqlConnection cnLP_MIS = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
            a.cnOKcon = cnLP_MIS;
@@ -304,13 +305,13 @@ namespace PelveDor
                    {
                        if (selectstr == "")
                        {
-                           selectstr = itemArray[0];
+                           selectstr = CheckIdentifier(itemArray[0]);
                        }
-                       else { selectstr = selectstr + "," + itemArray[0]; }
+                       else { selectstr = selectstr + "," + CheckIdentifier(itemArray[0]); }
                    }
                }
 
-               SQLCMD = "SELECT " + selectstr + " FROM OLAP" + NameKey + "Dim where OLAPKey=@OLAPKey";
+               SQLCMD = "SELECT " + selectstr + " FROM OLAP" + CheckIdentifier(NameKey) + "Dim where OLAPKey=@OLAPKey";
 
            }
 
@@ -326,27 +327,27 @@ namespace PelveDor
                        {
                            if (itemArray[1] == "1")
                            {
-                               selectstr = "b." + itemArray[0];
+                               selectstr = "b." + CheckIdentifier(itemArray[0]);
 
                            }
-                           else { selectstr = "a." + itemArray[0]; }
+                           else { selectstr = "a." + CheckIdentifier(itemArray[0]); }
 
                        }
                        else 
                        {
                            if (itemArray[1] == "1")
                            {
-                               selectstr = selectstr + ",b." + itemArray[0];
+                               selectstr = selectstr + ",b." + CheckIdentifier(itemArray[0]);
 
                            }
-                           else { selectstr =selectstr + ",a." + itemArray[0]; }
+                           else { selectstr =selectstr + ",a." + CheckIdentifier(itemArray[0]); }
 
                        }
                    }
                }
 
                string WhereClause = " ((a.ifdel=0 and b.ifdel=0) or (a.ifdel=1 and b.ifLeaveKey=2)) ";
-               SQLCMD = "SELECT " + selectstr + " FROM OLAP" + NameKey + "Dim as a inner join OLAP" + NameKey + "AttriDim as b on a.olapkey=b.olapkey where a.OLAPKey=@OLAPKey and " + WhereClause;
+               SQLCMD = "SELECT " + selectstr + " FROM OLAP" + CheckIdentifier(NameKey) + "Dim as a inner join OLAP" + CheckIdentifier(NameKey) + "AttriDim as b on a.olapkey=b.olapkey where a.OLAPKey=@OLAPKey and " + WhereClause;
 
            }
            cmLP.CommandTimeout = 0;
@@ -402,6 +403,7 @@ namespace PelveDor
         #region  获取元素
        protected string GetManyValuesJson(string Prex, string InputName, string InputValue, string TableName, string OutPutName, string WhereCondition,string Para,string FromWhere,string DimType, string NameKey, string SearchConditionStr, string SpecialCube)
        {
+           InputName = CheckIdentifier(InputName); TableName = CheckIdentifier(TableName); OutPutName = string.Join(",", Array.ConvertAll(OutPutName.Split(','), CheckIdentifier));
            DLLforSatisfyWeb.DLLforSatisfyWeb a = new DLLforSatisfyWeb.DLLforSatisfyWeb();
            SqlConnection cnLP_MIS = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
            a.cnOKcon = cnLP_MIS;
@@ -454,7 +456,7 @@ namespace PelveDor
            string PositionKeyValue="";
 
            cmLP.Parameters.AddWithValue("@SearchValue", SearchValue ?? "");
-           SearchContent = "SELECT FatherKey FROM OLAP" + NameKey + "Dim";
+           SearchContent = "SELECT FatherKey FROM OLAP" + CheckIdentifier(NameKey) + "Dim";
            SearchContent = SearchContent + " WHERE OLAPKey=@SearchValue and ifDel=0";
            cmLP.CommandText = SearchContent;
            object outeritem1 = null;
@@ -470,7 +472,7 @@ namespace PelveDor
            }
 
            cmLP.Parameters.AddWithValue("@FatherKey", FatherKey);
-           SearchContent = "SELECT MainDemoName FROM OLAP" + NameKey + "Dim";
+           SearchContent = "SELECT MainDemoName FROM OLAP" + CheckIdentifier(NameKey) + "Dim";
            SearchContent = SearchContent + " WHERE OLAPKey=@FatherKey and ifDel=0 and ifleaf=0";
            cmLP.CommandText = SearchContent;
            object outeritem2 = null;
@@ -486,7 +488,7 @@ namespace PelveDor
            }
                
 
-           SearchContent = "SELECT OLAPAttriKey,PositionKeyValue FROM OLAP" + NameKey + "AttriDim";
+           SearchContent = "SELECT OLAPAttriKey,PositionKeyValue FROM OLAP" + CheckIdentifier(NameKey) + "AttriDim";
            SearchContent = SearchContent + " WHERE OLAPKey=@SearchValue and ifDel=0";
            cmLP.CommandText = SearchContent;
 
@@ -514,7 +516,7 @@ namespace PelveDor
            cmLP.Connection = cnLP_MIS;
            cnLP_MIS.Open();
            string SQLCMD = "";
-           SQLCMD = "SELECT count(" + SelectColumn + ") FROM OLAP" + NameKey + "Dim where ifdel=0 and RoleID=@RoleID and " + SelectColumn + "=@SearchValue and OLAPKey<>@ExcludeKey";
+           SQLCMD = "SELECT count(" + CheckIdentifier(SelectColumn) + ") FROM OLAP" + CheckIdentifier(NameKey) + "Dim where ifdel=0 and RoleID=@RoleID and " + CheckIdentifier(SelectColumn) + "=@SearchValue and OLAPKey<>@ExcludeKey";
            cmLP.CommandText = SQLCMD;
            cmLP.Parameters.AddWithValue("@RoleID", RoleID ?? "");
            cmLP.Parameters.AddWithValue("@SearchValue", SearchValue ?? "");
@@ -557,7 +559,7 @@ namespace PelveDor
            a.cnOKcon.Open();
            string SearchContent = "";
            string AttriKey = "";
-           SearchContent = "SELECT OLAPAttriKey FROM OLAP" + NameKey + "AttriDim";
+           SearchContent = "SELECT OLAPAttriKey FROM OLAP" + CheckIdentifier(NameKey) + "AttriDim";
            SearchContent = SearchContent + " WHERE OLAPKey=@SearchValue and ifDel=0";
            cmLP.CommandText = SearchContent;
            cmLP.Parameters.AddWithValue("@SearchValue", SearchValue ?? "");

@@ -79,11 +79,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    constrstrtemp = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    constrstrtemp = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (PreChoseColumn != "")
                 {
-                    constrstrtemp1 = " and " + FilterColumn + " not in (" + PreChoseColumn + ")";
+                    constrstrtemp1 = " and " + CheckIdentifier(FilterColumn) + " not in (" + PreChoseColumn + ")";
                 }
                 FilterColumnWhere = constrstrtemp + constrstrtemp1;
             }
@@ -98,14 +98,14 @@ namespace PelveDor
             {
                 ifdelwhere = " IfDel=0 ";
             }
-            OLAPDimTree = ws.GetValuesFromDB("", "RoleID", RoleID, ws.cnOKcon, "OLAP" + SearchValue + "Dim",
+            OLAPDimTree = ws.GetValuesFromDB("", "RoleID", RoleID, ws.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim",
                 "OLAPKey,MainDemoName", ifdelwhere + FilterColumnWhere + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < OLAPDimTree.Count; i++)
             {
                 json += "<li>";
-                json += "<span style='cursor:pointer;' " + "id ='" + "OLAPKey" + SearchValue + ws.GetSubString(OLAPDimTree[i].ToString(), "|", 1) +
-                    "' title='" + SearchValue + ":" + sqlcolumnname +
-                    "' onclick='" + "ClickshowDimbyeditproperty.apply(this)" + "' class='file'>" + ws.GetSubString(OLAPDimTree[i].ToString(), "|", 2) + "</span>";
+                json += "<span style='cursor:pointer;' " + "id ='" + "OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + ws.GetSubString(OLAPDimTree[i].ToString(), "|", 1) +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) +
+                    "' onclick='" + "ClickshowDimbyeditproperty.apply(this)" + "' class='file'>" + HttpUtility.HtmlEncode(ws.GetSubString(OLAPDimTree[i].ToString(), "|", 2)) + "</span>";
                 json += "</li>";
             }
             ws.cnOKcon.Close();//关闭数据库连接
@@ -170,11 +170,11 @@ namespace PelveDor
                     fatherpath = datareader.GetString(8);
                 }
                 json += "<li>";
-                json += "<span style='cursor:pointer;' " + "id = '" + "OLAPKey" + SearchValue + datareader.GetInt64(0).ToString() +
-                     "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + "Leaf" + ":" + sourcekey + ":" + positionkeyvalue
-                      + ":" + personsisolutionkey + ":" + rolestr + ":" + fatherkeyvalue +
-                    "'" + "  onclick='" + "ClickshowDimbychose.apply(this)" + "' class='file'>" + datareader.GetString(1).ToString() +
-                    "</span><span>" + fatherpath + "</span>";
+                json += "<span style='cursor:pointer;' " + "id = '" + "OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + datareader.GetInt64(0).ToString() +
+                     "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + "Leaf" + ":" + sourcekey + ":" + positionkeyvalue
+                      + ":" + personsisolutionkey + ":" + rolestr + ":" + fatherkeyvalue) +
+                    "'" + "  onclick='" + "ClickshowDimbychose.apply(this)" + "' class='file'>" + HttpUtility.HtmlEncode(datareader.GetString(1).ToString()) +
+                    "</span><span>" + HttpUtility.HtmlEncode(fatherpath) + "</span>";
                 json += "</li>";
             }
             datareader.Close();
@@ -213,8 +213,8 @@ namespace PelveDor
             {
                 json += "<li>";
                 json += "<span style='cursor:pointer;' " + "id ='" + "UserKey" + ws.GetSubString(OLAPDimTree[i].ToString(), "|", 1) +
-                    "' title='" + ws.GetSubString(OLAPDimTree[i].ToString(), "|", 2) +
-                    "' onclick='" + "ClickshowDimbyuserkeystr.apply(this)" + "' class='file'>" + ws.GetSubString(OLAPDimTree[i].ToString(), "|", 3) + "</span>";
+                    "' title='" + HttpUtility.HtmlEncode(ws.GetSubString(OLAPDimTree[i].ToString(), "|", 2)) +
+                    "' onclick='" + "ClickshowDimbyuserkeystr.apply(this)" + "' class='file'>" + HttpUtility.HtmlEncode(ws.GetSubString(OLAPDimTree[i].ToString(), "|", 3)) + "</span>";
                 json += "</li>";
             }
             ws.cnOKcon.Close();//关闭数据库连接
@@ -289,11 +289,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    constrstrtemp = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    constrstrtemp = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (PreChoseColumn != "")
                 {
-                    constrstrtemp1 = " and " + FilterColumn + " not in (" + PreChoseColumn + ")";
+                    constrstrtemp1 = " and " + CheckIdentifier(FilterColumn) + " not in (" + PreChoseColumn + ")";
                 }
                 FilterColumnWhere = constrstrtemp + constrstrtemp1;
             }
@@ -307,7 +307,7 @@ namespace PelveDor
             {
                 Ifstr = " IfDel=0 ";
             }
-            strBuilder = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from " + " OLAP" + SearchValue + "Dim " + " where " + Ifstr + " and RoleID=@RoleID " + FilterColumnWhere + constr + " order by showorder,MainDemoName";
+            strBuilder = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from " + " OLAP" + CheckIdentifier(SearchValue) + "Dim " + " where " + Ifstr + " and RoleID=@RoleID " + FilterColumnWhere + constr + " order by showorder,MainDemoName";
             SqlCommand cmd = new SqlCommand(strBuilder, OKcon);
             cmd.Parameters.AddWithValue("@RoleID", (object)RoleID ?? DBNull.Value);
             SqlDataReader datareader = null;
@@ -320,9 +320,9 @@ namespace PelveDor
                     sourcekey = datareader.GetString(3);
                 }
                 json += "<li>";
-                json += "<span style='cursor:pointer;' " + "id = '" + "OLAPKey" + SearchValue + datareader.GetInt64(0).ToString() +
-                    "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num + ":" + "Leaf" + ":" + sourcekey +
-                    "' onclick='" + "ClickshowDimbychose2.apply(this)" + "' class='file'>" + datareader.GetString(1).ToString() + "</span>";
+                json += "<span style='cursor:pointer;' " + "id = '" + "OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + datareader.GetInt64(0).ToString() +
+                    "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + "Leaf" + ":" + sourcekey) +
+                    "' onclick='" + "ClickshowDimbychose2.apply(this)" + "' class='file'>" + HttpUtility.HtmlEncode(datareader.GetString(1).ToString()) + "</span>";
                 json += "</li>";
             }
             datareader.Close();
@@ -422,11 +422,11 @@ namespace PelveDor
                     {
                         if (FilterStr != "")
                         {
-                            constrstrtemp = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                            constrstrtemp = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                         }
                         if (PreChoseColumn != "")
                         {
-                            constrstrtemp1 = " and " + FilterColumn + " not in (" + PreChoseColumn + ")";
+                            constrstrtemp1 = " and " + CheckIdentifier(FilterColumn) + " not in (" + PreChoseColumn + ")";
                         }
                         FilterColumnWhere = constrstrtemp + constrstrtemp1;
                     }
@@ -442,7 +442,7 @@ namespace PelveDor
                     {
                         ifdelwhere = " IfDel=0 ";
                     }
-                    strBuilder = "select olapkey,maindemoname from OLAP" + SearchValue + "Dim where "
+                    strBuilder = "select olapkey,maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim where "
                        + ifdelwhere + " and RoleID=@RoleID " + getTypeSql + FilterColumnWhere +
                        Constr;
                 }
@@ -467,11 +467,11 @@ namespace PelveDor
                     {
                         if (FilterStr != "")
                         {
-                            constrstrtemp = " and b." + FilterColumn + " in (" + FilterStr + ") ";
+                            constrstrtemp = " and b." + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                         }
                         if (PreChoseColumn != "")
                         {
-                            constrstrtemp1 = " and b." + FilterColumn + " not in (" + PreChoseColumn + ")";
+                            constrstrtemp1 = " and b." + CheckIdentifier(FilterColumn) + " not in (" + PreChoseColumn + ")";
                         }
                         FilterColumnWhere = constrstrtemp + constrstrtemp1;
                     }
@@ -484,7 +484,7 @@ namespace PelveDor
                     {
                         Ifstr = " a.IfDel=0 and b.ifdel=0 ";
                     }
-                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + SearchValue + "Dim as a left outer join OLAP" + SearchValue + "AttriDim as b on a.olapkey=b.olapkey where "
+                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join OLAP" + CheckIdentifier(SearchValue) + "AttriDim as b on a.olapkey=b.olapkey where "
                        + Ifstr + " and a.RoleID=@RoleID " + getTypeSql + FilterColumnWhere + Constr;
                 }
             }
@@ -518,8 +518,8 @@ namespace PelveDor
 
 
 
-                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + SearchValue + "Dim as a left outer join olap"
-                        + FilterColumn.ToUpper().Replace("KEY", "") + "dim as c on a." + FilterColumn + "=c.olapkey where " + Ifstr + " and a.RoleID=@RoleID and a.ifleaf=1 "
+                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join olap"
+                        + CheckIdentifier(FilterColumn).ToUpper().Replace("KEY", "") + "dim as c on a." + CheckIdentifier(FilterColumn) + "=c.olapkey where " + Ifstr + " and a.RoleID=@RoleID and a.ifleaf=1 "
                         + IfleftValuesql + IfdelSearchValueleftValuesql + getTypeSql + Constr;
                 }
                 else if (fromAttri == "1")
@@ -537,8 +537,8 @@ namespace PelveDor
                     {
                         Ifstr = " a.IfDel=0 and b.ifdel=0 ";
                     }
-                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + SearchValue + "Dim as a left outer join OLAP" + SearchValue + "AttriDim as b on a.olapkey=b.olapkey left outer join olap"
-                        + FilterColumn.ToUpper().Replace("KEY", "") + "dim as c on b." + FilterColumn + "=c.olapkey where " + Ifstr + " and a.RoleID=@RoleID and a.ifleaf=1 "
+                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join OLAP" + CheckIdentifier(SearchValue) + "AttriDim as b on a.olapkey=b.olapkey left outer join olap"
+                        + CheckIdentifier(FilterColumn).ToUpper().Replace("KEY", "") + "dim as c on b." + CheckIdentifier(FilterColumn) + "=c.olapkey where " + Ifstr + " and a.RoleID=@RoleID and a.ifleaf=1 "
                         + IfleftValuesql + IfdelSearchValueleftValuesql + getTypeSql + Constr;
                 }
             }
@@ -549,9 +549,9 @@ namespace PelveDor
             while (datareader.Read())
             {
                 json += "<li>";
-                json += "<span style='cursor:pointer;' " + "id = '" + "OLAPKey" + SearchValue + datareader.GetInt64(0).ToString() +
-                    "' Pre='" + Pre + "' title='" + SearchValue + ":" + sqlcolumnname + ":" + num +
-                    "'  onclick='" + "ClickshowDim.apply(this)" + "' class='file'>" + datareader.GetString(1).ToString() + "</span>";
+                json += "<span style='cursor:pointer;' " + "id = '" + "OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + datareader.GetInt64(0).ToString() +
+                    "' Pre='" + HttpUtility.HtmlEncode(Pre) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num) +
+                    "'  onclick='" + "ClickshowDim.apply(this)" + "' class='file'>" + HttpUtility.HtmlEncode(datareader.GetString(1).ToString()) + "</span>";
                 json += "</li>";
             }
             datareader.Close();

@@ -23,7 +23,7 @@ namespace PelveDor
             searchhelper.cnOKcon = Con;
             searchhelper.cnOKcon.Open();
             ArrayList tempcolumnnamesarray = new ArrayList();
-            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue.Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
+            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, CheckIdentifier(SearchValue).Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
             result += "<span style='cursor:pointer;' Pre='"+HttpUtility.HtmlEncode(Pre)+"' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + ":none' onclick='ClickshowDim.apply(this)' class='file'>未指定</span>";  //显示维度
@@ -50,7 +50,7 @@ namespace PelveDor
             searchhelper.cnOKcon = Con;
             searchhelper.cnOKcon.Open();
             ArrayList tempcolumnnamesarray = new ArrayList();
-            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue.Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
+            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, CheckIdentifier(SearchValue).Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
             result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + ":none:none:none' onclick='ClickshowDimbychose.apply(this)' class='file'>未指定</span>";  //显示维度
@@ -77,7 +77,7 @@ namespace PelveDor
             searchhelper.cnOKcon = Con;
             searchhelper.cnOKcon.Open();
             ArrayList tempcolumnnamesarray = new ArrayList();
-            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue.Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
+            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, CheckIdentifier(SearchValue).Replace("Solution", "") + "Series", "TypeID,TypeName,TypeTimeType", "IfLeaf=0 and RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
             result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname + ":" + num + ":" + rowid) + ":none' onclick='ClickshowDimbychose2.apply(this)' class='file'>未指定</span>";  //显示维度
@@ -104,7 +104,7 @@ namespace PelveDor
             searchhelper.cnOKcon = Con;
             searchhelper.cnOKcon.Open();
             ArrayList tempcolumnnamesarray = new ArrayList();
-            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue + "Series", "TypeID,TypeName", "RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
+            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, CheckIdentifier(SearchValue) + "Series", "TypeID,TypeName", "RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
             result += "<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDim.apply(this)' class='file'>未指定</span>";  //显示维度
@@ -131,7 +131,7 @@ namespace PelveDor
             searchhelper.cnOKcon = Con;
             searchhelper.cnOKcon.Open();
             ArrayList tempcolumnnamesarray = new ArrayList();
-            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, SearchValue + "Series", "TypeID,TypeName", "RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
+            tempcolumnnamesarray = searchhelper.GetValuesFromDB("", "ifClose", "0", searchhelper.cnOKcon, CheckIdentifier(SearchValue) + "Series", "TypeID,TypeName", "RoleID='" + (RoleID ?? "").Replace("'", "''") + "'");
 
             result += "<li>";
             result += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + "1' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>未指定</span>";  //显示维度

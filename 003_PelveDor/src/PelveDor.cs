@@ -303,7 +303,7 @@ namespace PelveDor
                 filterStr = agentStr + "RoleID='" + safeRoleID + "'";
 
             }
-            ArrayList retrundata = DLLweb.GetValuesFromDB("", TargetColumn, SearchValue, DLLweb.cnOKcon, TargetTable, CubeStr, filterStr);
+            ArrayList retrundata = DLLweb.GetValuesFromDB("", CheckIdentifier(TargetColumn), SearchValue, DLLweb.cnOKcon, CheckIdentifier(TargetTable), string.Join(",", Array.ConvertAll(CubeStr.Split(','), CheckIdentifier)), filterStr);
             for (int i = 0; i < retrundata.Count; i++)
             {
                 retrunarray.Add(retrundata[i].ToString());
@@ -639,7 +639,7 @@ namespace PelveDor
             string fatherstr = "";
             string IfLeafString = "";
 
-            selectstr = "SELECT OLAPKey, MainDemoName,FatherKey,Script FROM OLAP" + DimName + "Dim WHERE RoleID=@RoleID and " + Parmstr;
+            selectstr = "SELECT OLAPKey, MainDemoName,FatherKey,Script FROM OLAP" + CheckIdentifier(DimName) + "Dim WHERE RoleID=@RoleID and " + Parmstr;
             SqlConnection cn = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             try
             {
@@ -759,7 +759,7 @@ namespace PelveDor
             string fatherstr = "";
             string IfLeafString = "";
             string selectstr;
-            selectstr = "SELECT OLAPKey,MainDemoName,FatherKey,Script,FastCode,ShowOrder,TagValue,Rate FROM OLAP" + DimName + "Dim WHERE RoleID=@RoleID and " + Parmstr + " order by showorder,MaindemoName";
+            selectstr = "SELECT OLAPKey,MainDemoName,FatherKey,Script,FastCode,ShowOrder,TagValue,Rate FROM OLAP" + CheckIdentifier(DimName) + "Dim WHERE RoleID=@RoleID and " + Parmstr + " order by showorder,MaindemoName";
 
             SqlConnection cn = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             try
@@ -921,7 +921,7 @@ namespace PelveDor
                 strsql = strsql + "isnull((select top 1 b.maindemoname from olapagentdim as b where b.fatherkey=a.olapkey and b.ifleaf=1 and b.ifdel=0 and b.LeaderKey=2),'') + ','+";
                 strsql = strsql + "isnull((select top 1 c.maindemoname from olapagentdim as c where c.fatherkey=a.olapkey and c.ifleaf=1 and c.ifdel=0 and c.LeaderKey=3),'') + ','+ ";
                 strsql = strsql + "isnull((select top 1 d.maindemoname from olapagentdim as d where d.fatherkey=a.olapkey and d.ifleaf=1 and d.ifdel=0 and d.LeaderKey=4),'') as DepartLeader, NOTSync";
-                strsql = strsql + " FROM OLAP" + DimName + "Dim  as a where RoleID=@RoleID and " + Parmstr + " order by showorder,MaindemoName";
+                strsql = strsql + " FROM OLAP" + CheckIdentifier(DimName) + "Dim  as a where RoleID=@RoleID and " + Parmstr + " order by showorder,MaindemoName";
 
 
                 SqlConnection cn = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);

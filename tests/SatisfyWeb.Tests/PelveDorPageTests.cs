@@ -115,10 +115,14 @@ namespace SatisfyWeb.Tests
             long folder = AddDim("Region", name, 2, 0, "x", "", "");
             AddDim("Region", name, folder, 1, "x", "", "");
             long agent = Db.AddDim("Agent", name, 2, 0, "IfDel", 0);
+            Db.AddAgent(name, "", "", "", "");
+            string sol = Db.Unique("S");
+            Db.Exec("insert into CubeDefination(RoleID,OASolutionKey,SQLColumnName,DimDemoName,ControlNameStr,XMLDataType,XMLData,XMLDataCondition,isTemplate,ifShow,showorder) values ('1',@s,'Boss',@n,'6','Dim','Agent','Leaf',0,1,1)", "@s", sol, "@n", name);
             object[] args = { "RoleID", "1", "SearchValue", "Region", "getType", "Leaf", "FatherKey", "2", "AgentKeystr", folder + ":x", "FilterType", "0", "fromAttri", "0",
-                "SearchValuestr", agent, "Pre", "O'Neil", "FilterStr", "O'Neil" };
+                "SearchValuestr", agent, "Pre", "O'Neil", "FilterStr", "O'Neil", "oasolutionkey", sol };
             foreach (string handler in new[] { "GetNormalDimJsonTree", "GetNormalDimJsonTreeeditproperty", "GetNormalDimJsonTree2", "GetNormalDimJsonTree33", "GetNormalDimJsonFilterTree",
-                "GetNormalDimJsonFilterTreeeditproperty", "GetMultiDimJsonFilterTree", "GetNormalDimJsonTree44", "GetUserByNodeStrString", "GetSimpleDimJsonTreeforpositioneditproperty", "GetSimpleDimJsonTree2" })
+                "GetNormalDimJsonFilterTreeeditproperty", "GetMultiDimJsonFilterTree", "GetNormalDimJsonTree44", "GetUserByNodeStrString", "GetSimpleDimJsonTreeforpositioneditproperty", "GetSimpleDimJsonTree2",
+                "GetSimpleDimJsonTreeeditproperty", "GetSimpleDimJsonTreeforsalary", "GetSimpleDimJsonTreeforuserkeystr", "GetSimpleDimJsonTreeforsearch44", "GetSimpleDimJsonTreeforposition" })
             {
                 string tree = Db.PelveDor(handler, args);
                 Assert.Contains(">R&amp;D &lt;North&gt; ", tree);
