@@ -52,11 +52,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -67,7 +67,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
@@ -119,11 +119,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -134,7 +134,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
@@ -180,6 +180,7 @@ namespace PelveDor
                     
                 }
             }
+            SearchValue = CheckIdentifier(SearchValue); FilterColumn = CheckIdentifier(FilterColumn);
             SqlConnection SqlCon = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);     
             SqlCon.Open();
             string SQLStr = "";
@@ -376,11 +377,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -391,7 +392,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
@@ -443,11 +444,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -458,7 +459,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
@@ -510,11 +511,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -525,7 +526,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
@@ -577,11 +578,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -592,7 +593,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";
@@ -644,11 +645,11 @@ namespace PelveDor
             {
                 if (FilterStr != "")
                 {
-                    filterStr = " and " + FilterColumn + " in (" + FilterStr + ") ";
+                    filterStr = " and " + CheckIdentifier(FilterColumn) + " in (" + FilterStr + ") ";
                 }
                 if (appendStr != "")
                 {
-                    filterStr2 = " and " + FilterColumn + " not in (" + appendStr + ")";
+                    filterStr2 = " and " + CheckIdentifier(FilterColumn) + " not in (" + appendStr + ")";
                 }
                 appendStr2 = filterStr + filterStr2;
             }
@@ -659,7 +660,7 @@ namespace PelveDor
                 strofif = " (IfDel=0 or (IfDel=1 and LeaveResonKey<>61 and ifclosekey =1)) ";
             }
             else strofif = " IfDel=0 ";
-            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + SearchValue + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
+            c = SatisfyDll.GetValuesFromDB("", "RoleID", "1", SatisfyDll.cnOKcon, "OLAP" + CheckIdentifier(SearchValue) + "Dim", "OLAPKey,MainDemoName", strofif + appendStr2 + constr + " order by showorder,MainDemoName");
             for (int i = 0; i < c.Count; i++)
             {
                 Str += "<li>";

@@ -54,6 +54,7 @@ namespace PelveDor
                     }
                 }
             }
+            SearchValue = CheckIdentifier(SearchValue); FilterColumn = CheckIdentifier(FilterColumn);
             //写节点//写一级节点
             SqlConnection myConnection22 = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             myConnection22.Open();
@@ -283,6 +284,7 @@ namespace PelveDor
                     }
                 }
             }
+            SearchValue = CheckIdentifier(SearchValue); FilterColumn = CheckIdentifier(FilterColumn);
             //写节点//写一级节点
             SqlConnection myConnection22 = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             myConnection22.Open();
@@ -474,7 +476,7 @@ namespace PelveDor
             {
                 str = " IfDel=0 ";
             }
-            string sql = "Select OLAPKey,MainDemoName,ifLeaf from  OLAP" + SearchValue + "Dim  where FatherKey=@FatherID and " + str + " and OLAPKey<>1 and RoleID=@RoleID and ifLeaf='0' order by showorder,MainDemoName";
+            string sql = "Select OLAPKey,MainDemoName,ifLeaf from  OLAP" + CheckIdentifier(SearchValue) + "Dim  where FatherKey=@FatherID and " + str + " and OLAPKey<>1 and RoleID=@RoleID and ifLeaf='0' order by showorder,MainDemoName";
             SqlCommand myCommand22 = new SqlCommand(sql, myConnection22);
             myCommand22.Parameters.AddWithValue("@FatherID", FatherID);
             myCommand22.Parameters.AddWithValue("@RoleID", RoleID);

@@ -118,7 +118,9 @@ namespace SatisfyWeb.Tests
             object[] args = { "RoleID", "1", "SearchValue", "Region", "getType", "Leaf", "FatherKey", "2", "AgentKeystr", folder + ":x", "FilterType", "0", "fromAttri", "0",
                 "SearchValuestr", agent, "Pre", "O'Neil", "FilterStr", "O'Neil" };
             foreach (string handler in new[] { "GetNormalDimJsonTree", "GetNormalDimJsonTreeeditproperty", "GetNormalDimJsonTree2", "GetNormalDimJsonTree33", "GetNormalDimJsonFilterTree",
-                "GetNormalDimJsonFilterTreeeditproperty", "GetMultiDimJsonFilterTree", "GetNormalDimJsonTree44", "GetUserByNodeStrString", "GetSimpleDimJsonTreeforpositioneditproperty", "GetSimpleDimJsonTree2" })
+                "GetNormalDimJsonFilterTreeeditproperty", "GetMultiDimJsonFilterTree", "GetNormalDimJsonTree44", "GetUserByNodeStrString", "GetSimpleDimJsonTreeforpositioneditproperty", "GetSimpleDimJsonTree2",
+                "GetSimpleDimJsonTree22", "GetSimpleDimJsonTree3", "GetSimpleDimJsonTree33", "GetSimpleDimJsonTree4", "GetSimpleDimJsonTree44", "GetSimpleDimJsonTree5",
+                "GetNormalDimJsonTree4", "GetNormalDimJsonTree3", "GetNormalDimJsonTree22", "GetNormalDimJsonTree5", "GetSimpleDimUnionJsonTree" })
             {
                 string tree = Db.PelveDor(handler, args);
                 Assert.Contains(">R&amp;D &lt;North&gt; ", tree);
