@@ -122,7 +122,9 @@ namespace SatisfyWeb.Tests
                 "SearchValuestr", agent, "Pre", "O'Neil", "FilterStr", "O'Neil", "oasolutionkey", sol };
             foreach (string handler in new[] { "GetNormalDimJsonTree", "GetNormalDimJsonTreeeditproperty", "GetNormalDimJsonTree2", "GetNormalDimJsonTree33", "GetNormalDimJsonFilterTree",
                 "GetNormalDimJsonFilterTreeeditproperty", "GetMultiDimJsonFilterTree", "GetNormalDimJsonTree44", "GetUserByNodeStrString", "GetSimpleDimJsonTreeforpositioneditproperty", "GetSimpleDimJsonTree2",
-                "GetSimpleDimJsonTreeeditproperty", "GetSimpleDimJsonTreeforsalary", "GetSimpleDimJsonTreeforuserkeystr", "GetSimpleDimJsonTreeforsearch44", "GetSimpleDimJsonTreeforposition" })
+                "GetSimpleDimJsonTreeeditproperty", "GetSimpleDimJsonTreeforsalary", "GetSimpleDimJsonTreeforuserkeystr", "GetSimpleDimJsonTreeforsearch44", "GetSimpleDimJsonTreeforposition",
+                "GetSimpleDimJsonTree22", "GetSimpleDimJsonTree3", "GetSimpleDimJsonTree33", "GetSimpleDimJsonTree4", "GetSimpleDimJsonTree44", "GetSimpleDimJsonTree5",
+                "GetNormalDimJsonTree4", "GetNormalDimJsonTree3", "GetNormalDimJsonTree22", "GetNormalDimJsonTree5", "GetSimpleDimUnionJsonTree" })
             {
                 string tree = Db.PelveDor(handler, args);
                 Assert.Contains(">R&amp;D &lt;North&gt; ", tree);
