@@ -97,7 +97,7 @@ namespace PelveDor
             }
             else
             {
-                dimsolutionid = "0," + dimsolutionid;
+                dimsolutionid = "0,'" + EscapeSqlLiteral(dimsolutionid).Replace(",", "','") + "'";
             }
 
             string TableUse = "";
@@ -805,7 +805,7 @@ namespace PelveDor
                     }
                     if (!dr.IsDBNull(4))
                     {
-                        retrunstr = retrunstr + "<cell>" + dr.GetString(4).ToString() + "</cell>";
+                        retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(4).ToString() + "]]></cell>";
                     }
                     else
                     {
@@ -821,7 +821,7 @@ namespace PelveDor
                     }
                     if (!dr.IsDBNull(6))
                     {
-                        retrunstr = retrunstr + "<cell>" + dr.GetString(6).ToString() + "</cell>";
+                        retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(6).ToString() + "]]></cell>";
                     }
                     else
                     {
@@ -829,7 +829,7 @@ namespace PelveDor
                     }
                     if (!dr.IsDBNull(7))
                     {
-                        retrunstr = retrunstr + "<cell>" + dr.GetString(7).ToString() + "</cell>";
+                        retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(7).ToString() + "]]></cell>";
                     }
                     else
                     {
@@ -968,7 +968,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(4))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(4).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(4).ToString() + "]]></cell>";
                         }
                         else
                         {
@@ -992,7 +992,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(7))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(7).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(7).ToString() + "]]></cell>";
                         }
                         else
                         {
@@ -1000,7 +1000,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(8))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(8).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(8).ToString() + "]]></cell>";
                         }
                         else
                         {
@@ -1008,7 +1008,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(9))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(9).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(9).ToString() + "]]></cell>";
                         }
                         else
                         {
@@ -1024,7 +1024,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(11))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(11).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(11).ToString() + "]]></cell>";
                         }
                         else
                         {
@@ -1032,7 +1032,7 @@ namespace PelveDor
                         }
                         if (!dr.IsDBNull(12))
                         {
-                            retrunstr = retrunstr + "<cell>" + dr.GetString(12).ToString() + "</cell>";
+                            retrunstr = retrunstr + "<cell><![CDATA[" + dr.GetString(12).ToString() + "]]></cell>";
                         }
                         else
                         {

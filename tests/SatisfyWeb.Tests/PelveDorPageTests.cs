@@ -57,10 +57,10 @@ namespace SatisfyWeb.Tests
 
             long top = AddDim("Region", "华东", 2, 0, "", "", ""), s1 = AddDim("Region", "上海", top, 0, "", "t", "r"), s2 = AddDim("Region", "杭州", top, 0, "", "", "");
             AddDim("Region", "门店", top, 1, "", "", "");
-            Db.Exec("update OLAPRegionDim set Script='R&D <北>' where OLAPKey=@k", "@k", s1);
+            Db.Exec("update OLAPRegionDim set Script='R&D <北>',TagValue='R&D' where OLAPKey=@k", "@k", s1);
             string xml = Db.PelveDor("GetdimStruc", "RoleID", "1", "DimName", "Region", "nodeid", top.ToString(), "n_level", "1");
             Assert.Equal("R&D <北>", XDocument.Parse(xml).Root.Element("row").Elements("cell").ElementAt(2).Value);
-            long dept = Db.AddDim("Agent", Db.Unique("部"), 2, 0, "IfDel", 0), team = Db.AddDim("Agent", "组", dept, 0, "IfDel", 0, "Script", "R&D <北>");
+            long dept = Db.AddDim("Agent", Db.Unique("部"), 2, 0, "IfDel", 0), team = Db.AddDim("Agent", "组", dept, 0, "IfDel", 0, "Script", "R&D <北>", "TagValue", "R&D");
             string agentXml = Db.PelveDor("GetagentStruc", "RoleID", "1", "DimName", "Agent", "nodeid", dept.ToString(), "n_level", "1");
             Assert.Equal(new[] { team.ToString(), "组", "R&D <北>" }, XDocument.Parse(agentXml).Root.Element("row").Elements("cell").Take(3).Select(e => e.Value).ToArray());
             Assert.StartsWith("<?xml version='1.0' encoding='utf-8'?>\n<rows><page>1</page><total>1</total><records>1</records><row><cell>" + s1 + "</cell><cell><![CDATA[上海]]></cell>", xml);
