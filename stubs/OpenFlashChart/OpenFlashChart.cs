@@ -1,5 +1,5 @@
 // Stand-in for the Open Flash Chart 2 .NET library (namespace OpenFlashChart), which is not served
-// by NuGet: only the members that 001_ChartHelper/src/ChartHelper.aspx.cs calls. ToPrettyString
+// by NuGet: only the members that ChartHelper/ChartHelper.aspx.cs calls. ToPrettyString
 // writes the chart as Open Flash Chart 2 JSON (title, elements, x_axis, y_axis, bg_colour, tooltip).
 using System.Collections;
 using System.Collections.Generic;

@@ -13,7 +13,7 @@ namespace SatisfyWeb.Tests
     {
         static Dictionary<string, object> Chart(string query)
         {
-            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Db.Page("/001_ChartHelper/src/ChartHelper.aspx?" + query));
+            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Db.Page("/ChartHelper/ChartHelper.aspx?" + query));
         }
 
         static List<Dictionary<string, object>> Elements(Dictionary<string, object> chart)
