@@ -10,7 +10,7 @@ namespace SatisfyWeb.Tests
     {
         static string Cube(string searchInput, string searchValue)
         {
-            return Db.Page("/002_CubeHelper/src/CubeHelper.aspx?SearchInput=" + Uri.EscapeDataString(searchInput) + "&SearchValue=" + Uri.EscapeDataString(searchValue));
+            return Db.Page("/CubeHelper/CubeHelper.aspx?SearchInput=" + Uri.EscapeDataString(searchInput) + "&SearchValue=" + Uri.EscapeDataString(searchValue));
         }
 
         static long AddCubeRow(string cubeID, string name, long father, int leaf, int order, string treeNum, string etl)

@@ -50,7 +50,7 @@ namespace SatisfyWeb.Tests
             return (Environment.GetEnvironmentVariable("SATISFYWEB_URL") ?? "http://127.0.0.1:8081").TrimEnd('/') + pathAndQuery;
         }
 
-        /// <summary>GET of a page of the started web program, e.g. Page("/002_CubeHelper/src/CubeHelper.aspx?SearchInput=…"); the body as text.</summary>
+        /// <summary>GET of a page of the started web program, e.g. Page("/CubeHelper/CubeHelper.aspx?SearchInput=…"); the body as text.</summary>
         public static string Page(string pathAndQuery)
         {
             using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
