@@ -60,7 +60,7 @@ namespace SatisfyWeb.Tests
         /// <summary>PelveDor.aspx with SearchInput=handler and the request fields given as name, value, name, value …</summary>
         public static string PelveDor(string handler, params object[] nameValues)
         {
-            string q = "/003_PelveDor/src/PelveDor.aspx?SearchInput=" + handler;
+            string q = "/PelveDor/PelveDor.aspx?SearchInput=" + handler;
             for (int i = 0; i + 1 < nameValues.Length; i += 2)
                 q += "&" + nameValues[i] + "=" + Uri.EscapeDataString(nameValues[i + 1].ToString());
             return Page(q);

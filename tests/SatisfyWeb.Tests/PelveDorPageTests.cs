@@ -138,11 +138,11 @@ namespace SatisfyWeb.Tests
             object paras = Db.Scalar("select count(*) from SysPara");
             using (HttpClient http = new HttpClient())
             {
-                HttpResponseMessage r = http.GetAsync(Db.Url("/003_PelveDor/src/PelveDor.aspx?SearchInput=GetSimpleDimJson&RoleID=1&SearchValue=" + Uri.EscapeDataString("Agent;delete from SysPara;--"))).Result;
+                HttpResponseMessage r = http.GetAsync(Db.Url("/PelveDor/PelveDor.aspx?SearchInput=GetSimpleDimJson&RoleID=1&SearchValue=" + Uri.EscapeDataString("Agent;delete from SysPara;--"))).Result;
                 Assert.Equal(HttpStatusCode.InternalServerError, r.StatusCode);
                 Assert.Contains("Invalid name", r.Content.ReadAsStringAsync().Result);
                 Assert.Equal(paras, Db.Scalar("select count(*) from SysPara"));
-                Assert.Equal(HttpStatusCode.NotFound, http.GetAsync(Db.Url("/003_PelveDor/src/PelveDor.aspx?SearchInput=getpointstr")).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, http.GetAsync(Db.Url("/PelveDor/PelveDor.aspx?SearchInput=getpointstr")).Result.StatusCode);
             }
         }
     }
