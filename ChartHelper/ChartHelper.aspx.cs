@@ -37,11 +37,11 @@ public class ChartHelper : System.Web.UI.Page
                 { KPIUser = Request.QueryString["KPIUser"]; }
                 if (Request.QueryString["SearchN"] != null)
                 {
-                    try { SearchN = int.Parse(Request.QueryString["SearchN"].ToString()); }
+                    try { SearchN = int.Parse(Request.QueryString["SearchN"]); }
                     catch { SearchN = 5; }
                 }
                 if (Request.QueryString["ifGoal"] != null)
-                { ifGoal = Boolean.Parse(Request.QueryString["ifGoal"].ToString()); }
+                { ifGoal = Boolean.Parse(Request.QueryString["ifGoal"]); }
 
 
                 String KPINameN = "", KPIUnit = "", ProCurrentChart = "";
@@ -397,7 +397,7 @@ public class ChartHelper : System.Web.UI.Page
     /// <summary>
     /// 生成图表数据输出
     /// </summary>
-    private void CreateNormalChart(string ChartName, String ChartScript, String TimeType, List<string> DtXLabel, ArrayList KPIFactArray, ArrayList ifGoalArray, ArrayList KPIGoalArray, DataTable KPINameUnitArray, string Direction, ArrayList ChartTypeArray, String ProCurrentChartif3D, String ChartType)
+    private void CreateNormalChart(string ChartName, String ChartScript, String TimeType, List<string> DtXLabel, ArrayList KPIFactArray, ArrayList ifGoalArray, ArrayList KPIGoalArray, DataTable KPINameUnitArray, string Direction, ArrayList ChartTypeArray, String Chart3D, String ChartType)
     {
         //水平、垂直，单位是%，提示栏中要显示
         OpenFlashChart.OpenFlashChart emptychart = new OpenFlashChart.OpenFlashChart();
@@ -509,12 +509,12 @@ public class ChartHelper : System.Web.UI.Page
                         if (ChartTypeArray[i].ToString() == "line")
                         {
                             ExistsType++;
-                            OpenFlashChart.ChartBase line = new OpenFlashChart.Line();
+                            OpenFlashChart.Line line = new OpenFlashChart.Line();
 
                             line.Values = t1;
                             line.Set_Key(KPINameUnitArray.Rows[i]["FactName"].ToString(), 12);
-                            ((OpenFlashChart.Line)line).HaloSize = 0;
-                            ((OpenFlashChart.Line)line).Width = 2;
+                            line.HaloSize = 0;
+                            line.Width = 2;
                             line.DotStyleType.IsHollow = true;
                             line.DotStyleType.Width = 2;
                             line.DotStyleType.DotSize = 4;
@@ -560,23 +560,22 @@ public class ChartHelper : System.Web.UI.Page
 
                             line.FillAlpha = 5;
                             //动画样式设置
-                            Line lineTemp = (Line)line;
-                            lineTemp.OnShowAnimation.Type = "pop-up";
-                            lineTemp.OnShowAnimation.Cascade = 2;
-                            lineTemp.OnShowAnimation.Delay = 0.5;
+                            line.OnShowAnimation.Type = "pop-up";
+                            line.OnShowAnimation.Cascade = 2;
+                            line.OnShowAnimation.Delay = 0.5;
                             emptychart.AddElement(line);
                         }
 
                         if (ChartTypeArray[i].ToString() == "area")
                         {
                             ExistsType++;
-                            OpenFlashChart.ChartBase area = new OpenFlashChart.Area();
+                            OpenFlashChart.Area area = new OpenFlashChart.Area();
 
                             area.Values = t1;
                             area.Set_Key(KPINameUnitArray.Rows[i]["FactName"].ToString(), 12);
                             area.DotStyleType.Type = "hollow-dot";
-                            ((OpenFlashChart.Area)area).HaloSize = 0;
-                            ((OpenFlashChart.Area)area).Width = 2;
+                            area.HaloSize = 0;
+                            area.Width = 2;
                             area.DotStyleType.DotSize = 4;
                             area.FontSize = 12;
                             area.DotStyleType.Tip = "#x_label#<br>" + KPINameUnitArray.Rows[i]["FactName"].ToString() + "<br>#val#" + KPINameUnitArray.Rows[i]["Unit"].ToString();
@@ -585,70 +584,69 @@ public class ChartHelper : System.Web.UI.Page
                             {
                                 area.Colour = "#424581";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
                             else if (ExistsType == 2)
                             {
                                 area.Colour = "#C31812";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
                             else if (ExistsType == 3)
                             {
                                 area.Colour = "#C79810";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
                             else if (ExistsType == 4)
                             {
                                 area.Colour = "#1C9E05";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
                             else if (ExistsType == 5)
                             {
                                 area.Colour = "#FF5973";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
                             else if (ExistsType == 6)
                             {
                                 area.Colour = "#6c6c6c";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
                             else if (ExistsType == 7)
                             {
                                 area.Colour = "#272727";
                                 area.DotStyleType.Colour = area.Colour;
-                                ((OpenFlashChart.Area)area).FillColor = area.Colour;
+                                area.FillColor = area.Colour;
                             }
 
                             area.FillAlpha = 0.6;
-                            Area areaTemp = (Area)area;
                             //动画样式设置
-                            areaTemp.OnShowAnimation.Type = "pop-up";
-                            areaTemp.OnShowAnimation.Cascade = 2;
-                            areaTemp.OnShowAnimation.Delay = 0.5;
+                            area.OnShowAnimation.Type = "pop-up";
+                            area.OnShowAnimation.Cascade = 2;
+                            area.OnShowAnimation.Delay = 0.5;
                             emptychart.AddElement(area);
                         }
 
                         if (ChartTypeArray[i].ToString() == "bar")
                         {
                             ExistsType++;
-                            OpenFlashChart.ChartBase bar = new OpenFlashChart.Bar();
+                            OpenFlashChart.Bar bar = new OpenFlashChart.Bar();
 
                             bar.Values = t1;
                             bar.Set_Key(KPINameUnitArray.Rows[i]["FactName"].ToString(), 12);
                             bar.FontSize = 12;
                             bar.Tooltip = "#x_label#<br>" + KPINameUnitArray.Rows[i]["FactName"].ToString() + "<br>#val#" + KPINameUnitArray.Rows[i]["Unit"].ToString();
-                            if (ProCurrentChartif3D == "1")
+                            if (Chart3D == "1")
                             {
-                                ((Bar)bar).BarType = "bar_3d";
+                                bar.BarType = "bar_3d";
                             }
                             else
                             {
-                                ((Bar)bar).BarType = "bar";
+                                bar.BarType = "bar";
                             }
                             if (ExistsType == 1)
                             {
@@ -680,11 +678,10 @@ public class ChartHelper : System.Web.UI.Page
                             }
 
                             bar.FillAlpha = 0.5;
-                            Bar barTemp = (Bar)bar;
                             //动画样式设置
-                            barTemp.OnShowAnimation.Type = "pop-up";
-                            barTemp.OnShowAnimation.Cascade = 2;
-                            barTemp.OnShowAnimation.Delay = 0.5;
+                            bar.OnShowAnimation.Type = "pop-up";
+                            bar.OnShowAnimation.Cascade = 2;
+                            bar.OnShowAnimation.Delay = 0.5;
                             emptychart.AddElement(bar);
                         }
                     }
@@ -728,13 +725,13 @@ public class ChartHelper : System.Web.UI.Page
                             }
 
                             ExistsType++;
-                            OpenFlashChart.ChartBase line2 = new OpenFlashChart.Line();
+                            OpenFlashChart.Line line2 = new OpenFlashChart.Line();
                             line2.Values = t2;
 
                             line2.Set_Key(KPINameUnitArray.Rows[k]["GoalName"].ToString(), 12);
-                            ((OpenFlashChart.Line)line2).HaloSize = 0;
-                            ((OpenFlashChart.Line)line2).Width = 2;
-                            ((OpenFlashChart.Line)line2).DotSize = 2;
+                            line2.HaloSize = 0;
+                            line2.Width = 2;
+                            line2.DotSize = 2;
                             line2.DotStyleType.DotSize = 4;
                             line2.FontSize = 12;
                             line2.DotStyleType.Tip = "#x_label#<br>" + KPINameUnitArray.Rows[k]["GoalName"].ToString() + "<br>#val# " + KPINameUnitArray.Rows[k]["Unit"].ToString();
@@ -778,11 +775,10 @@ public class ChartHelper : System.Web.UI.Page
 
                             line2.FillAlpha = 5;
 
-                            Line lineTemp = (Line)line2;
                             //动画样式设置
-                            lineTemp.OnShowAnimation.Type = "pop-up";
-                            lineTemp.OnShowAnimation.Cascade = 1;
-                            lineTemp.OnShowAnimation.Delay = 0.5;
+                            line2.OnShowAnimation.Type = "pop-up";
+                            line2.OnShowAnimation.Cascade = 1;
+                            line2.OnShowAnimation.Delay = 0.5;
 
                             emptychart.AddElement(line2);
                         }
@@ -803,7 +799,7 @@ public class ChartHelper : System.Web.UI.Page
             Ymax = 5;
         }
 
-        if (ProCurrentChartif3D == "1")
+        if (Chart3D == "1")
         {
             emptychart.X_Axis.Set3D(5);
         }
