@@ -72,8 +72,7 @@ namespace CubeHelper
             System.Data.SqlClient.SqlConnection myCon_HROK = new System.Data.SqlClient.SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             DLLforSatisfyWeb.cnOKcon = myCon_HROK;
             DLLforSatisfyWeb.cnOKcon.Open();
-            System.Collections.ArrayList CubeRe = new ArrayList();
-            CubeRe = DLLforSatisfyWeb.GetValuesFromDB(SearchInput, SearchValue, DLLforSatisfyWeb.cnOKcon, "CubeNameTrans", "CubeID,ETLFactMGName", "");
+            ArrayList CubeRe = DLLforSatisfyWeb.GetValuesFromDB(SearchInput, SearchValue, DLLforSatisfyWeb.cnOKcon, "CubeNameTrans", "CubeID,ETLFactMGName", "");
             for (int i = 0; i < CubeRe.Count; i++)
             {
                 CubeJson.Add(CubeRe[i].ToString());
