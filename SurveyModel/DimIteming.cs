@@ -140,13 +140,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -261,13 +261,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -406,7 +406,7 @@ namespace SurveyModel
             }
             if (fact.FromWhere == "Dim")
             {
-                if (sqlField.ToString() == "")
+                if (sqlField == "")
                 {
                     sql = "Update OLAP" + fact.NameKey + "Dim set ifDel=1,EndTime=@EndTime where OLAPKey=@OLAPKey and RoleID=@RoleID";
                 }
@@ -442,7 +442,7 @@ namespace SurveyModel
                             }
                         }
                     }
-                    if (sqlField.ToString() == "")
+                    if (sqlField == "")
                     {
                         sql = "Update OLAP" + fact.NameKey + "AttriDim set ifDel=1,EndTime=@EndTime,ifLeaveKey='2' where OLAPKey=@OLAPKey and ifDel= 0 and RoleID=@RoleID";
                     }
@@ -462,13 +462,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -899,13 +899,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -1821,13 +1821,13 @@ namespace SurveyModel
                     }
                     if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                     {
-                        Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                        Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                         KeyArray.Clear();
                     }
                     if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                     {
-                        Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                        Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                         KeyArray.Clear();
                     }
