@@ -718,7 +718,6 @@ namespace SurveyModel
                         }
                         catch (Exception ex)
                         {
-                            string str5;
                             foreach (string str4 in this.hasdealed.Keys)
                             {
                             for (int j = 0; j < fact.inputArray.Count; j++)
@@ -739,13 +738,12 @@ namespace SurveyModel
                                 }
                             }
                             }
-                            throw new Exception(str5 = "#" + ex.ToString() + "#" + field + "#" + col + "#" + showDistric+"#"+strsql);
+                            throw new Exception("#" + ex.ToString() + "#" + field + "#" + col + "#" + showDistric+"#"+strsql);
                         }
                         fact.returnkey = str3;
                 }
                 else if (fact.FromType.Equals("addcopy"))
                 {
-                    string str5 = "";
                     string reissuetypeint = "";
                     string reissuetype = "";
                     if (fact.ReIssueType == "1")
@@ -785,8 +783,7 @@ namespace SurveyModel
                     AddParameter(cmd, "@Editor", fact.Editor);
                     AddParameter(cmd, "@CopyTime", fact.CopyTime);
 
-                    str5 = cmd.ExecuteScalar().ToString();
-                    fact.returnkey = str5;
+                    fact.returnkey = cmd.ExecuteScalar().ToString();
                 }
             }
             else
@@ -807,11 +804,11 @@ namespace SurveyModel
                         }
                         if (col1 == "")
                         {
-                            col1 = "'" + SqlText(Convert.ToString(fact.fromDimPropertyValue[strColumnName])) + "'";
+                            col1 = "'" + SqlText(fact.fromDimPropertyValue[strColumnName]) + "'";
                         }
                         else
                         {
-                            col1 = col1 + ",'" + SqlText(Convert.ToString(fact.fromDimPropertyValue[strColumnName])) + "'";
+                            col1 = col1 + ",'" + SqlText(fact.fromDimPropertyValue[strColumnName]) + "'";
                         }
                     }
                     strsql = "insert into " + fact.CubeID.Replace("Cube", "") + "Bill" + 
@@ -822,7 +819,6 @@ namespace SurveyModel
                     strsql = "insert into " + fact.CubeID.Replace("Cube", "") + "Bill" + 
                         " (RoleID,GenerateTime,CubeID,StartTimeFrom,AgentKey,AgentKeyValue,PartName,PositionName,SourceKey,Passed,Editor,OASolutionKey,OAOrderNum) values (@RoleID,@GenerateTime,@CubeID,@StartTimeFrom,@AgentKey,@AgentKeyValue,@PartName,@PositionName,@SourceKey,@Passed,@Editor,@OASolutionKey,@OAOrderNum);select SCOPE_IDENTITY()";
                 }
-                string str5 = "";
                 SqlCommand cmdins = new SqlCommand(strsql, cn);
                 AddParameter(cmdins, "@RoleID", fact.RoleID);
                 AddParameter(cmdins, "@GenerateTime", dt.ToString());
@@ -837,8 +833,7 @@ namespace SurveyModel
                 AddParameter(cmdins, "@Editor", fact.Editor);
                 AddParameter(cmdins, "@OASolutionKey", fact.OASolutionKey);
                 AddParameter(cmdins, "@OAOrderNum", fact.OAOrderNum);
-                str5 = cmdins.ExecuteScalar().ToString();
-                fact.returnkey = str5;
+                fact.returnkey = cmdins.ExecuteScalar().ToString();
             }
         }
 
@@ -1013,7 +1008,6 @@ namespace SurveyModel
                     }
                     catch (Exception ex)
                     {
-                        string str6;
                         foreach (string str5 in this.hasdealed.Keys)
                         {
                             for (int i = 0; i < fact.inputArray.Count; i++)
@@ -1033,7 +1027,7 @@ namespace SurveyModel
                                 }
                             }
                         }
-                        throw new Exception(str6 = "#"+ ex.ToString() + "#" + field + "#" + col2 + "#" + str4+"#"+strsql);
+                        throw new Exception("#"+ ex.ToString() + "#" + field + "#" + col2 + "#" + str4+"#"+strsql);
                     }
                 }
             }
