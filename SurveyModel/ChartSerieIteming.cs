@@ -125,8 +125,8 @@ namespace SurveyModel
             // SCOPE_IDENTITY() returns the identity created by this insert in this scope, so a
             // trigger inserting into another table does not change the id read back. It comes back
             // as a decimal, so it is turned into text and parsed as a long.
-            string param1 = cmd.ExecuteScalar().ToString();
-            long InsertedId = Int64.Parse(param1);
+            string outid = cmd.ExecuteScalar().ToString();
+            long InsertedId = Int64.Parse(outid);
             // The new id is written back through the ref parameter so the caller can address the
             // same row in later edit or delete calls.
             fact.TableID = InsertedId;
@@ -138,7 +138,7 @@ namespace SurveyModel
             Dictionary<string, string> Dict2 = new Dictionary<string, string>();
             // The cache keys are the table's column names, such as CategoryAxisStr and
             // ValueAxisStr, and not the parameter names used in the SQL.
-            Dict2.Add("TableID", param1.ToString());
+            Dict2.Add("TableID", outid);
             // Each value goes in as it was stored, so the cache holds the same text as the table.
             // ToString() throws if a string field is null, and that happens after the database
             // row is already written.
