@@ -418,7 +418,7 @@ namespace SurveyModel
           
             // The placeholders are {0} for the datediff unit, {1} for the comparison and {2} for
             // the item id list. The values are passed as SQL parameters.
-            string getemailsql = "Select ItemID,RealStepID,ItemMark,FromKey,FromType,MarkScript,PowerScript,ItemPower from AssessMark where TypeID in (" + this.GetTypeIDList() + ") and RoleID=@RoleID and ItemID in ({2}) and AssessUser=@AssessUser and TypeTimeType=@TypeTimeType and datediff({0}, @SearchTime,AssessTime){1}";
+            string assessmarksql = "Select ItemID,RealStepID,ItemMark,FromKey,FromType,MarkScript,PowerScript,ItemPower from AssessMark where TypeID in (" + this.GetTypeIDList() + ") and RoleID=@RoleID and ItemID in ({2}) and AssessUser=@AssessUser and TypeTimeType=@TypeTimeType and datediff({0}, @SearchTime,AssessTime){1}";
 
             string ids = "";
             string KPIStr = "";
@@ -673,25 +673,25 @@ namespace SurveyModel
             }
             if (this.TimeType == "Y")
             {
-                getemailsql = string.Format(getemailsql, "year", " =0", ids);
+                assessmarksql = string.Format(assessmarksql, "year", " =0", ids);
             }
             if (this.TimeType == "Q")
             {
              
-                getemailsql = string.Format(getemailsql, "quarter", " =0", ids);
+                assessmarksql = string.Format(assessmarksql, "quarter", " =0", ids);
             }
             if (this.TimeType == "YM")
             {
               
-                getemailsql = string.Format(getemailsql, "month", " =0", ids);
+                assessmarksql = string.Format(assessmarksql, "month", " =0", ids);
             }
             if (this.TimeType == "YMD")
             {
                
-                getemailsql = string.Format(getemailsql, "day", " =0", ids);
+                assessmarksql = string.Format(assessmarksql, "day", " =0", ids);
             }
 
-            SqlCommand cmd = new SqlCommand(getemailsql, this.service.cnOKcon);
+            SqlCommand cmd = new SqlCommand(assessmarksql, this.service.cnOKcon);
             cmd.Parameters.AddWithValue("@RoleID", (object)this.NomiRole ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@AssessUser", (object)this.UserID ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@TypeTimeType", (object)this.TimeType ?? DBNull.Value);
