@@ -139,23 +139,22 @@ namespace SurveyModel
         {
             if (!fact.ConditionStr.Equals(""))
             {
-                string[] array = null;
-                string[] array2 = null;
-                string[] array3 = null;
-                string[] strArray4 = null;
-                string str = "";
-                string str2 = "";
-                string cmdText = "";
-                string str4 = "";
-                string strSql = fact.ConditionStr;
-                string[] strArray6 = strSql.Split(new char[] { char.Parse(",") });
-                for (int j = 0; j < strArray6.Length; j++)
+                string[] values1 = null;
+                string[] values2 = null;
+                string[] value1Parts = null;
+                string[] value2Parts = null;
+                string column1 = "";
+                string column2 = "";
+                string condition = "";
+                string conditionBoth = "";
+                string[] conditions = fact.ConditionStr.Split(new char[] { char.Parse(",") });
+                for (int j = 0; j < conditions.Length; j++)
                 {
-                    string[] strArray = strArray6[j].Split(new char[] { char.Parse("!") });
+                    string[] conditionParts = conditions[j].Split(new char[] { char.Parse("!") });
                     if (j == 0)
                     {
-                        str = strArray[0];
-                        array = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column1 = conditionParts[0];
+                        values1 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                     else
                     {
@@ -163,48 +162,48 @@ namespace SurveyModel
                         {
                             break;
                         }
-                        str2 = strArray[0];
-                        array2 = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column2 = conditionParts[0];
+                        values2 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                 }
-                if (array != null)
+                if (values1 != null)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < values1.Length; i++)
                     {
-                        string str3;
-                        array3 = array[i].Split(new char[] { char.Parse("|") });
-                        cmdText = SqlName(str) + "='" + SqlText(array3[0]) + "'";
-                        if (array2 != null)
+                        string insertColumns;
+                        value1Parts = values1[i].Split(new char[] { char.Parse("|") });
+                        condition = SqlName(column1) + "='" + SqlText(value1Parts[0]) + "'";
+                        if (values2 != null)
                         {
-                            for (int k = 0; k < array2.Length; k++)
+                            for (int k = 0; k < values2.Length; k++)
                             {
-                                strArray4 = array2[k].Split(new char[] { char.Parse("|") });
-                                str4 = cmdText + " and " + SqlName(str2) + "='" + SqlText(strArray4[0]) + "'";
-                                if (!ifExist(cn, ref fact, str4))
+                                value2Parts = values2[k].Split(new char[] { char.Parse("|") });
+                                conditionBoth = condition + " and " + SqlName(column2) + "='" + SqlText(value2Parts[0]) + "'";
+                                if (!ifExist(cn, ref fact, conditionBoth))
                                 {
-                                    str3 = "";
-                                    string str5 = "";
-                                    str3 = str + "," + str2;
-                                    str5 = "'" + array3[0] + "','" + strArray4[0] + "'";
-                                    if ((array3.Length == 2) && !array3[1].Equals(""))
+                                    insertColumns = "";
+                                    string insertValues = "";
+                                    insertColumns = column1 + "," + column2;
+                                    insertValues = "'" + value1Parts[0] + "','" + value2Parts[0] + "'";
+                                    if ((value1Parts.Length == 2) && !value1Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str + "Value";
-                                        str5 = str5 + ",'" + array3[1] + "'";
+                                        insertColumns = insertColumns + "," + column1 + "Value";
+                                        insertValues = insertValues + ",'" + value1Parts[1] + "'";
                                     }
-                                    if ((strArray4.Length == 2) && !strArray4[1].Equals(""))
+                                    if ((value2Parts.Length == 2) && !value2Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str2 + "Value";
-                                        str5 = str5 + ",'" + strArray4[1] + "'";
+                                        insertColumns = insertColumns + "," + column2 + "Value";
+                                        insertValues = insertValues + ",'" + value2Parts[1] + "'";
                                     }
-                                    Insert(web, cn, ref fact, cmdText);
+                                    Insert(web, cn, ref fact, condition);
                                 }
                             }
                         }
                         else
                         {
-                            if (!ifExist(cn, ref fact, cmdText))
+                            if (!ifExist(cn, ref fact, condition))
                             {
-                                Insert(web, cn, ref fact, cmdText);
+                                Insert(web, cn, ref fact, condition);
                             }
                         }
                     }
@@ -216,23 +215,22 @@ namespace SurveyModel
         {
             if (!fact.ConditionStr.Equals(""))
             {
-                string[] array = null;
-                string[] array2 = null;
-                string[] array3 = null;
-                string[] strArray4 = null;
-                string str = "";
-                string str2 = "";
-                string cmdText = "";
-                string str4 = "";
-                string strSql = fact.ConditionStr;
-                string[] strArray6 = strSql.Split(new char[] { char.Parse(",") });
-                for (int j = 0; j < strArray6.Length; j++)
+                string[] values1 = null;
+                string[] values2 = null;
+                string[] value1Parts = null;
+                string[] value2Parts = null;
+                string column1 = "";
+                string column2 = "";
+                string condition = "";
+                string conditionBoth = "";
+                string[] conditions = fact.ConditionStr.Split(new char[] { char.Parse(",") });
+                for (int j = 0; j < conditions.Length; j++)
                 {
-                    string[] strArray = strArray6[j].Split(new char[] { char.Parse("!") });
+                    string[] conditionParts = conditions[j].Split(new char[] { char.Parse("!") });
                     if (j == 0)
                     {
-                        str = strArray[0];
-                        array = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column1 = conditionParts[0];
+                        values1 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                     else
                     {
@@ -240,46 +238,46 @@ namespace SurveyModel
                         {
                             break;
                         }
-                        str2 = strArray[0];
-                        array2 = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column2 = conditionParts[0];
+                        values2 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                 }
-                if (array != null)
+                if (values1 != null)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < values1.Length; i++)
                     {
-                        string str3;
-                        array3 = array[i].Split(new char[] { char.Parse("|") });
-                        cmdText = SqlName(str) + "='" + SqlText(array3[0]) + "'";
-                        if (array2 != null)
+                        string insertColumns;
+                        value1Parts = values1[i].Split(new char[] { char.Parse("|") });
+                        condition = SqlName(column1) + "='" + SqlText(value1Parts[0]) + "'";
+                        if (values2 != null)
                         {
-                            for (int k = 0; k < array2.Length; k++)
+                            for (int k = 0; k < values2.Length; k++)
                             {
-                                strArray4 = array2[k].Split(new char[] { char.Parse("|") });
-                                str4 = cmdText + " and " + SqlName(str2) + "='" + SqlText(strArray4[0]) + "'";
+                                value2Parts = values2[k].Split(new char[] { char.Parse("|") });
+                                conditionBoth = condition + " and " + SqlName(column2) + "='" + SqlText(value2Parts[0]) + "'";
                                 {
-                                    str3 = "";
-                                    string str5 = "";
-                                    str3 = str + "," + str2;
-                                    str5 = "'" + array3[0] + "','" + strArray4[0] + "'";
-                                    if ((array3.Length == 2) && !array3[1].Equals(""))
+                                    insertColumns = "";
+                                    string insertValues = "";
+                                    insertColumns = column1 + "," + column2;
+                                    insertValues = "'" + value1Parts[0] + "','" + value2Parts[0] + "'";
+                                    if ((value1Parts.Length == 2) && !value1Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str + "Value";
-                                        str5 = str5 + ",'" + array3[1] + "'";
+                                        insertColumns = insertColumns + "," + column1 + "Value";
+                                        insertValues = insertValues + ",'" + value1Parts[1] + "'";
                                     }
-                                    if ((strArray4.Length == 2) && !strArray4[1].Equals(""))
+                                    if ((value2Parts.Length == 2) && !value2Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str2 + "Value";
-                                        str5 = str5 + ",'" + strArray4[1] + "'";
+                                        insertColumns = insertColumns + "," + column2 + "Value";
+                                        insertValues = insertValues + ",'" + value2Parts[1] + "'";
                                     }
-                                    InsertSalaryAll(web, cn, ref fact, cmdText,salaryto);
+                                    InsertSalaryAll(web, cn, ref fact, condition,salaryto);
                                 }
                             }
                         }
                         else
                         {
                             {
-                                InsertSalaryAll(web, cn, ref fact, cmdText,salaryto);
+                                InsertSalaryAll(web, cn, ref fact, condition,salaryto);
                             }
                         }
                     }
