@@ -526,22 +526,22 @@ namespace SurveyModel
                                     {
                                         ifhaspara = true;
                                         string tablecolumnname = web.GetSubString(fact.inputArray[j].ToString(), "|", 3);
-                                        string str3 = web.GetSubString(fact.inputArray[j].ToString(), "|", 2);
-                                        string str4 = web.GetSubString(fact.inputArray[j].ToString(), "|", 1);
+                                        string kpistr2 = web.GetSubString(fact.inputArray[j].ToString(), "|", 2);
+                                        string sqlcolumnname2 = web.GetSubString(fact.inputArray[j].ToString(), "|", 1);
                                         string dimdemoname2 = web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
 
                                         if (web.GetSubString(fact.inputArray[j].ToString(), "|", 5) == "2")
                                         {
                                             if (fact.leavesaveflag == "1")
                                             {
-                                                str3 = "[" + tablecolumnname + "]";
+                                                kpistr2 = "[" + tablecolumnname + "]";
                                             }
                                         }
                                         else if (web.GetSubString(fact.inputArray[j].ToString(), "|", 5) == "1")
                                         {
-                                            str3 = "[" + tablecolumnname + "]";
+                                            kpistr2 = "[" + tablecolumnname + "]";
                                         }
-                                        arrkv.Add(CaculTable(dimdemoname2, str4, str3, tablecolumnname, web, ref fact, ref hasdealed, ref kpivalues));
+                                        arrkv.Add(CaculTable(dimdemoname2, sqlcolumnname2, kpistr2, tablecolumnname, web, ref fact, ref hasdealed, ref kpivalues));
                                         break;
                                     }
                                 }
@@ -626,7 +626,7 @@ namespace SurveyModel
             DateTime dt = DateTime.Now;
             string field = "";
             string col = "";
-            string str3 = "";
+            string newkey = "";
             string dimdemoname = "";
             if (fact.SpecialCube.Equals("Salary"))
             {
@@ -636,7 +636,7 @@ namespace SurveyModel
                     string tablecolumnname = "";
                     string kpistr = "";
                     string colmns = "";
-                    string showDistric ="";
+                    string dimdemonames ="";
 
                     for (int i = 0; i < fact.inputArray.Count; i++)
                     {
@@ -712,33 +712,33 @@ namespace SurveyModel
                     
                         try
                         {
-                            str3 = cmd.ExecuteScalar().ToString();
+                            newkey = cmd.ExecuteScalar().ToString();
                         }
                         catch (Exception ex)
                         {
-                            foreach (string str4 in this.hasdealed.Keys)
+                            foreach (string key in this.hasdealed.Keys)
                             {
                             for (int j = 0; j < fact.inputArray.Count; j++)
                             {
-                                if (web.GetSubString(this.hasdealed[str4], "|", 1) ==
+                                if (web.GetSubString(this.hasdealed[key], "|", 1) ==
                                     web.GetSubString(fact.inputArray[j].ToString(), "|", 1))
                                 {
-                                    if (showDistric == "")
+                                    if (dimdemonames == "")
                                     {
-                                        showDistric = "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
+                                        dimdemonames = "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
                                         break;
                                     }
                                     else
                                     {
-                                        showDistric = showDistric + "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
+                                        dimdemonames = dimdemonames + "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
                                         break;
                                     }
                                 }
                             }
                             }
-                            throw new Exception("#" + ex.ToString() + "#" + field + "#" + col + "#" + showDistric+"#"+strsql);
+                            throw new Exception("#" + ex.ToString() + "#" + field + "#" + col + "#" + dimdemonames+"#"+strsql);
                         }
-                        fact.returnkey = str3;
+                        fact.returnkey = newkey;
                 }
                 else if (fact.FromType.Equals("addcopy"))
                 {
@@ -975,15 +975,15 @@ namespace SurveyModel
                         strcmdText = strcmdText + " union all select @RoleID,@GenerateTime,@CubeID,@StartTimeFrom,@SalarySolutionKey,@SalarySolutionKeyValue,'" + SqlText(fact.UserID) + "','" + SqlText(fact.UserName) + "','" + SqlText(fact.PartName) + "','" + SqlText(fact.PositionName) + "','" + SqlText(fact.SourceKey) + "','1','正常发放','" + SqlText(fact.SISolutionKey) + "','" + SqlText(fact.RoleStr) + "',@Passed,@Editor " + col2;
                     }
                 }
-                foreach (string str2 in this.hasdealed.Keys)
+                foreach (string key in this.hasdealed.Keys)
                 {
                     if (field == "")
                     {
-                        field = "," + web.GetSubString(this.hasdealed[str2], "|", 1);
+                        field = "," + web.GetSubString(this.hasdealed[key], "|", 1);
                     }
                     else
                     {
-                        field = field + "," + web.GetSubString(this.hasdealed[str2], "|", 1);
+                        field = field + "," + web.GetSubString(this.hasdealed[key], "|", 1);
                     }
                 }
                 if (!field.Equals(""))
@@ -999,33 +999,33 @@ namespace SurveyModel
                     AddParameter(oledbcmd, "@SalarySolutionKeyValue", fact.SalarySolutionKeyValue);
                     AddParameter(oledbcmd, "@Passed", fact.Passed);
                     AddParameter(oledbcmd, "@Editor", fact.Editor);
-                    string str4 = "";
+                    string dimdemonames = "";
                     try
                     {
                         oledbcmd.ExecuteScalar();
                     }
                     catch (Exception ex)
                     {
-                        foreach (string str5 in this.hasdealed.Keys)
+                        foreach (string key in this.hasdealed.Keys)
                         {
                             for (int i = 0; i < fact.inputArray.Count; i++)
                             {
-                                if (web.GetSubString(this.hasdealed[str5], "|", 1) == web.GetSubString(fact.inputArray[i].ToString(), "|", 1))
+                                if (web.GetSubString(this.hasdealed[key], "|", 1) == web.GetSubString(fact.inputArray[i].ToString(), "|", 1))
                                 {
-                                    if (str4 == "")
+                                    if (dimdemonames == "")
                                     {
-                                        str4 = "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
+                                        dimdemonames = "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
                                         break;
                                     }
                                     else
                                     {
-                                        str4 = str4 + "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
+                                        dimdemonames = dimdemonames + "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
                                         break;
                                     }
                                 }
                             }
                         }
-                        throw new Exception("#"+ ex.ToString() + "#" + field + "#" + col2 + "#" + str4+"#"+strsql);
+                        throw new Exception("#"+ ex.ToString() + "#" + field + "#" + col2 + "#" + dimdemonames+"#"+strsql);
                     }
                 }
             }
