@@ -220,14 +220,14 @@ namespace SurveyModel
 
                         object[] args = { "del", tablename, fact.NameKey, null, "", "", cn, "" };
                         Dictionary<string, string> dataInput = new Dictionary<string, string>();
-                        string RoleID = "";
+                        string fastCode = "";
                         if (fact.FromWhere == "Dim")
                         {
-                            RoleID = RoleID = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
+                            fastCode = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
 
                         }
                         args[3] = dataInput;
-                        args[4] = RoleID;
+                        args[4] = fastCode;
                         args[7] = fact.OLAPKey.ToString();
                         MethodInfo loadMethod = myClassType.GetMethod("SaveDataExternal");
                         MethodInfo DisposeAllMethod = myClassType.GetMethod("DisposeAll");
@@ -350,18 +350,18 @@ namespace SurveyModel
 
                         object[] args = { "del", tablename, fact.NameKey, null, "", "", cn, "" };
                         Dictionary<string, string> dataInput = new Dictionary<string, string>();
-                        string RoleID = "";
+                        string fastCode = "";
                         if (fact.FromWhere == "Dim")
                         {
-                            RoleID = RoleID = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
+                            fastCode = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
 
                         }
                         else if (fact.FromWhere == "Cube")
                         {
-                            RoleID = fact.TableID.ToString();
+                            fastCode = fact.TableID.ToString();
                         }
                         args[3] = dataInput;
-                        args[4] = RoleID;
+                        args[4] = fastCode;
                         args[7] = fact.OLAPKey.ToString();
                         MethodInfo loadMethod = myClassType.GetMethod("SaveDataExternal");
                         MethodInfo DisposeAllMethod = myClassType.GetMethod("DisposeAll");
@@ -1481,16 +1481,16 @@ namespace SurveyModel
                                 }
                             }
                         }
-                        string RoleID = "";
+                        string fastCode = "";
                         if (fact.FromWhere == "Dim")
                         {
-                            RoleID = RoleID = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
+                            fastCode = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
 
                         }
-                        if (RoleID.Replace(" ", "") != "")
+                        if (fastCode.Replace(" ", "") != "")
                         {
                             args[3] = dataInput;
-                            args[4] = RoleID;
+                            args[4] = fastCode;
                             args[7] = fact.OLAPKey.ToString();
                             MethodInfo loadMethod = myClassType.GetMethod("SaveDataExternal");
                             MethodInfo DisposeAllMethod = myClassType.GetMethod("DisposeAll");
