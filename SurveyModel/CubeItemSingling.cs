@@ -573,9 +573,9 @@ namespace SurveyModel
                                 {
                                     retstr = web.FomulaCaculate(strsqlv, "1");
                                 }
-                                catch (Exception ex3)
+                                catch (Exception ex)
                                 {
-                                    throw new Exception(ex3.ToString());
+                                    throw new Exception(ex.ToString());
                                 }
                             }
                             if (retstr == "")
@@ -607,9 +607,9 @@ namespace SurveyModel
                 }
                 return deco;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                throw new Exception(dimdemoname + "|" + fact.UserName + "|" + ex2.ToString());
+                throw new Exception(dimdemoname + "|" + fact.UserName + "|" + ex.ToString());
             }
         }
 
@@ -851,8 +851,8 @@ namespace SurveyModel
             string field = "";
             string col2 = "";
             Boolean use2 = false;
-            SqlCommand oledbcmd = new SqlCommand();
-            oledbcmd.Connection = cn;
+            SqlCommand cmd = new SqlCommand();
+            cmd.Connection = cn;
             string touserid = "";
             DataRow[] d1 = salaryto.Select("ToID='2'");
             if (d1.Length > 0)
@@ -990,19 +990,19 @@ namespace SurveyModel
                 {
                     strsql = "insert into " + fact.CubeID.Replace("Cube", "") + "Bill" + 
                         " (RoleID,GenerateTime,CubeID,StartTimeFrom,SalarySolutionKey,SalarySolutionKeyValue,AgentKey,AgentKeyValue,PartName,PositionName,SourceKey,SalaryReleaseKey,SalaryReleaseKeyValue,SISolutionKey,RoleStr,Passed,Editor " + field + ") " + strcmdText;
-                    oledbcmd.CommandText = strsql;                    
-                    AddParameter(oledbcmd, "@RoleID", fact.RoleID);
-                    AddParameter(oledbcmd, "@GenerateTime", dt.ToString());
-                    AddParameter(oledbcmd, "@CubeID", fact.CubeID);
-                    AddParameter(oledbcmd, "@StartTimeFrom", fact.TimeTargetStr + "-1");
-                    AddParameter(oledbcmd, "@SalarySolutionKey", fact.SalarySolutionKey);
-                    AddParameter(oledbcmd, "@SalarySolutionKeyValue", fact.SalarySolutionKeyValue);
-                    AddParameter(oledbcmd, "@Passed", fact.Passed);
-                    AddParameter(oledbcmd, "@Editor", fact.Editor);
+                    cmd.CommandText = strsql;                    
+                    AddParameter(cmd, "@RoleID", fact.RoleID);
+                    AddParameter(cmd, "@GenerateTime", dt.ToString());
+                    AddParameter(cmd, "@CubeID", fact.CubeID);
+                    AddParameter(cmd, "@StartTimeFrom", fact.TimeTargetStr + "-1");
+                    AddParameter(cmd, "@SalarySolutionKey", fact.SalarySolutionKey);
+                    AddParameter(cmd, "@SalarySolutionKeyValue", fact.SalarySolutionKeyValue);
+                    AddParameter(cmd, "@Passed", fact.Passed);
+                    AddParameter(cmd, "@Editor", fact.Editor);
                     string dimdemonames = "";
                     try
                     {
-                        oledbcmd.ExecuteScalar();
+                        cmd.ExecuteScalar();
                     }
                     catch (Exception ex)
                     {
