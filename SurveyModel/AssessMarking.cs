@@ -567,8 +567,6 @@ namespace SurveyModel
             str = "insert into  OAMark\r\n            (RoleID,GenerateTime,TypeID,OANum,FromID,OAMaker,OAMakerPartName,OAMakerPositionName,UserID,RealStepID,StepID,ActionID,StepName,FromType)\r\nvalues (@RoleID,@GenerateTime,@TypeID,@OANum,@FromID,@OAMaker,@OAMakerPartName,@OAMakerPositionName,@UserID,@RealStepID,@StepID,@ActionID,@StepName,@FromType)";
 
             SqlCommand cmd = new SqlCommand(str, cn);
-            // tempTime is not read afterwards.
-            DateTime tempTime = DateTime.Now;
             // The command already holds this text and has no parameters yet, so the reassignment
             // and the Clear change nothing.
             cmd.CommandText = str;
