@@ -139,23 +139,22 @@ namespace SurveyModel
         {
             if (!fact.ConditionStr.Equals(""))
             {
-                string[] array = null;
-                string[] array2 = null;
-                string[] array3 = null;
-                string[] strArray4 = null;
-                string str = "";
-                string str2 = "";
-                string cmdText = "";
-                string str4 = "";
-                string strSql = fact.ConditionStr;
-                string[] strArray6 = strSql.Split(new char[] { char.Parse(",") });
-                for (int j = 0; j < strArray6.Length; j++)
+                string[] values1 = null;
+                string[] values2 = null;
+                string[] value1Parts = null;
+                string[] value2Parts = null;
+                string column1 = "";
+                string column2 = "";
+                string condition = "";
+                string conditionBoth = "";
+                string[] conditions = fact.ConditionStr.Split(new char[] { char.Parse(",") });
+                for (int j = 0; j < conditions.Length; j++)
                 {
-                    string[] strArray = strArray6[j].Split(new char[] { char.Parse("!") });
+                    string[] conditionParts = conditions[j].Split(new char[] { char.Parse("!") });
                     if (j == 0)
                     {
-                        str = strArray[0];
-                        array = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column1 = conditionParts[0];
+                        values1 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                     else
                     {
@@ -163,48 +162,48 @@ namespace SurveyModel
                         {
                             break;
                         }
-                        str2 = strArray[0];
-                        array2 = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column2 = conditionParts[0];
+                        values2 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                 }
-                if (array != null)
+                if (values1 != null)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < values1.Length; i++)
                     {
-                        string str3;
-                        array3 = array[i].Split(new char[] { char.Parse("|") });
-                        cmdText = SqlName(str) + "='" + SqlText(array3[0]) + "'";
-                        if (array2 != null)
+                        string insertColumns;
+                        value1Parts = values1[i].Split(new char[] { char.Parse("|") });
+                        condition = SqlName(column1) + "='" + SqlText(value1Parts[0]) + "'";
+                        if (values2 != null)
                         {
-                            for (int k = 0; k < array2.Length; k++)
+                            for (int k = 0; k < values2.Length; k++)
                             {
-                                strArray4 = array2[k].Split(new char[] { char.Parse("|") });
-                                str4 = cmdText + " and " + SqlName(str2) + "='" + SqlText(strArray4[0]) + "'";
-                                if (!ifExist(cn, ref fact, str4))
+                                value2Parts = values2[k].Split(new char[] { char.Parse("|") });
+                                conditionBoth = condition + " and " + SqlName(column2) + "='" + SqlText(value2Parts[0]) + "'";
+                                if (!ifExist(cn, ref fact, conditionBoth))
                                 {
-                                    str3 = "";
-                                    string str5 = "";
-                                    str3 = str + "," + str2;
-                                    str5 = "'" + array3[0] + "','" + strArray4[0] + "'";
-                                    if ((array3.Length == 2) && !array3[1].Equals(""))
+                                    insertColumns = "";
+                                    string insertValues = "";
+                                    insertColumns = column1 + "," + column2;
+                                    insertValues = "'" + value1Parts[0] + "','" + value2Parts[0] + "'";
+                                    if ((value1Parts.Length == 2) && !value1Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str + "Value";
-                                        str5 = str5 + ",'" + array3[1] + "'";
+                                        insertColumns = insertColumns + "," + column1 + "Value";
+                                        insertValues = insertValues + ",'" + value1Parts[1] + "'";
                                     }
-                                    if ((strArray4.Length == 2) && !strArray4[1].Equals(""))
+                                    if ((value2Parts.Length == 2) && !value2Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str2 + "Value";
-                                        str5 = str5 + ",'" + strArray4[1] + "'";
+                                        insertColumns = insertColumns + "," + column2 + "Value";
+                                        insertValues = insertValues + ",'" + value2Parts[1] + "'";
                                     }
-                                    Insert(web, cn, ref fact, cmdText);
+                                    Insert(web, cn, ref fact, condition);
                                 }
                             }
                         }
                         else
                         {
-                            if (!ifExist(cn, ref fact, cmdText))
+                            if (!ifExist(cn, ref fact, condition))
                             {
-                                Insert(web, cn, ref fact, cmdText);
+                                Insert(web, cn, ref fact, condition);
                             }
                         }
                     }
@@ -216,23 +215,22 @@ namespace SurveyModel
         {
             if (!fact.ConditionStr.Equals(""))
             {
-                string[] array = null;
-                string[] array2 = null;
-                string[] array3 = null;
-                string[] strArray4 = null;
-                string str = "";
-                string str2 = "";
-                string cmdText = "";
-                string str4 = "";
-                string strSql = fact.ConditionStr;
-                string[] strArray6 = strSql.Split(new char[] { char.Parse(",") });
-                for (int j = 0; j < strArray6.Length; j++)
+                string[] values1 = null;
+                string[] values2 = null;
+                string[] value1Parts = null;
+                string[] value2Parts = null;
+                string column1 = "";
+                string column2 = "";
+                string condition = "";
+                string conditionBoth = "";
+                string[] conditions = fact.ConditionStr.Split(new char[] { char.Parse(",") });
+                for (int j = 0; j < conditions.Length; j++)
                 {
-                    string[] strArray = strArray6[j].Split(new char[] { char.Parse("!") });
+                    string[] conditionParts = conditions[j].Split(new char[] { char.Parse("!") });
                     if (j == 0)
                     {
-                        str = strArray[0];
-                        array = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column1 = conditionParts[0];
+                        values1 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                     else
                     {
@@ -240,46 +238,46 @@ namespace SurveyModel
                         {
                             break;
                         }
-                        str2 = strArray[0];
-                        array2 = strArray[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
+                        column2 = conditionParts[0];
+                        values2 = conditionParts[1].Replace("(", "").Replace(")", "").Split(new char[] { char.Parse(";") });
                     }
                 }
-                if (array != null)
+                if (values1 != null)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < values1.Length; i++)
                     {
-                        string str3;
-                        array3 = array[i].Split(new char[] { char.Parse("|") });
-                        cmdText = SqlName(str) + "='" + SqlText(array3[0]) + "'";
-                        if (array2 != null)
+                        string insertColumns;
+                        value1Parts = values1[i].Split(new char[] { char.Parse("|") });
+                        condition = SqlName(column1) + "='" + SqlText(value1Parts[0]) + "'";
+                        if (values2 != null)
                         {
-                            for (int k = 0; k < array2.Length; k++)
+                            for (int k = 0; k < values2.Length; k++)
                             {
-                                strArray4 = array2[k].Split(new char[] { char.Parse("|") });
-                                str4 = cmdText + " and " + SqlName(str2) + "='" + SqlText(strArray4[0]) + "'";
+                                value2Parts = values2[k].Split(new char[] { char.Parse("|") });
+                                conditionBoth = condition + " and " + SqlName(column2) + "='" + SqlText(value2Parts[0]) + "'";
                                 {
-                                    str3 = "";
-                                    string str5 = "";
-                                    str3 = str + "," + str2;
-                                    str5 = "'" + array3[0] + "','" + strArray4[0] + "'";
-                                    if ((array3.Length == 2) && !array3[1].Equals(""))
+                                    insertColumns = "";
+                                    string insertValues = "";
+                                    insertColumns = column1 + "," + column2;
+                                    insertValues = "'" + value1Parts[0] + "','" + value2Parts[0] + "'";
+                                    if ((value1Parts.Length == 2) && !value1Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str + "Value";
-                                        str5 = str5 + ",'" + array3[1] + "'";
+                                        insertColumns = insertColumns + "," + column1 + "Value";
+                                        insertValues = insertValues + ",'" + value1Parts[1] + "'";
                                     }
-                                    if ((strArray4.Length == 2) && !strArray4[1].Equals(""))
+                                    if ((value2Parts.Length == 2) && !value2Parts[1].Equals(""))
                                     {
-                                        str3 = str3 + "," + str2 + "Value";
-                                        str5 = str5 + ",'" + strArray4[1] + "'";
+                                        insertColumns = insertColumns + "," + column2 + "Value";
+                                        insertValues = insertValues + ",'" + value2Parts[1] + "'";
                                     }
-                                    InsertSalaryAll(web, cn, ref fact, cmdText,salaryto);
+                                    InsertSalaryAll(web, cn, ref fact, condition,salaryto);
                                 }
                             }
                         }
                         else
                         {
                             {
-                                InsertSalaryAll(web, cn, ref fact, cmdText,salaryto);
+                                InsertSalaryAll(web, cn, ref fact, condition,salaryto);
                             }
                         }
                     }
@@ -528,22 +526,22 @@ namespace SurveyModel
                                     {
                                         ifhaspara = true;
                                         string tablecolumnname = web.GetSubString(fact.inputArray[j].ToString(), "|", 3);
-                                        string str3 = web.GetSubString(fact.inputArray[j].ToString(), "|", 2);
-                                        string str4 = web.GetSubString(fact.inputArray[j].ToString(), "|", 1);
+                                        string kpistr2 = web.GetSubString(fact.inputArray[j].ToString(), "|", 2);
+                                        string sqlcolumnname2 = web.GetSubString(fact.inputArray[j].ToString(), "|", 1);
                                         string dimdemoname2 = web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
 
                                         if (web.GetSubString(fact.inputArray[j].ToString(), "|", 5) == "2")
                                         {
                                             if (fact.leavesaveflag == "1")
                                             {
-                                                str3 = "[" + tablecolumnname + "]";
+                                                kpistr2 = "[" + tablecolumnname + "]";
                                             }
                                         }
                                         else if (web.GetSubString(fact.inputArray[j].ToString(), "|", 5) == "1")
                                         {
-                                            str3 = "[" + tablecolumnname + "]";
+                                            kpistr2 = "[" + tablecolumnname + "]";
                                         }
-                                        arrkv.Add(CaculTable(dimdemoname2, str4, str3, tablecolumnname, web, ref fact, ref hasdealed, ref kpivalues));
+                                        arrkv.Add(CaculTable(dimdemoname2, sqlcolumnname2, kpistr2, tablecolumnname, web, ref fact, ref hasdealed, ref kpivalues));
                                         break;
                                     }
                                 }
@@ -575,9 +573,9 @@ namespace SurveyModel
                                 {
                                     retstr = web.FomulaCaculate(strsqlv, "1");
                                 }
-                                catch (Exception ex3)
+                                catch (Exception ex)
                                 {
-                                    throw new Exception(ex3.ToString());
+                                    throw new Exception(ex.ToString());
                                 }
                             }
                             if (retstr == "")
@@ -609,9 +607,9 @@ namespace SurveyModel
                 }
                 return deco;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                throw new Exception(dimdemoname + "|" + fact.UserName + "|" + ex2.ToString());
+                throw new Exception(dimdemoname + "|" + fact.UserName + "|" + ex.ToString());
             }
         }
 
@@ -628,7 +626,7 @@ namespace SurveyModel
             DateTime dt = DateTime.Now;
             string field = "";
             string col = "";
-            string str3 = "";
+            string newkey = "";
             string dimdemoname = "";
             if (fact.SpecialCube.Equals("Salary"))
             {
@@ -638,7 +636,7 @@ namespace SurveyModel
                     string tablecolumnname = "";
                     string kpistr = "";
                     string colmns = "";
-                    string showDistric ="";
+                    string dimdemonames ="";
 
                     for (int i = 0; i < fact.inputArray.Count; i++)
                     {
@@ -714,38 +712,36 @@ namespace SurveyModel
                     
                         try
                         {
-                            str3 = cmd.ExecuteScalar().ToString();
+                            newkey = cmd.ExecuteScalar().ToString();
                         }
                         catch (Exception ex)
                         {
-                            string str5;
-                            foreach (string str4 in this.hasdealed.Keys)
+                            foreach (string key in this.hasdealed.Keys)
                             {
                             for (int j = 0; j < fact.inputArray.Count; j++)
                             {
-                                if (web.GetSubString(this.hasdealed[str4], "|", 1) ==
+                                if (web.GetSubString(this.hasdealed[key], "|", 1) ==
                                     web.GetSubString(fact.inputArray[j].ToString(), "|", 1))
                                 {
-                                    if (showDistric == "")
+                                    if (dimdemonames == "")
                                     {
-                                        showDistric = "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
+                                        dimdemonames = "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
                                         break;
                                     }
                                     else
                                     {
-                                        showDistric = showDistric + "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
+                                        dimdemonames = dimdemonames + "," + web.GetSubString(fact.inputArray[j].ToString(), "|", 4);
                                         break;
                                     }
                                 }
                             }
                             }
-                            throw new Exception(str5 = "#" + ex.ToString() + "#" + field + "#" + col + "#" + showDistric+"#"+strsql);
+                            throw new Exception("#" + ex.ToString() + "#" + field + "#" + col + "#" + dimdemonames+"#"+strsql);
                         }
-                        fact.returnkey = str3;
+                        fact.returnkey = newkey;
                 }
                 else if (fact.FromType.Equals("addcopy"))
                 {
-                    string str5 = "";
                     string reissuetypeint = "";
                     string reissuetype = "";
                     if (fact.ReIssueType == "1")
@@ -785,8 +781,7 @@ namespace SurveyModel
                     AddParameter(cmd, "@Editor", fact.Editor);
                     AddParameter(cmd, "@CopyTime", fact.CopyTime);
 
-                    str5 = cmd.ExecuteScalar().ToString();
-                    fact.returnkey = str5;
+                    fact.returnkey = cmd.ExecuteScalar().ToString();
                 }
             }
             else
@@ -807,11 +802,11 @@ namespace SurveyModel
                         }
                         if (col1 == "")
                         {
-                            col1 = "'" + SqlText(Convert.ToString(fact.fromDimPropertyValue[strColumnName])) + "'";
+                            col1 = "'" + SqlText(fact.fromDimPropertyValue[strColumnName]) + "'";
                         }
                         else
                         {
-                            col1 = col1 + ",'" + SqlText(Convert.ToString(fact.fromDimPropertyValue[strColumnName])) + "'";
+                            col1 = col1 + ",'" + SqlText(fact.fromDimPropertyValue[strColumnName]) + "'";
                         }
                     }
                     strsql = "insert into " + fact.CubeID.Replace("Cube", "") + "Bill" + 
@@ -822,7 +817,6 @@ namespace SurveyModel
                     strsql = "insert into " + fact.CubeID.Replace("Cube", "") + "Bill" + 
                         " (RoleID,GenerateTime,CubeID,StartTimeFrom,AgentKey,AgentKeyValue,PartName,PositionName,SourceKey,Passed,Editor,OASolutionKey,OAOrderNum) values (@RoleID,@GenerateTime,@CubeID,@StartTimeFrom,@AgentKey,@AgentKeyValue,@PartName,@PositionName,@SourceKey,@Passed,@Editor,@OASolutionKey,@OAOrderNum);select SCOPE_IDENTITY()";
                 }
-                string str5 = "";
                 SqlCommand cmdins = new SqlCommand(strsql, cn);
                 AddParameter(cmdins, "@RoleID", fact.RoleID);
                 AddParameter(cmdins, "@GenerateTime", dt.ToString());
@@ -837,8 +831,7 @@ namespace SurveyModel
                 AddParameter(cmdins, "@Editor", fact.Editor);
                 AddParameter(cmdins, "@OASolutionKey", fact.OASolutionKey);
                 AddParameter(cmdins, "@OAOrderNum", fact.OAOrderNum);
-                str5 = cmdins.ExecuteScalar().ToString();
-                fact.returnkey = str5;
+                fact.returnkey = cmdins.ExecuteScalar().ToString();
             }
         }
 
@@ -858,8 +851,8 @@ namespace SurveyModel
             string field = "";
             string col2 = "";
             Boolean use2 = false;
-            SqlCommand oledbcmd = new SqlCommand();
-            oledbcmd.Connection = cn;
+            SqlCommand cmd = new SqlCommand();
+            cmd.Connection = cn;
             string touserid = "";
             DataRow[] d1 = salaryto.Select("ToID='2'");
             if (d1.Length > 0)
@@ -982,58 +975,57 @@ namespace SurveyModel
                         strcmdText = strcmdText + " union all select @RoleID,@GenerateTime,@CubeID,@StartTimeFrom,@SalarySolutionKey,@SalarySolutionKeyValue,'" + SqlText(fact.UserID) + "','" + SqlText(fact.UserName) + "','" + SqlText(fact.PartName) + "','" + SqlText(fact.PositionName) + "','" + SqlText(fact.SourceKey) + "','1','正常发放','" + SqlText(fact.SISolutionKey) + "','" + SqlText(fact.RoleStr) + "',@Passed,@Editor " + col2;
                     }
                 }
-                foreach (string str2 in this.hasdealed.Keys)
+                foreach (string key in this.hasdealed.Keys)
                 {
                     if (field == "")
                     {
-                        field = "," + web.GetSubString(this.hasdealed[str2], "|", 1);
+                        field = "," + web.GetSubString(this.hasdealed[key], "|", 1);
                     }
                     else
                     {
-                        field = field + "," + web.GetSubString(this.hasdealed[str2], "|", 1);
+                        field = field + "," + web.GetSubString(this.hasdealed[key], "|", 1);
                     }
                 }
                 if (!field.Equals(""))
                 {
                     strsql = "insert into " + fact.CubeID.Replace("Cube", "") + "Bill" + 
                         " (RoleID,GenerateTime,CubeID,StartTimeFrom,SalarySolutionKey,SalarySolutionKeyValue,AgentKey,AgentKeyValue,PartName,PositionName,SourceKey,SalaryReleaseKey,SalaryReleaseKeyValue,SISolutionKey,RoleStr,Passed,Editor " + field + ") " + strcmdText;
-                    oledbcmd.CommandText = strsql;                    
-                    AddParameter(oledbcmd, "@RoleID", fact.RoleID);
-                    AddParameter(oledbcmd, "@GenerateTime", dt.ToString());
-                    AddParameter(oledbcmd, "@CubeID", fact.CubeID);
-                    AddParameter(oledbcmd, "@StartTimeFrom", fact.TimeTargetStr + "-1");
-                    AddParameter(oledbcmd, "@SalarySolutionKey", fact.SalarySolutionKey);
-                    AddParameter(oledbcmd, "@SalarySolutionKeyValue", fact.SalarySolutionKeyValue);
-                    AddParameter(oledbcmd, "@Passed", fact.Passed);
-                    AddParameter(oledbcmd, "@Editor", fact.Editor);
-                    string str4 = "";
+                    cmd.CommandText = strsql;                    
+                    AddParameter(cmd, "@RoleID", fact.RoleID);
+                    AddParameter(cmd, "@GenerateTime", dt.ToString());
+                    AddParameter(cmd, "@CubeID", fact.CubeID);
+                    AddParameter(cmd, "@StartTimeFrom", fact.TimeTargetStr + "-1");
+                    AddParameter(cmd, "@SalarySolutionKey", fact.SalarySolutionKey);
+                    AddParameter(cmd, "@SalarySolutionKeyValue", fact.SalarySolutionKeyValue);
+                    AddParameter(cmd, "@Passed", fact.Passed);
+                    AddParameter(cmd, "@Editor", fact.Editor);
+                    string dimdemonames = "";
                     try
                     {
-                        oledbcmd.ExecuteScalar();
+                        cmd.ExecuteScalar();
                     }
                     catch (Exception ex)
                     {
-                        string str6;
-                        foreach (string str5 in this.hasdealed.Keys)
+                        foreach (string key in this.hasdealed.Keys)
                         {
                             for (int i = 0; i < fact.inputArray.Count; i++)
                             {
-                                if (web.GetSubString(this.hasdealed[str5], "|", 1) == web.GetSubString(fact.inputArray[i].ToString(), "|", 1))
+                                if (web.GetSubString(this.hasdealed[key], "|", 1) == web.GetSubString(fact.inputArray[i].ToString(), "|", 1))
                                 {
-                                    if (str4 == "")
+                                    if (dimdemonames == "")
                                     {
-                                        str4 = "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
+                                        dimdemonames = "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
                                         break;
                                     }
                                     else
                                     {
-                                        str4 = str4 + "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
+                                        dimdemonames = dimdemonames + "," + web.GetSubString(fact.inputArray[i].ToString(), "|", 4);
                                         break;
                                     }
                                 }
                             }
                         }
-                        throw new Exception(str6 = "#"+ ex.ToString() + "#" + field + "#" + col2 + "#" + str4+"#"+strsql);
+                        throw new Exception("#"+ ex.ToString() + "#" + field + "#" + col2 + "#" + dimdemonames+"#"+strsql);
                     }
                 }
             }

@@ -140,13 +140,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -220,14 +220,14 @@ namespace SurveyModel
 
                         object[] args = { "del", tablename, fact.NameKey, null, "", "", cn, "" };
                         Dictionary<string, string> dataInput = new Dictionary<string, string>();
-                        string RoleID = "";
+                        string fastCode = "";
                         if (fact.FromWhere == "Dim")
                         {
-                            RoleID = RoleID = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
+                            fastCode = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
 
                         }
                         args[3] = dataInput;
-                        args[4] = RoleID;
+                        args[4] = fastCode;
                         args[7] = fact.OLAPKey.ToString();
                         MethodInfo loadMethod = myClassType.GetMethod("SaveDataExternal");
                         MethodInfo DisposeAllMethod = myClassType.GetMethod("DisposeAll");
@@ -261,13 +261,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -350,18 +350,18 @@ namespace SurveyModel
 
                         object[] args = { "del", tablename, fact.NameKey, null, "", "", cn, "" };
                         Dictionary<string, string> dataInput = new Dictionary<string, string>();
-                        string RoleID = "";
+                        string fastCode = "";
                         if (fact.FromWhere == "Dim")
                         {
-                            RoleID = RoleID = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
+                            fastCode = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
 
                         }
                         else if (fact.FromWhere == "Cube")
                         {
-                            RoleID = fact.TableID.ToString();
+                            fastCode = fact.TableID.ToString();
                         }
                         args[3] = dataInput;
-                        args[4] = RoleID;
+                        args[4] = fastCode;
                         args[7] = fact.OLAPKey.ToString();
                         MethodInfo loadMethod = myClassType.GetMethod("SaveDataExternal");
                         MethodInfo DisposeAllMethod = myClassType.GetMethod("DisposeAll");
@@ -406,7 +406,7 @@ namespace SurveyModel
             }
             if (fact.FromWhere == "Dim")
             {
-                if (sqlField.ToString() == "")
+                if (sqlField == "")
                 {
                     sql = "Update OLAP" + fact.NameKey + "Dim set ifDel=1,EndTime=@EndTime where OLAPKey=@OLAPKey and RoleID=@RoleID";
                 }
@@ -442,7 +442,7 @@ namespace SurveyModel
                             }
                         }
                     }
-                    if (sqlField.ToString() == "")
+                    if (sqlField == "")
                     {
                         sql = "Update OLAP" + fact.NameKey + "AttriDim set ifDel=1,EndTime=@EndTime,ifLeaveKey='2' where OLAPKey=@OLAPKey and ifDel= 0 and RoleID=@RoleID";
                     }
@@ -462,13 +462,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -899,13 +899,13 @@ namespace SurveyModel
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                     KeyArray.Clear();
                 }
                 if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                 {
-                    Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                    Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                     KeyArray.Clear();
                 }
@@ -1481,16 +1481,16 @@ namespace SurveyModel
                                 }
                             }
                         }
-                        string RoleID = "";
+                        string fastCode = "";
                         if (fact.FromWhere == "Dim")
                         {
-                            RoleID = RoleID = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
+                            fastCode = dll.GetValueFromDB("RoleID", "1", cn, "OLAP" + fact.NameKey + "Dim", targetcolumnname, "OLAPKey='" + fact.OLAPKey.ToString() + "'");
 
                         }
-                        if (RoleID.Replace(" ", "") != "")
+                        if (fastCode.Replace(" ", "") != "")
                         {
                             args[3] = dataInput;
-                            args[4] = RoleID;
+                            args[4] = fastCode;
                             args[7] = fact.OLAPKey.ToString();
                             MethodInfo loadMethod = myClassType.GetMethod("SaveDataExternal");
                             MethodInfo DisposeAllMethod = myClassType.GetMethod("DisposeAll");
@@ -1821,13 +1821,13 @@ namespace SurveyModel
                     }
                     if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex.ContainsKey(fact.NameKey))
                     {
-                        Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
+                        Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeafComplex[fact.NameKey];
 
                         KeyArray.Clear();
                     }
                     if (DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf.ContainsKey(fact.NameKey))
                     {
-                        Dictionary<string, string> KeyArray = (Dictionary<string, string>)DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
+                        Dictionary<string, string> KeyArray = DLLforSatisfyWeb.DLLforSatisfyWeb.UserArrayLeaf[fact.NameKey];
 
                         KeyArray.Clear();
                     }
