@@ -14,7 +14,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 using System.Linq;
-using PelveDor;
 
 
 namespace PelveDor
