@@ -662,9 +662,7 @@ namespace PelveDor
             string right = "";
             string innerstr = "";
 
-            string ss = FilterStr;
-
-            string[] filterValue = ss.Split(',');
+            string[] filterValue = FilterStr.Split(',');
             FilterStr = "";
             if (curconst != "")
             {

@@ -35,8 +35,7 @@ namespace PelveDor
             string constrstrtemp = "";
             string constrstrtemp1 = "";
             string PreFilterStr = FilterStr;
-            string FilterStr2 = FilterStr;
-            string[] newarray = FilterStr2.Split(char.Parse(","));
+            string[] newarray = FilterStr.Split(char.Parse(","));
             FilterStr = "";
             if (PreFilterStr != "")
             {
@@ -245,8 +244,7 @@ namespace PelveDor
             string constrstrtemp = "";
             string constrstrtemp1 = "";
             string PreFilterStr = FilterStr;
-            string FilterStr2 = FilterStr;
-            string[] newarray = FilterStr2.Split(char.Parse(","));
+            string[] newarray = FilterStr.Split(char.Parse(","));
             FilterStr = "";
             if (PreFilterStr != "")
             {
@@ -360,8 +358,7 @@ namespace PelveDor
             }
             string json = "";
             string PreFilterStr = FilterStr;
-            string FilterStr2 = FilterStr;
-            string[] newarray = FilterStr2.Split(char.Parse(","));
+            string[] newarray = FilterStr.Split(char.Parse(","));
             string PreChoseColumn = "";
             string constrstrtemp = "";
             string constrstrtemp1 = "";

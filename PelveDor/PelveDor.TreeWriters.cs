@@ -18,12 +18,11 @@ namespace PelveDor
             string sourcekey = "";
             string notin = "";
             string sqlconstraint = FilterStr;
-            string Filterstrorg = FilterStr;
             string[] filterstrarr;
             StringBuilder writehtml = new StringBuilder();
 
             char[] charSplitter = new char[] { char.Parse(",") };
-            filterstrarr = Filterstrorg.Split(charSplitter);
+            filterstrarr = sqlconstraint.Split(charSplitter);
 
             FilterStr = "";
             if (sqlconstraint != "")
@@ -202,7 +201,7 @@ namespace PelveDor
                         nodetype = "file";
                     }
                 }
-                treestr = SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + FilterType + ":" + FilterColumn + ":" + fromAttri + ":" + Filterstrorg;
+                treestr = SearchValue + ":" + sqlcolumnname + ":" + getType + ":" + FilterType + ":" + FilterColumn + ":" + fromAttri + ":" + sqlconstraint;
                 if (SearchValue == "Agent")//业系下递归节点需要
                 {
                     if (!myReader22.IsDBNull(3))
