@@ -317,7 +317,7 @@ namespace PelveDor
                         }
                         if (selcolnum > 0)
                         {
-                            total = (int)Math.Ceiling((double)records / (double)PagerNum);
+                            total = (int)Math.Ceiling((double)records / PagerNum);
                         }
                         else
                         {
@@ -555,7 +555,7 @@ namespace PelveDor
                         }
                         if (selcolnum > 0)
                         {
-                            total = (int)Math.Ceiling((double)records / (double)PagerNum);
+                            total = (int)Math.Ceiling((double)records / PagerNum);
                         }
                         else
                         {
@@ -825,7 +825,7 @@ namespace PelveDor
                         }
                         if (selcolnum > 0)
                         {
-                            total = (int)Math.Ceiling((double)records / (double)PagerNum);
+                            total = (int)Math.Ceiling((double)records / PagerNum);
                         }
                         else
                         {
@@ -1480,7 +1480,7 @@ namespace PelveDor
 
                     if (selcolnum > 0)
                     {
-                        total = (int)Math.Ceiling((double)records / (double)PagerNum);
+                        total = (int)Math.Ceiling((double)records / PagerNum);
                     }
                     else
                     {
@@ -1619,7 +1619,7 @@ namespace PelveDor
                         OrderName = "WorkFormID";
                     }
                     records = (int)Mycom2.ExecuteScalar();
-                    total = (int)Math.Ceiling((double)records / (double)PagerNum);
+                    total = (int)Math.Ceiling((double)records / PagerNum);
                     trirows = (PagerIndex - 1) * PagerNum;
 
                     Mycom2.CommandText = "SELECT top " + PagerNum.ToString() + " " + rowstr + " FROM WorkForm";

@@ -369,8 +369,8 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand myCommand = new SqlCommand(SQLStr, cn);
-                myCommand.Parameters.AddWithValue("@OLAPKey", (object)OLAPKey ?? "");
-                myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                myCommand.Parameters.AddWithValue("@OLAPKey", OLAPKey ?? "");
+                myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader dr = myCommand.ExecuteReader();
                 while (dr.Read())
                 {
@@ -645,7 +645,7 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand myCommand = new SqlCommand(selectstr, cn);
-                myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader dr = myCommand.ExecuteReader();
                 while (dr.Read())
                 {
@@ -766,7 +766,7 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand myCommand = new SqlCommand(selectstr, cn);
-                myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader dr = myCommand.ExecuteReader();
                 while (dr.Read())
                 {
@@ -929,7 +929,7 @@ namespace PelveDor
                 {
                     cn.Open();
                     SqlCommand myCommand = new SqlCommand(strsql, cn);
-                    myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                    myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                     SqlDataReader dr = myCommand.ExecuteReader();
                     while (dr.Read())
                     {

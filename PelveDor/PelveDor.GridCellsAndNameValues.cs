@@ -316,8 +316,8 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand commd = new SqlCommand(sqlStr, cn);
-                commd.Parameters.AddWithValue("@FatherKey", (object)FatherKey ?? "");
-                commd.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                commd.Parameters.AddWithValue("@FatherKey", FatherKey ?? "");
+                commd.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader reader1 = commd.ExecuteReader();
                 while (reader1.Read())
                 {
@@ -485,7 +485,7 @@ namespace PelveDor
                     Para + @") = '" + myDate.Year + @"'";
             }
             cmd.CommandText = sqlstr;
-            cmd.Parameters.AddWithValue("@SearchValue", (object)SearchValue ?? "");
+            cmd.Parameters.AddWithValue("@SearchValue", SearchValue ?? "");
             object temp = null;
             temp = cmd.ExecuteScalar();
             if (temp != null)
