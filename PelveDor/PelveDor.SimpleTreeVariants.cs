@@ -130,8 +130,8 @@ namespace PelveDor
             ws.cnOKcon = OKcon;
             ws.cnOKcon.Open();//打开状态
             String Ifstr = " ((a.ifdel=0 and b.ifdel=0) or (a.ifdel=1 and a.LeaveResonKey<>61 and a.ifclosekey =1 and b.ifLeaveKey=2)) ";
-            string strBuilder = "select a.OLAPKey,a.MainDemoName,a.ifLeaf,a.SourceKey,b.personsisolutionkey,b.positionkeyvalue,c.RoleStr,a.FatherKeyValue,a.fatherpath from OLAPAgentDim as a inner join OLAPAgentAttriDim as b on a.olapkey=b.olapkey left join salaryto as c on a.olapkey=c.SalaryToID and c.TypeID=@TypeID where " + Ifstr + " and a.OLAPKey<>1 and a.RoleID=@RoleID " + constr;
-            SqlCommand cmd = new SqlCommand(strBuilder, OKcon);
+            string sql = "select a.OLAPKey,a.MainDemoName,a.ifLeaf,a.SourceKey,b.personsisolutionkey,b.positionkeyvalue,c.RoleStr,a.FatherKeyValue,a.fatherpath from OLAPAgentDim as a inner join OLAPAgentAttriDim as b on a.olapkey=b.olapkey left join salaryto as c on a.olapkey=c.SalaryToID and c.TypeID=@TypeID where " + Ifstr + " and a.OLAPKey<>1 and a.RoleID=@RoleID " + constr;
+            SqlCommand cmd = new SqlCommand(sql, OKcon);
             cmd.Parameters.AddWithValue("@TypeID", (object)salarysolutionid ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@RoleID", (object)RoleID ?? DBNull.Value);
             SqlDataReader datareader = null;
@@ -295,7 +295,7 @@ namespace PelveDor
                 }
                 FilterColumnWhere = constrstrtemp + constrstrtemp1;
             }
-            String strBuilder = "";
+            String sql = "";
             String Ifstr = "";
             if (SearchValue == "Agent")
             {
@@ -305,8 +305,8 @@ namespace PelveDor
             {
                 Ifstr = " IfDel=0 ";
             }
-            strBuilder = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from " + " OLAP" + CheckIdentifier(SearchValue) + "Dim " + " where " + Ifstr + " and RoleID=@RoleID " + FilterColumnWhere + constr + " order by showorder,MainDemoName";
-            SqlCommand cmd = new SqlCommand(strBuilder, OKcon);
+            sql = "Select OLAPKey,MainDemoName,ifLeaf,SourceKey from " + " OLAP" + CheckIdentifier(SearchValue) + "Dim " + " where " + Ifstr + " and RoleID=@RoleID " + FilterColumnWhere + constr + " order by showorder,MainDemoName";
+            SqlCommand cmd = new SqlCommand(sql, OKcon);
             cmd.Parameters.AddWithValue("@RoleID", (object)RoleID ?? DBNull.Value);
             SqlDataReader datareader = null;
             datareader = cmd.ExecuteReader();
@@ -394,7 +394,7 @@ namespace PelveDor
             }
             SqlConnection OKcon = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString);
             OKcon.Open();
-            String strBuilder = "";
+            String sql = "";
             string getTypeSql = "";
             if (FilterType == "0")
             {
@@ -439,7 +439,7 @@ namespace PelveDor
                     {
                         ifdelwhere = " IfDel=0 ";
                     }
-                    strBuilder = "select olapkey,maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim where "
+                    sql = "select olapkey,maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim where "
                        + ifdelwhere + " and RoleID=@RoleID " + getTypeSql + FilterColumnWhere +
                        Constr;
                 }
@@ -481,7 +481,7 @@ namespace PelveDor
                     {
                         Ifstr = " a.IfDel=0 and b.ifdel=0 ";
                     }
-                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join OLAP" + CheckIdentifier(SearchValue) + "AttriDim as b on a.olapkey=b.olapkey where "
+                    sql = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join OLAP" + CheckIdentifier(SearchValue) + "AttriDim as b on a.olapkey=b.olapkey where "
                        + Ifstr + " and a.RoleID=@RoleID " + getTypeSql + FilterColumnWhere + Constr;
                 }
             }
@@ -515,7 +515,7 @@ namespace PelveDor
 
 
 
-                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join olap"
+                    sql = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join olap"
                         + CheckIdentifier(FilterColumn).ToUpper().Replace("KEY", "") + "dim as c on a." + CheckIdentifier(FilterColumn) + "=c.olapkey where " + Ifstr + " and a.RoleID=@RoleID and a.ifleaf=1 "
                         + IfleftValuesql + IfdelSearchValueleftValuesql + getTypeSql + Constr;
                 }
@@ -534,12 +534,12 @@ namespace PelveDor
                     {
                         Ifstr = " a.IfDel=0 and b.ifdel=0 ";
                     }
-                    strBuilder = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join OLAP" + CheckIdentifier(SearchValue) + "AttriDim as b on a.olapkey=b.olapkey left outer join olap"
+                    sql = "select a.olapkey,a.maindemoname from OLAP" + CheckIdentifier(SearchValue) + "Dim as a left outer join OLAP" + CheckIdentifier(SearchValue) + "AttriDim as b on a.olapkey=b.olapkey left outer join olap"
                         + CheckIdentifier(FilterColumn).ToUpper().Replace("KEY", "") + "dim as c on b." + CheckIdentifier(FilterColumn) + "=c.olapkey where " + Ifstr + " and a.RoleID=@RoleID and a.ifleaf=1 "
                         + IfleftValuesql + IfdelSearchValueleftValuesql + getTypeSql + Constr;
                 }
             }
-            SqlCommand cmd = new SqlCommand(strBuilder, OKcon);
+            SqlCommand cmd = new SqlCommand(sql, OKcon);
             cmd.Parameters.AddWithValue("@RoleID", (object)RoleID ?? DBNull.Value);
             SqlDataReader datareader = null;
             datareader = cmd.ExecuteReader();

@@ -13,7 +13,7 @@ namespace PelveDor
     {
         private string writenodeonelevel(string RoleID, string FatherID, string SearchValue, string getType, string sqlcolumnname, string partname, string FilterType, string FilterColumn, string fromAttri, string FilterStr, string Pre, string ConstrLeaf)//写普通维度条件树结构
         {
-            string CustomerTree = "";
+            string fatherpath = "";
             string treestr = "";
             string sourcekey = "";
             string notin = "";
@@ -191,8 +191,8 @@ namespace PelveDor
             {
                 if (!myReader22.IsDBNull(2))
                 {
-                    float num = myReader22.GetFloat(2);
-                    if (num.ToString() == "0")
+                    float isleaf = myReader22.GetFloat(2);
+                    if (isleaf.ToString() == "0")
                     {
                         nodetype = "folder";
                     }
@@ -206,12 +206,12 @@ namespace PelveDor
                 {
                     if (!myReader22.IsDBNull(3))
                     {
-                        CustomerTree = myReader22.GetString(3).ToString();
+                        fatherpath = myReader22.GetString(3).ToString();
                     }
                 }
                 else if (!myReader22.IsDBNull(1))
                 {
-                    CustomerTree = myReader22.GetString(1).ToString();
+                    fatherpath = myReader22.GetString(1).ToString();
                 }
 
                 if (getType == "Leaf")//获得叶子节点
@@ -220,7 +220,7 @@ namespace PelveDor
                     writehtml.Append("<li>");
                     if (nodetype == "folder")
                     {
-                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' fatherpath='" + HttpUtility.HtmlEncode(CustomerTree) + "' title='" + HttpUtility.HtmlEncode(treestr) + "'  ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
+                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' fatherpath='" + HttpUtility.HtmlEncode(fatherpath) + "' title='" + HttpUtility.HtmlEncode(treestr) + "'  ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
                     }
                     else
                     {
@@ -233,7 +233,7 @@ namespace PelveDor
                     if (nodetype == "folder")
                     {
                         writehtml.Append("<li>");
-                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' fatherpath='" + HttpUtility.HtmlEncode(CustomerTree) + "' title='" + HttpUtility.HtmlEncode(treestr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
+                        writehtml.Append("<span style='cursor:pointer;' Pre='" + HttpUtility.HtmlEncode(Pre) + "' id = 'OLAPKey" + HttpUtility.HtmlEncode(SearchValue) + myReader22.GetInt64(0).ToString() + "' fatherpath='" + HttpUtility.HtmlEncode(fatherpath) + "' title='" + HttpUtility.HtmlEncode(treestr) + "' ConstrLeaf='" + HttpUtility.HtmlEncode(ConstrLeaf) + "' onclick='ClickshowNoleaf.apply(this)' class='" + nodetype + "'>" + HttpUtility.HtmlEncode(myReader22.GetString(1).ToString()) + "</span>");
                         writehtml.Append("</li>");
                     }
                 }
@@ -418,8 +418,8 @@ namespace PelveDor
             {
                 if (!myReader22.IsDBNull(2))
                 {
-                    float num = myReader22.GetFloat(2);
-                    if (num.ToString() == "0")
+                    float isleaf = myReader22.GetFloat(2);
+                    if (isleaf.ToString() == "0")
                     {
                         nodetype = "folder";
                     }
@@ -487,8 +487,8 @@ namespace PelveDor
             {
                 if (!myReader22.IsDBNull(2))
                 {
-                    float num = myReader22.GetFloat(2);
-                    if (num.ToString() == "0")
+                    float isleaf = myReader22.GetFloat(2);
+                    if (isleaf.ToString() == "0")
                     {
                         nodetype = "folder";
                     }

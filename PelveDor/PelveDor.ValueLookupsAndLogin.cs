@@ -584,18 +584,18 @@ namespace PelveDor
             cmHR.Parameters.AddWithValue("@ifDel", ifDel ?? "");
             try
             {
-                SqlDataReader params1 = cmHR.ExecuteReader();
-                if (params1.HasRows)
+                SqlDataReader reader = cmHR.ExecuteReader();
+                if (reader.HasRows)
                 {
-                    while (params1.Read())
+                    while (reader.Read())
                     {
                         //当前的数量只有一个，则返回简单的键值结构；
                         if (MyDllForWeb.CountSubString(cmStr, ",") == 0)
                         {
                             valueStr = "";
-                            if (params1[0].ToString() != "")
+                            if (reader[0].ToString() != "")
                             {
-                                valueStr = params1[0].ToString();
+                                valueStr = reader[0].ToString();
                             }
                             if (valueStr != "")
                             {
@@ -623,9 +623,9 @@ namespace PelveDor
                             for (int i = 0; i < MyDllForWeb.CountSubString(cmStr, ",") + 1; i++)
                             {
                                 valueStr = "";
-                                if (params1[i].ToString() != "")
+                                if (reader[i].ToString() != "")
                                 {
-                                    valueStr = params1[i].ToString();
+                                    valueStr = reader[i].ToString();
                                     List.Add(MyDllForWeb.GetSubString(cmStr, ",", i + 1).Replace("a.", "").Replace("b.", "") + "~" + valueStr);
                                    
                                 }
@@ -644,7 +644,7 @@ namespace PelveDor
                         }
                     }
                 }
-                params1.Close();
+                reader.Close();
                 cnHR.Close();
                 cnHR.Dispose();
                 MyDllForWeb.DisposeAll();
