@@ -590,9 +590,9 @@ namespace PelveDor
                 {
                     for (int i = 0; i < sectionselect.Length; i++)
                     {
-                        string[] tel = sectionselect[i].Split('-');
+                        string[] codeName = sectionselect[i].Split('-');
                         resultstr += "<li>";
-                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue + tel[0]) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(tel[1]) + "</span>";
+                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue + codeName[0]) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(codeName[1]) + "</span>";
                         resultstr += "</li>";
                     }
                 }
@@ -620,9 +620,9 @@ namespace PelveDor
                 {
                     for (int i = 0; i < sectionselect.Length; i++)
                     {
-                        string[] tel = sectionselect[i].Split('-');
+                        string[] codeName = sectionselect[i].Split('-');
                         resultstr += "<li>";
-                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue + tel[0]) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(tel[1]) + "</span>";
+                        resultstr += "<span style='cursor:pointer;' id ='OLAPKey" + HttpUtility.HtmlEncode(SearchValue + codeName[0]) + "' title='" + HttpUtility.HtmlEncode(SearchValue + ":" + sqlcolumnname) + "' onclick='ClickshowDimbychose.apply(this)' class='file'>" + HttpUtility.HtmlEncode(codeName[1]) + "</span>";
                         resultstr += "</li>";
                     }
                 }

@@ -150,7 +150,7 @@ namespace PelveDor
                                     paras[parastr[0]] = name.ToString();
                             }
                         }
-                        string  Sqlsugar = "";
+                        string  sqlOut = "";
                         string currentUserStr = "";
                         if (paraUser != "2")
                         {
@@ -182,7 +182,7 @@ namespace PelveDor
                         //如果没有搜相关时间，就用当天时间
                         if (searchtime.Count == 0)
                             web.ChoseTime(paratime, DateTime.Now, ref searchtime);
-                        web.GetKPIValue(kpi, paratime, searchtime, paraUser, paraLevel, true, ref Sqlsugar, currentUserStr, "SUM", paras);
+                        web.GetKPIValue(kpi, paratime, searchtime, paraUser, paraLevel, true, ref sqlOut, currentUserStr, "SUM", paras);
                         string dimvalue = "";
                         if (web.FactResultDt.Rows.Count > 0)
                         {
@@ -224,9 +224,9 @@ namespace PelveDor
                 resultValue = reader[i].ToString();
                 if (unitid.Contains(i))
                 {
-                    float tempInt = 0;
-                    if (float.TryParse(resultValue, out tempInt))
-                        resultValue = Math.Round(tempInt * 100, 2).ToString();
+                    float fraction = 0;
+                    if (float.TryParse(resultValue, out fraction))
+                        resultValue = Math.Round(fraction * 100, 2).ToString();
                 }
 
                 if (timeid.Contains(i))
@@ -309,7 +309,7 @@ namespace PelveDor
             List<string> agentArray = new List<string>();
             DateTime def1 = DateTime.Now;
             string valuestr = "";
-            string records = "";
+            string olapkey = "";
             string Password = "";
             DLLforSatisfyWeb.DLLforSatisfyWeb dnew = new DLLforSatisfyWeb.DLLforSatisfyWeb();
             using (SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["HROK"].ConnectionString))
@@ -322,8 +322,8 @@ namespace PelveDor
                 while (reader1.Read())
                 {
 
-                    records = "";
-                    long agentkey; if (!reader1.IsDBNull(0)) { agentkey = reader1.GetInt64(0); records = agentkey.ToString(); } else { records = "1"; }
+                    olapkey = "";
+                    long agentkey; if (!reader1.IsDBNull(0)) { agentkey = reader1.GetInt64(0); olapkey = agentkey.ToString(); } else { olapkey = "1"; }
                     string maindemoname; if (!reader1.IsDBNull(1)) { maindemoname = reader1.GetString(1).ToString(); } else { maindemoname = ""; }
                     string sex; if (!reader1.IsDBNull(2)) { sex = reader1.GetString(2).ToString(); } else { sex = "1"; }
                     string xmldata; if (!reader1.IsDBNull(3)) { xmldata = reader1.GetString(3).ToString(); } else { xmldata = ""; }
@@ -366,7 +366,7 @@ namespace PelveDor
                     string others1; if (!reader1.IsDBNull(26)) { others1 = reader1.GetString(26).ToString(); } else { others1 = ""; }
                     string leave; if (!reader1.IsDBNull(27)) { leave = reader1.GetInt64(27).ToString(); } else { leave = "1"; }
 
-                    valuestr = records + "|" + maindemoname + "|" + sex + "|" + xmldata + "|" + dbBD + "|" + nation + "|" + dbEarlyStartTime + "|" + partymember + "|" + idcard + "|"
+                    valuestr = olapkey + "|" + maindemoname + "|" + sex + "|" + xmldata + "|" + dbBD + "|" + nation + "|" + dbEarlyStartTime + "|" + partymember + "|" + idcard + "|"
                         + region + "|" + idecu + "|" + marry + "|" + degree + "|" + address + "|" + hometel + "|" + email + "|" + mobile + "|" + person + "|" + pertel + "|"
                         + position + "|" + backbone + "|" + level + "|" + type + "|" + source + "|" + Password + "|" + script + "|" + others1 + "|" + leave;
                     agentArray.Add(valuestr);
