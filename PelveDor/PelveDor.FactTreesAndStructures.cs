@@ -738,10 +738,9 @@ namespace PelveDor
                 n_lvl = int.Parse(Request["n_level"]);
             }
 
-            string qu = ">";
             string retrunstr = "";
             string Parmstr = "";
-            retrunstr = "<?xml version='1.0' encoding='utf-8'?" + qu + "\n";
+            retrunstr = "<?xml version='1.0' encoding='utf-8'?>\n";
             retrunstr = retrunstr + "<rows>";
             retrunstr = retrunstr + "<page>1</page>";
             retrunstr = retrunstr + "<total>1</total>";
@@ -895,10 +894,9 @@ namespace PelveDor
                     n_lvl = int.Parse(Request["n_level"]);
                 }
 
-                string qu = ">";
                 string retrunstr = "";
                 string Parmstr = "";
-                retrunstr = "<?xml version='1.0' encoding='utf-8'?" + qu + "\n";
+                retrunstr = "<?xml version='1.0' encoding='utf-8'?>\n";
                 retrunstr = retrunstr + "<rows>";
                 retrunstr = retrunstr + "<page>1</page>";
                 retrunstr = retrunstr + "<total>1</total>";

@@ -286,13 +286,12 @@ namespace PelveDor
             string agentkeyy = "";
             string notagentkeyy = "";
             string keyStrtmp = keyStr;
-            string agentkeyxxx = keyStrtmp;
             List<SqlParameter> keyParams = new List<SqlParameter>();
 
             string[] keyStrtmp1 = keyStrtmp.Split(Convert.ToChar(","));
             keyStrtmp = "";
 
-            if (agentkeyxxx != "")
+            if (keyStr != "")
             {
                 for (int i = 0; i < keyStrtmp1.Length; i++)
                 {
