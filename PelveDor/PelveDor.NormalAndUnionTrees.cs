@@ -280,7 +280,7 @@ namespace PelveDor
             string[] ContextFilterStrArry = fullfullcolumnname.Split(Convert.ToChar(":"));
             if (fullfullcolumnname != "")
             {
-                string tempkfk = ContextFilterStrArry[0].ToString(); fullcolumnname = CheckIdentifier(ContextFilterStrArry[1].ToString()); string columnsource = ContextFilterStrArry[2].ToString(); keyStr = ContextFilterStrArry[3].ToString();
+                fullcolumnname = CheckIdentifier(ContextFilterStrArry[1].ToString()); keyStr = ContextFilterStrArry[3].ToString();
             }
             string notagentkeyx = "";
             string agentkeyy = "";
