@@ -680,16 +680,16 @@ namespace PelveDor
 
                                         if (baseKPI.DataTypeKey == "1" && st != "")
                                         {
-                                            double strpercent = 0;
-                                            if (double.TryParse(st, out strpercent))
+                                            double number = 0;
+                                            if (double.TryParse(st, out number))
                                             {
                                                 if (baseKPI.OriginalKPIUnit == "%")
                                                 {
-                                                    st = Math.Round(strpercent * 100, 2).ToString();
+                                                    st = Math.Round(number * 100, 2).ToString();
                                                 }
                                                 else
                                                 {
-                                                    st = Math.Round(strpercent, 2).ToString();
+                                                    st = Math.Round(number, 2).ToString();
                                                 }
                                             }
                                         }

@@ -79,8 +79,8 @@ namespace PelveDor
                 string[] emailvalue;
 
                 string TableID, maindemoname, email;
-                string ifMatch = "^\\w+((-\\w+)|(\\.\\w+))*\\@[A-Za-z0-9]+((\\.|-)[A-Za-z0-9]+)*\\.[A-Za-z0-9]+$";
-                Regex r = new Regex(ifMatch, RegexOptions.IgnoreCase);
+                string emailPattern = "^\\w+((-\\w+)|(\\.\\w+))*\\@[A-Za-z0-9]+((\\.|-)[A-Za-z0-9]+)*\\.[A-Za-z0-9]+$";
+                Regex r = new Regex(emailPattern, RegexOptions.IgnoreCase);
                 string sendResult;
                 foreach (string eemail in emailList)
                 {
