@@ -280,19 +280,18 @@ namespace PelveDor
             string[] ContextFilterStrArry = fullfullcolumnname.Split(Convert.ToChar(":"));
             if (fullfullcolumnname != "")
             {
-                string tempkfk = ContextFilterStrArry[0].ToString(); fullcolumnname = CheckIdentifier(ContextFilterStrArry[1].ToString()); string columnsource = ContextFilterStrArry[2].ToString(); keyStr = ContextFilterStrArry[3].ToString();
+                fullcolumnname = CheckIdentifier(ContextFilterStrArry[1].ToString()); keyStr = ContextFilterStrArry[3].ToString();
             }
             string notagentkeyx = "";
             string agentkeyy = "";
             string notagentkeyy = "";
             string keyStrtmp = keyStr;
-            string agentkeyxxx = keyStrtmp;
             List<SqlParameter> keyParams = new List<SqlParameter>();
 
             string[] keyStrtmp1 = keyStrtmp.Split(Convert.ToChar(","));
             keyStrtmp = "";
 
-            if (agentkeyxxx != "")
+            if (keyStr != "")
             {
                 for (int i = 0; i < keyStrtmp1.Length; i++)
                 {

@@ -369,8 +369,8 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand myCommand = new SqlCommand(SQLStr, cn);
-                myCommand.Parameters.AddWithValue("@OLAPKey", (object)OLAPKey ?? "");
-                myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                myCommand.Parameters.AddWithValue("@OLAPKey", OLAPKey ?? "");
+                myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader dr = myCommand.ExecuteReader();
                 while (dr.Read())
                 {
@@ -645,7 +645,7 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand myCommand = new SqlCommand(selectstr, cn);
-                myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader dr = myCommand.ExecuteReader();
                 while (dr.Read())
                 {
@@ -738,10 +738,9 @@ namespace PelveDor
                 n_lvl = int.Parse(Request["n_level"]);
             }
 
-            string qu = ">";
             string retrunstr = "";
             string Parmstr = "";
-            retrunstr = "<?xml version='1.0' encoding='utf-8'?" + qu + "\n";
+            retrunstr = "<?xml version='1.0' encoding='utf-8'?>\n";
             retrunstr = retrunstr + "<rows>";
             retrunstr = retrunstr + "<page>1</page>";
             retrunstr = retrunstr + "<total>1</total>";
@@ -766,7 +765,7 @@ namespace PelveDor
             {
                 cn.Open();
                 SqlCommand myCommand = new SqlCommand(selectstr, cn);
-                myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                 SqlDataReader dr = myCommand.ExecuteReader();
                 while (dr.Read())
                 {
@@ -895,10 +894,9 @@ namespace PelveDor
                     n_lvl = int.Parse(Request["n_level"]);
                 }
 
-                string qu = ">";
                 string retrunstr = "";
                 string Parmstr = "";
-                retrunstr = "<?xml version='1.0' encoding='utf-8'?" + qu + "\n";
+                retrunstr = "<?xml version='1.0' encoding='utf-8'?>\n";
                 retrunstr = retrunstr + "<rows>";
                 retrunstr = retrunstr + "<page>1</page>";
                 retrunstr = retrunstr + "<total>1</total>";
@@ -929,7 +927,7 @@ namespace PelveDor
                 {
                     cn.Open();
                     SqlCommand myCommand = new SqlCommand(strsql, cn);
-                    myCommand.Parameters.AddWithValue("@RoleID", (object)RoleID ?? "");
+                    myCommand.Parameters.AddWithValue("@RoleID", RoleID ?? "");
                     SqlDataReader dr = myCommand.ExecuteReader();
                     while (dr.Read())
                     {
