@@ -1242,7 +1242,7 @@ CREATE TABLE ChartTo (
   ChartType nvarchar(50)
 );
 
--- <X>Series pickers (PelveDor.5): AssessSolution -> AssessSeries, OASolution -> OASeries
+-- <X>Series pickers (PelveDor.SeriesAndNormalTrees.cs): AssessSolution -> AssessSeries, OASolution -> OASeries
 CREATE TABLE AssessSeries (
   TypeID bigint IDENTITY(1,1) PRIMARY KEY,
   RoleID nvarchar(50),
@@ -1596,7 +1596,7 @@ CREATE TABLE SalaryTrueFrom (
 );
 
 -- ---------- rows the program needs to start ----------
--- SysPara, read by number in User.cs (cache), PelveDor.aspx.cs GetLience and PelveDor.3.aspx.cs GetETLPassword.
+-- SysPara, read by number in User.cs (cache), PelveDor.MailAndSolutionTrees.cs GetLience and PelveDor.DashBoardAndAttriTrees.cs GetETLPassword.
 -- 1 company name
 INSERT INTO SysPara (ParaID, ParaValue) VALUES (1, 'SatisfyWeb');
 -- 21 connect to the Discuz forum: 0 = no
